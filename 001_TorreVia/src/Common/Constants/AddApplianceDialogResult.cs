@@ -1,0 +1,9 @@
+namespace TorreVia.Common.Constants
+{
+    public enum AddApplianceDialogResult
+    {
+        ValidationErrorOccurred,
+        ApplianceAddedSuccessfully,
+        ConnectionToApplianceError
+    }
+}

@@ -1,0 +1,8 @@
+namespace TorreVia.Common.Constants
+{
+    public enum AddApplianceResultCodes
+    {
+        Invalid,
+        ApplianceAddedSuccessfully
+    }
+}

@@ -1,0 +1,11 @@
+namespace TorreVia.Common.Constants
+{
+    public enum ApplianceContextResultCodes
+    {
+        Rename,
+        MoveToAnotherZone,
+        ChangeWiFiConnection,
+        DeleteFromSite,
+        ApplianceDetails
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorreVia.Common.Constants
+{
+    public enum ApplianceValidationResultCodes
+    {
+        Invalid,
+        Valid,
+        LinkedToAZoneInCurrentSite,
+        LinkedToAZoneInOneOfUsersOtherSites,
+        LinkedToAnotherUsersSite,
+        NotRegisteredInIoTHub
+    }
+}

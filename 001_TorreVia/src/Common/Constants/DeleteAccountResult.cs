@@ -1,0 +1,9 @@
+namespace TorreVia.Common.Constants
+{
+    public enum DeleteAccountResult
+    {
+        Successfull,
+        DeleteFromB2CFailed,
+        DeleteFromDBFailedButB2CRemoved
+    }
+}

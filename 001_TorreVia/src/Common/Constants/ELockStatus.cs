@@ -1,0 +1,8 @@
+namespace TorreVia.Common.Constants
+{
+    public enum ELockStatus
+    {
+        NotLocked,
+        ChildLock
+    }
+}

@@ -1,0 +1,9 @@
+namespace TorreVia.Common.Constants
+{
+    public enum EToggleStatus
+    {
+        Unknown,
+        Active,
+        Inactive
+    }
+}

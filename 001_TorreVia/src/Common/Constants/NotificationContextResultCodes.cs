@@ -1,0 +1,11 @@
+namespace TorreVia.Common.Constants
+{
+    public enum NotificationContextResultCodes
+    {
+        Select,
+        SelectAll,
+        MarkAsRead,
+        ClearNotifications
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace TorreVia.Common.Constants
+{
+    public enum NotificationType
+    {
+        General,
+        SiteInvitation,
+        UserInvitationResponse,
+        HubInvitation
+    }
+}

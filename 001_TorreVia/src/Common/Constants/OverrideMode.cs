@@ -1,0 +1,11 @@
+namespace TorreVia.Common.Constants
+{
+    public enum OverrideMode
+    {
+        Away,
+        Eco,
+        Comfort,
+        Shutdown
+    }
+
+}

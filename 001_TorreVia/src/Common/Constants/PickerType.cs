@@ -1,0 +1,10 @@
+namespace TorreVia.Common.Constants
+{
+    public enum PickerType
+    {
+        Country,
+        Timezone,
+        Schedules,
+        ZoneName
+    }
+}

@@ -1,0 +1,11 @@
+namespace TorreVia.Common.Constants
+{
+    public enum ScheduleContextResultCodes
+    {
+        ViewEdit,
+        SetToZones,
+        CopyTo,
+        Delete
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace TorreVia.Common.Constants
+{
+    public enum ScheduleMode
+    {
+        Away,
+        Eco,
+        Comfort,
+        Shutdown
+    }
+}

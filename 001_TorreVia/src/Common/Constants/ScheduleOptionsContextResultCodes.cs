@@ -1,0 +1,12 @@
+namespace TorreVia.Common.Constants
+{
+    public enum ScheduleOptionsContextResultCodes
+    {
+        ImportScheduleFrom,
+        CopyScheduleTo,
+        CopyDailyPlan,
+        SetScheduleForZones,
+        ResetDailyPlan
+    }
+
+}

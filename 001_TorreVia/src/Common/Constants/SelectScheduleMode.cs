@@ -1,0 +1,10 @@
+namespace TorreVia.Common.Constants
+{
+    public enum SelectScheduleMode
+    {
+        ImportSchedule,
+        ChangeZoneSchedule,
+        CopyScheduleToOtherSchedules,
+        AddSchedule
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorreVia.Common.Constants
+{
+    public enum SelectSiteMode
+    {
+        User,
+        Schedule,
+        SiteOverview,
+        ApplyScheduleTo,
+        CopyScheduleTo
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace TorreVia.Common.Constants
+{
+  public enum SelectZoneMode
+  {
+    CopyScheduleTo,
+    MoveSingleAppliance,
+    MoveMultipleAppliances,
+    DeleteZone,
+    AddAppliance
+  }
+
+}

@@ -1,0 +1,11 @@
+namespace TorreVia.Common.Constants
+{
+    public enum SiteInvitationResult
+    {
+        Unsuccessful,
+        Successful,
+        UserAlreadyInvited,
+        UserAlreadyHasAccess,
+        UserTriedToInviteSelf
+    }
+}

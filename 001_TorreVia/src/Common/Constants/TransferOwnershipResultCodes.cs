@@ -1,0 +1,10 @@
+namespace TorreVia.Common.Constants
+{
+    public enum TransferOwnershipResultCodes
+    {
+        Unsuccessful,
+        Successful,
+        NotPrimaryUser,
+        ToUserDoesNotExist
+    }
+}

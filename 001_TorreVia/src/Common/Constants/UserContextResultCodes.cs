@@ -1,0 +1,9 @@
+namespace TorreVia.Common.Constants
+{
+    public enum UserContextResultCodes
+    {
+        Select,
+        SelectAll
+    }
+
+}

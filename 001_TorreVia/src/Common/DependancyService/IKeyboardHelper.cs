@@ -1,0 +1,7 @@
+namespace TorreVia.Common.DependancyService
+{
+	public interface IKeyboardHelper
+	{
+		void HideKeyboard();
+	}
+}

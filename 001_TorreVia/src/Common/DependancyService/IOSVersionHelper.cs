@@ -1,0 +1,8 @@
+namespace TorreVia.Common.DependancyService
+{
+	public interface IOSVersionHelper
+	{
+		bool IsGreaterThanAndroid6();
+	}
+
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace TorreVia.Common.Effects
+{
+    /// <summary>
+    /// Resolves to the platform effect registered under the shared effect namespace.
+    /// </summary>
+    public class SafeAreaPaddingEffect : RoutingEffect
+    {
+        public const string EffectNamespace = "TorreVia.Common.Effects";
+        public SafeAreaPaddingEffect() : base($"{EffectNamespace}.SafeAreaPaddingEffect")
+        {
+        }
+    }
+}

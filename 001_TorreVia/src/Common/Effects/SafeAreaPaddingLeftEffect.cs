@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+
+namespace TorreVia.Common.Effects
+{
+    /// <summary>
+    /// Resolves to the platform effect registered under the shared effect namespace.
+    /// </summary>
+    public class SafeAreaPaddingLeftEffect : RoutingEffect
+    {
+        public const string EffectNamespace = "TorreVia.Common.Effects";
+        public SafeAreaPaddingLeftEffect() : base($"{EffectNamespace}.SafeAreaPaddingLeftEffect")
+        {
+        }
+
+
+    }
+}

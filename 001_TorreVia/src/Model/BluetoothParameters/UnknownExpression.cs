@@ -1,0 +1,20 @@
+using System;
+
+namespace TorreVia.Model.BluetoothParameters
+{
+    /// <summary>
+    /// Placeholder parameter that ignores incoming data.
+    /// </summary>
+    public class UnknownExpression : BluetoothParameter
+    {
+        public override void SetObjectFromBytes(byte[] data)
+        {
+        }
+
+        public override byte[] GetBytesFromObject()
+        {
+            // Returns zero bytes so that writing it sends nothing.
+            return Array.Empty<byte>();
+        }
+    }
+}

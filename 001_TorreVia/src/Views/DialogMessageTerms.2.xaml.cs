@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace TorreVia.Views
+{
+    public partial class DialogMessageTerms : TorreVia.Controls.CustomPopupPage
+    {
+    }
+}

@@ -1,0 +1,111 @@
+using TorreVia.ViewModels;
+using System;
+using System.Reflection;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorreVia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NotificationsPage : ContentPage
+    {
+        bool _swiping = false;
+		public NotificationsPage()
+		{
+            InitializeComponent();
+
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            try
+            {
+                // Sets the non-public "HasShadow" property by reflection; if the property is
+                // absent, GetProperty returns null and SetValue throws, which the empty catch
+                // swallows so the page still builds.
+                var boxViewGesture = pullToRefresh.GetType().GetProperty("HasShadow", BindingFlags.Instance | BindingFlags.NonPublic);
+                boxViewGesture.SetValue(pullToRefresh, false);
+
+            }
+            catch
+            {
+
+            }
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (BindingContext is NotificationsPageViewModel viewModel)
+            {
+                viewModel.BackCommand.Execute(null);
+            }
+
+            // Always returns true so the platform never pops the page itself; leaving is up to
+            // BackCommand, and with any other BindingContext the back button does nothing.
+            return true;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            if (BindingContext is NotificationsPageViewModel viewModel)
+            {
+                // The view model drives the spinner through these delegates; they are set again on
+                // every binding-context change.
+                viewModel.StartRefreshingAction = ExecuteStartRefreshing;
+                viewModel.StopRefreshingAction = ExecuteStopRefreshing;
+            }
+        }
+
+        void ExecuteStartRefreshing()
+        {
+            try
+            {
+                if (pullToRefresh != null)
+                {
+                    pullToRefresh.StartRefreshing();
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        void ExecuteStopRefreshing()
+        {
+            try
+            {
+                if (pullToRefresh != null)
+                {
+                    pullToRefresh.EndRefreshing();
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        void PullToRefresh_Pulling(object sender, Syncfusion.SfPullToRefresh.XForms.PullingEventArgs e)
+        {
+            if (_swiping)
+            {
+                // Cancelling and zeroing progress keeps a swipe on an item from also starting a
+                // refresh.
+                e.Cancel = true;
+                e.Progress = 0;
+            }
+        }
+
+        void SwipeActionContextMenuView_TouchStarted(ContextMenu.BaseContextMenuView obj)
+        {
+            // Cleared again in TouchEnded; Pulling reads this flag.
+            _swiping = true;
+        }
+
+        void SwipeActionContextMenuView_TouchEnded(ContextMenu.BaseContextMenuView obj)
+        {
+            _swiping = false;
+        }
+    }
+}
