@@ -26,6 +26,7 @@ using Newtonsoft.Json;
 using Prism;
 using Prism.Ioc;
 using Prism.Navigation;
+using Prism.Plugin.Popups;
 using Prism.Unity;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.Licensing;
@@ -937,6 +938,98 @@ namespace TorreVia
         /// <summary>
         /// Loads the configuration file for the app
         /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            LoadConfiguration(containerRegistry);
+
+            containerRegistry.RegisterPopupNavigationService();
+
+            containerRegistry.RegisterSingleton<IAuthenticationService, AuthenticationService>();
+            containerRegistry.RegisterSingleton<IClient, Client>();
+            containerRegistry.RegisterSingleton<IGuestClient, GuestClient>();
+            containerRegistry.RegisterSingleton<IApiService, ApiService>();
+            containerRegistry.RegisterSingleton<IFeatureTogglesService, FeatureTogglesService>();
+            containerRegistry.Register<IAppPermissions, AppPermissions>();
+            containerRegistry.RegisterSingleton<BleService>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage, NavigationPageViewModel>();
+            containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<SitesPageNew>();
+            containerRegistry.RegisterForNavigation<SchedulesList>();
+            containerRegistry.RegisterForNavigation<SettingsPage>();
+            containerRegistry.RegisterForNavigation<LoadingPage>();
+            containerRegistry.RegisterForNavigation<LoginSignup>();
+            containerRegistry.RegisterForNavigation<UpdateAppPage>();
+            containerRegistry.RegisterForNavigation<WelcomePage>();
+            containerRegistry.RegisterForNavigation<ScanQRCodePage, AddApplianceVerifyViewModel>();
+            containerRegistry.RegisterForNavigation<AddApplianceManuallyPage, AddApplianceVerifyViewModel>();
+            containerRegistry.RegisterForNavigation<AddApplianceName>();
+            containerRegistry.RegisterForNavigation<AddApplianceSuccess>();
+            containerRegistry.RegisterForNavigation<AddApplianceTakeOwnership>();
+            containerRegistry.RegisterForNavigation<AddEditApplianceBle>();
+            containerRegistry.RegisterForNavigation<AddEditSite>();
+            containerRegistry.RegisterForNavigation<AddSchedule>();
+            containerRegistry.RegisterForNavigation<AddSiteSuccess>();
+            containerRegistry.RegisterForNavigation<AddZone>();
+            containerRegistry.RegisterForNavigation<ApplianceSettingsPage>();
+            containerRegistry.RegisterForNavigation<ConnectingToAppliancePage, ConnectingToApplianceViewModel>();
+            containerRegistry.RegisterForNavigation<ConnectingToWiFiPage>();
+            containerRegistry.RegisterForNavigation<ContextDialog>();
+            containerRegistry.RegisterForNavigation<CountryPicker>();
+            containerRegistry.RegisterForNavigation<DialogApplianceBleConnectionError>();
+            containerRegistry.RegisterForNavigation<DialogDeleteAccount>();
+            containerRegistry.RegisterForNavigation<DialogEmailAddressInput>();
+            containerRegistry.RegisterForNavigation<DialogMessageBottom, DialogMessageViewModel>();
+            containerRegistry.RegisterForNavigation<DialogMessageResetDaySchedule>();
+            containerRegistry.RegisterForNavigation<DialogMessageTerms>();
+            containerRegistry.RegisterForNavigation<DialogNotificationOptions>();
+            containerRegistry.RegisterForNavigation<DialogOverride>();
+            containerRegistry.RegisterForNavigation<DialogSFPicker>();
+            containerRegistry.RegisterForNavigation<DialogScheduleFaq>();
+            containerRegistry.RegisterForNavigation<DialogScheduleOptions>();
+            containerRegistry.RegisterForNavigation<DialogSchedulePeriodModeAndTime>();
+            containerRegistry.RegisterForNavigation<DialogSchedulePeriodTime>();
+            containerRegistry.RegisterForNavigation<DialogScheduleWeeklyView, DialogScheduleWeeklyViewViewModel>();
+            containerRegistry.RegisterForNavigation<DialogSorting>();
+            containerRegistry.RegisterForNavigation<DialogUser>();
+            containerRegistry.RegisterForNavigation<DialogUserOptions>();
+            containerRegistry.RegisterForNavigation<DialogWiFiNetworkSettings>();
+            containerRegistry.RegisterForNavigation<EditProfilePage>();
+            containerRegistry.RegisterForNavigation<ImportAppliancesPage, ImportAppliancesViewModel>();
+            containerRegistry.RegisterForNavigation<InfoCardPage>();
+            containerRegistry.RegisterForNavigation<InfoPage>();
+            containerRegistry.RegisterForNavigation<InfoPopup>();
+            containerRegistry.RegisterForNavigation<LoggingPreferencesPage, LoggingPreferencePageViewModel>();
+            containerRegistry.RegisterForNavigation<MarketingPreferencesPage, MarketingPreferencePageViewModel>();
+            containerRegistry.RegisterForNavigation<MoveAppliancesPage>();
+            containerRegistry.RegisterForNavigation<NotificationsPage>();
+            containerRegistry.RegisterForNavigation<NotificationDetails>();
+            containerRegistry.RegisterForNavigation<PrivacyAndTermsPage>();
+            containerRegistry.RegisterForNavigation<RenameAppliance>();
+            containerRegistry.RegisterForNavigation<ScheduleDetailsPage>();
+            containerRegistry.RegisterForNavigation<SelectDayPage>();
+            containerRegistry.RegisterForNavigation<SelectSchedule>();
+            containerRegistry.RegisterForNavigation<SelectScheduleMulti, SelectScheduleViewModel>();
+            containerRegistry.RegisterForNavigation<SelectSite>();
+            containerRegistry.RegisterForNavigation<SelectZone>();
+            containerRegistry.RegisterForNavigation<SelectZoneMulti, SelectZoneViewModel>();
+            containerRegistry.RegisterForNavigation<SetScheduleSuccess>();
+            containerRegistry.RegisterForNavigation<SetZoneTemperaturePage>();
+            containerRegistry.RegisterForNavigation<SiteDetailsPage>();
+            containerRegistry.RegisterForNavigation<SiteSettingsPage>();
+            containerRegistry.RegisterForNavigation<TestVoiceReadiness>();
+            containerRegistry.RegisterForNavigation<TimeZonePicker>();
+            containerRegistry.RegisterForNavigation<TransferOwnershipPage>();
+            containerRegistry.RegisterForNavigation<UsersPage>();
+            containerRegistry.RegisterForNavigation<VoiceConfirmationPin>();
+            containerRegistry.RegisterForNavigation<VoiceLinkAccount>();
+            containerRegistry.RegisterForNavigation<VoiceSetupLanding>();
+            containerRegistry.RegisterForNavigation<WifiList>();
+            containerRegistry.RegisterForNavigation<ZoneListPage>();
+            containerRegistry.RegisterForNavigation<ZoneOverviewPage>();
+            containerRegistry.RegisterForNavigation<ZoneSettingsPage>();
+        }
+
         private void LoadConfiguration(IContainerRegistry containerRegistry)
         {
 

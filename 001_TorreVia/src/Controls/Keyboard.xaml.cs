@@ -32,6 +32,17 @@ namespace TorreVia.Controls
         }
 
         /// <summary>
+        /// Every key (a round Ellipse, 75 by default) takes the new height as its size.
+        /// </summary>
+        private static void ButtonHeightChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            foreach (var key in ((Keyboard)bindable).numberGrid.Children.OfType<Ellipse>())
+            {
+                key.HeightRequest = key.WidthRequest = (int)newValue;
+            }
+        }
+
+        /// <summary>
         /// Besides the grey fill, disabling the ellipse itself keeps Done_Tapped from firing.
         /// </summary>
         private static void DoneChanged(BindableObject bindable, object oldValue, object newValue)

@@ -7,6 +7,7 @@ using TorreVia.BLE;
 using TorreVia.Common.Constants;
 using TorreVia.Common.DependancyService;
 using TorreVia.Model;
+using BluetoothParameters = TorreVia.Model.BluetoothParameters;
 using MobileControls.Common.Utils;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using TorreVia.Common;
 using TorreVia.Common.Constants;
 using TorreVia.Common.DependancyService;
-using TorreVia.Helpers;
 using TorreVia.Model;
 using TorreVia.Interfaces;
 using System;

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using TorreVia.Common.Constants;
 using TorreVia.Interfaces;
 using TorreVia.Model;
-using TorreVia.Models.Cache;
 using TorreVia.Resx;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;
@@ -467,7 +466,7 @@ namespace TorreVia.ViewModels
             }
             catch (Exception ex)
             {
-                HandleError(ex, nameof(RenameSite), _dialogMessages.AddSite_ErrorOccurredRenamingSite);
+                HandleError(ex, nameof(RenameSite), nameof(AddEditSiteViewModel), _dialogMessages.AddSite_ErrorOccurredRenamingSite);
             }
         }
 

@@ -274,7 +274,7 @@ namespace TorreVia.ViewModels
         ///     were returned from the API), logs out if that's the case
         /// </summary>
         /// <param name="message">Optional display message</param>
-        public void HandleError(Exception ex, string method, string page, DialogMessage message = null, Guid siteIdToReturnTo = default)
+        public void HandleError(Exception ex, [System.Runtime.CompilerServices.CallerMemberName] string method = null, string page = null, DialogMessage message = null, Guid siteIdToReturnTo = default)
         {
             try
             {

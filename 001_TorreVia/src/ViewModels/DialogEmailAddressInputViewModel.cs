@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TorreVia.Common.DependancyService;
-using TorreVia.Common.Enum;
 using TorreVia.Interfaces;
 using TorreVia.Model;
 using MobileControls.Common.DependancyService;

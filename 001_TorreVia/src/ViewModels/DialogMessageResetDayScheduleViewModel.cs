@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using TorreVia.Common.Enum;
+using DayOfTheWeek = TorreVia.Common.Constants.Days;
 using TorreVia.Resx;
 using MobileControls.Common.Utils;
 using Prism.Navigation;

@@ -1,5 +1,5 @@
 using TorreVia.Common;
-using TorreVia.DI;
+using TorreVia.Common.Constants;
 using TorreVia.Interfaces;
 using TorreVia.Model;
 using TorreVia.Services;

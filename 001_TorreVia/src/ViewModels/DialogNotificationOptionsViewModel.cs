@@ -1,4 +1,5 @@
 using TorreVia.Common;
+using Constants = TorreVia.Common.Constants;
 using TorreVia.Model;
 using MobileControls.Common.Utils;
 using Prism.Common;

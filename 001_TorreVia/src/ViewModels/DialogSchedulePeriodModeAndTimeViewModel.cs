@@ -4,6 +4,7 @@ using TorreVia.Common.DependancyService;
 using TorreVia.Common.Utils;
 using TorreVia.Model;
 using TorreVia.Resx;
+using Parameters = TorreVia.Common.Constants.NavigationParameterConstants;
 using MobileControls.Common.Utils;
 using Prism.Navigation;
 using Syncfusion.SfGauge.XForms;

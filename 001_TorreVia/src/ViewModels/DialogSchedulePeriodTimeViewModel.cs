@@ -1,6 +1,5 @@
 using TorreVia.Common.Constants;
 using TorreVia.Common.DependancyService;
-using TorreVia.Common.Extensions;
 using TorreVia.Common.Utils;
 using TorreVia.Model;
 using MobileControls.Common.Utils;

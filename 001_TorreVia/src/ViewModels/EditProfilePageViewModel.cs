@@ -9,7 +9,6 @@ using TorreVia.Interfaces;
 using TorreVia.Model;
 using TorreVia.Resx;
 using Acr.UserDialogs;
-using TorreVia.Common.Services;
 using MobileControls.Common.DependancyService;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;

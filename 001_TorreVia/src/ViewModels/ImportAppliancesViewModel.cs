@@ -236,7 +236,7 @@ namespace TorreVia.ViewModels
             }
             catch (Exception ex)
             {
-                HandleError(ex, siteId: currentZone.SiteId);
+                HandleError(ex, siteIdToReturnTo: currentZone.SiteId);
             }
             return result;
         }

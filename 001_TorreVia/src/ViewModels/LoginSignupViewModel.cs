@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using TorreVia.Annotations;
+using Logger = MobileControls.Common.Utils.Logger;
 using TorreVia.Common.Constants;
 using TorreVia.Common.Utils;
 using TorreVia.Configuration;
@@ -309,7 +309,7 @@ namespace TorreVia.ViewModels
                             case 0: // Blocked
                                 {
                                     Logger.LogEvent($"User status: {nameof(UserStatus.Blocked)}.", nameof(ExecuteUserSignInSignUpCommand), nameof(LoginSignupViewModel));
-                                    await ShowSimpleDialogMessage($"{_dialogMessages.AccountBlocked}");
+                                    await ShowSimpleDialogMessage(_dialogMessages.AccountBlocked);
                                     await SignOut();
                                     break;
                                 }
@@ -326,13 +326,13 @@ namespace TorreVia.ViewModels
                 {
                     Logger.LogEvent("User does not have browser with custom tabs - so popup", nameof(ExecuteUserSignInSignUpCommand), nameof(LoginSignupViewModel));
 
-                    await ShowSimpleDialogMessage($"{_dialogMessages.ErrorLoggingInNoSystemBrowser}");
+                    await ShowSimpleDialogMessage(_dialogMessages.ErrorLoggingInNoSystemBrowser);
                     await SignOut();
                 }
                 catch (UnauthorizedAccessException)
                 {
                     Logger.LogEvent("SERVICE ENGINEER TRIED TO LOGIN", nameof(ExecuteUserSignInSignUpCommand), nameof(LoginSignupViewModel));
-                    await ShowSimpleDialogMessage($"{_dialogMessages.ErrorLoggingIn}");
+                    await ShowSimpleDialogMessage(_dialogMessages.ErrorLoggingIn);
                     await SignOut();
                 }
                 catch (Exception ex)
@@ -348,7 +348,7 @@ namespace TorreVia.ViewModels
                     else if ((ex as MsalException)?.ErrorCode != "authentication_canceled" && (ex as MsalException)?.ErrorCode != "access_denied")
                     {
                         Logger.LogException(ex, nameof(ExecuteUserSignInSignUpCommand), nameof(LoginSignupViewModel));
-                        await ShowSimpleDialogMessage($"{_dialogMessages.ErrorLoggingIn}");
+                        await ShowSimpleDialogMessage(_dialogMessages.ErrorLoggingIn);
                         await SignOut();
                     }
                 }
@@ -524,7 +524,7 @@ namespace TorreVia.ViewModels
             {
                 Logger.LogEvent("User does not have brower with custom tabs - so popup", "OnPasswordReset", nameof(LoginSignupViewModel));
 
-                await ShowSimpleDialogMessage($"{_dialogMessages.ErrorLoggingInNoSystemBrowser}");
+                await ShowSimpleDialogMessage(_dialogMessages.ErrorLoggingInNoSystemBrowser);
             }
             catch { }
             finally

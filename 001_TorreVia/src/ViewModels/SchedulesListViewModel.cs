@@ -268,7 +268,7 @@ namespace TorreVia.ViewModels
                 // On a fresh navigation (NavigationMode.New) this block loads the schedules once.
                 // The "fromContext" check below also loads them when that key is absent, so a new
                 // navigation without "fromContext" fetches twice.
-                if (parameters.ContainsKey(NavigationParameter.navigationMode) && parameters.GetValue<NavigationMode>(NavigationParameter.navigationMode) == NavigationMode.New)
+                if (parameters.ContainsKey(NavigationParameterConstants.NavigationMode) && parameters.GetValue<NavigationMode>(NavigationParameterConstants.NavigationMode) == NavigationMode.New)
                 {
                     // The FAQ dialog is stored per user. The flag is cleared only after the dialog
                     // navigation has been awaited, so if that navigation throws, the FAQ will show
@@ -296,11 +296,11 @@ namespace TorreVia.ViewModels
 
                 // UpdateSchedules forces a reload. Otherwise a new navigation only resets the
                 // selection and the empty flag here, without fetching.
-                if (parameters.ContainsKey(NavigationParameter.UpdateSchedules))
+                if (parameters.ContainsKey(NavigationParameterConstants.UpdateSchedules))
                 {
                     await GetSchedulesForSites();
                 }
-                else if (parameters.ContainsKey(NavigationParameter.navigationMode) && parameters.GetValue<NavigationMode>(NavigationParameter.navigationMode) == NavigationMode.New)
+                else if (parameters.ContainsKey(NavigationParameterConstants.NavigationMode) && parameters.GetValue<NavigationMode>(NavigationParameterConstants.NavigationMode) == NavigationMode.New)
                 {
 
                     SelectedSchedule = null;
@@ -532,7 +532,7 @@ namespace TorreVia.ViewModels
             {
                 var param = new NavigationParameters
                 {
-                    { NavigationParameter.selectSiteMode, SelectSiteMode.Schedule },
+                    { NavigationParameterConstants.SelectSiteMode, SelectSiteMode.Schedule },
                 };
                 await NavigationService.NavigateAsync($"{MobileControls.Pages.SelectPages.SelectSite}", param);
             }
@@ -584,7 +584,7 @@ namespace TorreVia.ViewModels
                     await Task.Delay(200);
                     var param = new NavigationParameters
                     {
-                        { NavigationParameter.selectedSchedule, SelectedSchedule }
+                        { NavigationParameterConstants.SelectedSchedule, SelectedSchedule }
                     };
                     await NavigationService.NavigateAsync("ScheduleDetailsPage", param);
                 }
@@ -603,9 +603,9 @@ namespace TorreVia.ViewModels
                 {
                     var param = new NavigationParameters
                     {
-                        { NavigationParameter.selectZoneMode, SelectZoneMode.CopyScheduleTo },
-                        { NavigationParameter.selectedSchedule, _selectedSchedule },
-                        { NavigationParameter.siteId, _selectedSchedule.SiteId }
+                        { NavigationParameterConstants.SelectZoneMode, SelectZoneMode.CopyScheduleTo },
+                        { NavigationParameterConstants.SelectedSchedule, _selectedSchedule },
+                        { NavigationParameterConstants.SiteId, _selectedSchedule.SiteId }
                     };
                     await NavigationService.NavigateAsync($"{MobileControls.Pages.SelectPages.SelectZoneMulti}", param);
 
@@ -614,9 +614,9 @@ namespace TorreVia.ViewModels
                 {
                     var param = new NavigationParameters
                     {
-                        { NavigationParameter.selectSiteMode, SelectSiteMode.ApplyScheduleTo },
-                        { NavigationParameter.selectedSchedule, _selectedSchedule },
-                        { NavigationParameter.siteId, _selectedSchedule.SiteId }
+                        { NavigationParameterConstants.SelectSiteMode, SelectSiteMode.ApplyScheduleTo },
+                        { NavigationParameterConstants.SelectedSchedule, _selectedSchedule },
+                        { NavigationParameterConstants.SiteId, _selectedSchedule.SiteId }
                     };
                     await NavigationService.NavigateAsync($"{MobileControls.Pages.SelectPages.SelectSite}", param);
                 }
@@ -634,9 +634,9 @@ namespace TorreVia.ViewModels
                 {
                     var param = new NavigationParameters
                     {
-                        { NavigationParameter.selectScheduleMode , SelectScheduleMode.CopyScheduleToOtherSchedules },
-                        { NavigationParameter.currentScheduleId , _selectedSchedule.Id },
-                        { NavigationParameter.siteId, _selectedSchedule.SiteId}
+                        { NavigationParameterConstants.SelectScheduleMode , SelectScheduleMode.CopyScheduleToOtherSchedules },
+                        { NavigationParameterConstants.CurrentScheduleId , _selectedSchedule.Id },
+                        { NavigationParameterConstants.SiteId, _selectedSchedule.SiteId}
                     };
                     await NavigationService.NavigateAsync($"{MobileControls.Pages.SelectPages.SelectScheduleMulti}", param);
 
@@ -645,9 +645,9 @@ namespace TorreVia.ViewModels
                 {
                     var param = new NavigationParameters
                     {
-                        { NavigationParameter.selectSiteMode, SelectSiteMode.CopyScheduleTo },
-                        { NavigationParameter.selectedSchedule, _selectedSchedule },
-                        { NavigationParameter.siteId, _selectedSchedule.SiteId}
+                        { NavigationParameterConstants.SelectSiteMode, SelectSiteMode.CopyScheduleTo },
+                        { NavigationParameterConstants.SelectedSchedule, _selectedSchedule },
+                        { NavigationParameterConstants.SiteId, _selectedSchedule.SiteId}
                     };
                     await NavigationService.NavigateAsync($"{MobileControls.Pages.SelectPages.SelectSite}", param);
                 }
@@ -727,7 +727,7 @@ namespace TorreVia.ViewModels
                             };
                             var param1 = new NavigationParameters
                             {
-                                { NavigationParameter.commonDialogConfig, config}
+                                { NavigationParameterConstants.CommonDialogConfig, config}
                             };
                             await NavigationService.NavigateAsync("CommonDialog", param1);
                         },
@@ -757,7 +757,7 @@ namespace TorreVia.ViewModels
 
                 var param = new NavigationParameters
                      {
-                        { NavigationParameter.config, contextDialogConfig}
+                        { NavigationParameterConstants.Config, contextDialogConfig}
                      };
 
                 await NavigationService.NavigateAsync("ContextDialog", param);
@@ -788,8 +788,8 @@ namespace TorreVia.ViewModels
                 // navigating, so if the navigation fails the cards are not shown again.
                 if (Preferences.Get($"ShowSiteInfoCards{(Application.Current as App).CurrentUserId}", true))
                 {
-                    param.Add(NavigationParameter.cardsList, InfoCardLists.AddSiteInfoCards);
-                    param.Add(NavigationParameter.showInfoCards, true);
+                    param.Add(NavigationParameterConstants.CardsList, InfoCardLists.AddSiteInfoCards);
+                    param.Add(NavigationParameterConstants.ShowInfoCards, true);
                     Preferences.Set($"ShowSiteInfoCards{(Application.Current as App).CurrentUserId}", false);
                 }
                 

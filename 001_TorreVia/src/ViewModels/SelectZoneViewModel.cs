@@ -1,13 +1,10 @@
 using Akavache;
 using TorreVia.Common.Constants;
 using TorreVia.Common.DependancyService;
-using TorreVia.Common.Helpers;
 using TorreVia.Common.Utils;
-using TorreVia.Extensions;
 using TorreVia.Interfaces;
 using TorreVia.Model;
 using TorreVia.Resx;
-using TorreVia.Validation;
 using MobileControls.Common;
 using MobileControls.Common.DependancyService;
 using MobileControls.Common.Extensions;

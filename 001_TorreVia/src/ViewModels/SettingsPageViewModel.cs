@@ -10,7 +10,6 @@ using TorreVia.Common.Utils;
 using TorreVia.Configuration;
 using TorreVia.Interfaces;
 using TorreVia.Resx;
-using TorreVia.Services.Dialogs.Enums;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;

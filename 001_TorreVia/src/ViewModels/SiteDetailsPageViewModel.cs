@@ -1,6 +1,5 @@
 using Akavache;
 using TorreVia.Common.DependancyService;
-using TorreVia.Common.Services;
 using TorreVia.Interfaces;
 using TorreVia.Model;
 using TorreVia.Views;

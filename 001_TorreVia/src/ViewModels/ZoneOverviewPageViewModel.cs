@@ -16,14 +16,12 @@ using TorreVia.Resx;
 using Xamarin.Forms;
 using System.Threading;
 using Xamarin.Essentials;
-using TorreVia.Helpers.Json;
 using Rg.Plugins.Popup.Services;
 using MobileControls.Common.DependancyService;
 using MobileControls.Common.Utils;
 using System.Windows.Input;
 using Prism.Commands;
 using Acr.UserDialogs;
-using TorreVia.Service;
 using Syncfusion.SfPullToRefresh.XForms;
 using Akavache;
 
@@ -948,16 +946,16 @@ namespace TorreVia.ViewModels
                                     {
                                         switch (periodToBeDisplayed.Mode)
                                         {
-                                            case Model.ScheduleMode.Away:
+                                            case (short)ScheduleMode.Away:
                                                 DisplayOverrideDetails = false;
                                                 break;
-                                            case Model.ScheduleMode.Eco:
+                                            case (short)ScheduleMode.Eco:
                                                 DisplayOverrideDetails = false;
                                                 break;
-                                            case Model.ScheduleMode.Comfort:
+                                            case (short)ScheduleMode.Comfort:
                                                 DisplayOverrideDetails = false;
                                                 break;
-                                            case Model.ScheduleMode.ProductOff:
+                                            case (short)ScheduleMode.Shutdown:
                                                 DisplayOverrideDetails = false;
                                                 break;
                                             default:
@@ -1034,7 +1032,7 @@ namespace TorreVia.ViewModels
                         {
                             if (!(exception is OperationCanceledException))
                             {
-                                HandleError(exception, "ApplyZoneOverride", null, SelectedZone.SiteId);
+                                HandleError(exception, "ApplyZoneOverride", null, siteIdToReturnTo: SelectedZone.SiteId);
                             }
                         }
                     }, token);
@@ -1144,7 +1142,7 @@ namespace TorreVia.ViewModels
                             }
                             catch (Exception exception)
                             {
-                                HandleError(exception, "ApplyZoneOverride", null, SelectedZone.SiteId);
+                                HandleError(exception, "ApplyZoneOverride", null, siteIdToReturnTo: SelectedZone.SiteId);
                             }
                         });
                     }
@@ -1558,7 +1556,7 @@ namespace TorreVia.ViewModels
                 {
                     if (!(exception is OperationCanceledException))
                     {
-                        HandleError(exception, "RefreshZoneFromServer", null, SelectedZone.SiteId);
+                        HandleError(exception, "RefreshZoneFromServer", null, siteIdToReturnTo: SelectedZone.SiteId);
                     }
                 }
             }, token);
@@ -1692,22 +1690,22 @@ namespace TorreVia.ViewModels
                         {
                             switch (periodToBeDisplayed.Mode)
                             {
-                                case Model.ScheduleMode.Away:
+                                case (short)ScheduleMode.Away:
                                     temp = 7;
                                     displayModeImageRatherThanTemp = true;
                                     pageSubtitle = Resx.LanguageResources.InAwayModeAllAppliancesAreSetTo7Degrees;
                                     break;
-                                case Model.ScheduleMode.Eco:
+                                case (short)ScheduleMode.Eco:
                                     temp = zoneSetting.EcoTemp;
                                     pageSubtitle = Resx.LanguageResources.EcoTemperature;
                                     inEcoMode = true;
                                     break;
-                                case Model.ScheduleMode.Comfort:
+                                case (short)ScheduleMode.Comfort:
                                     temp = zoneSetting.ComfortTemp;
                                     pageSubtitle = Resx.LanguageResources.ComfortTemperature;
                                     inComfortMode = true;
                                     break;
-                                case Model.ScheduleMode.ProductOff:
+                                case (short)ScheduleMode.Shutdown:
                                     displayModeImageRatherThanTemp = true;
                                     pageSubtitle = Resx.LanguageResources.ProductsAreSwitchedOff;
                                     break;
@@ -1872,16 +1870,16 @@ namespace TorreVia.ViewModels
                     {
                         switch (periodToBeDisplayed.Mode)
                         {
-                            case Model.ScheduleMode.Away:
+                            case (short)ScheduleMode.Away:
                                 mode = ScreenReaderLanguageResources.AwayMode;
                                 break;
-                            case Model.ScheduleMode.Eco:
+                            case (short)ScheduleMode.Eco:
                                 mode = ScreenReaderLanguageResources.EcoMode;
                                 break;
-                            case Model.ScheduleMode.Comfort:
+                            case (short)ScheduleMode.Comfort:
                                 mode = ScreenReaderLanguageResources.ConfortMode;
                                 break;
-                            case Model.ScheduleMode.ProductOff:
+                            case (short)ScheduleMode.Shutdown:
                                 mode = LanguageResources.ProductsAreSwitchedOff;
                                 break;
                             default:
@@ -2022,7 +2020,7 @@ namespace TorreVia.ViewModels
                                 }
                                 catch (Exception exception)
                                 {
-                                    HandleError(exception, nameof(ExecuteToggleLockCommand), null, SelectedZone.SiteId);
+                                    HandleError(exception, nameof(ExecuteToggleLockCommand), null, siteIdToReturnTo: SelectedZone.SiteId);
                                 }
                             });
                         }

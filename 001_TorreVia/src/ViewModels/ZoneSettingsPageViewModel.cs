@@ -763,7 +763,7 @@ namespace TorreVia.ViewModels
             }
             catch (System.Exception ex)
             {
-                HandleError(ex, nameof(RemoveZone), "ZoneSettingsPage", errorMessage: _dialogMessages.DeleteZone_Error);
+                HandleError(ex, nameof(RemoveZone), "ZoneSettingsPage", message: _dialogMessages.DeleteZone_Error);
             }
         }
 

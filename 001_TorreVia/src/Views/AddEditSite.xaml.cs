@@ -9,6 +9,9 @@ namespace TorreVia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddEditSite : ContentPage
     {
+        Grid grdHeader;
+        Entry txtSiteName;
+
         public AddEditSite()
         {
             InitializeComponent();

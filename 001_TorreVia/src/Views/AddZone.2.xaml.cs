@@ -1,8 +1,5 @@
 using TorreVia.Common.Constants;
 using TorreVia.Common.Utils;
-using TorreVia.Services.Analytics;
-using TorreVia.Services.Dialogs;
-using TorreVia.ViewModels.AddZones;
 using FFImageLoading.Forms;
 using Prism.Navigation;
 using Xamarin.Forms;
@@ -10,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddZone : ContentPage, IInitialize
     {
         /// <summary>

@@ -1,6 +1,4 @@
 using TorreVia.Controls;
-using TorreVia.Models;
-using TorreVia.Models.OutputModels;
 using TorreVia.Resx;
 using TorreVia.ViewModels;
 
@@ -14,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DialogSchedulePeriodModeAndTime : CustomPopupPage
     {
     }

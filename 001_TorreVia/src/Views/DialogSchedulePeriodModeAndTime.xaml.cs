@@ -1,5 +1,4 @@
 using TorreVia.Controls;
-using TorreVia.Enums;
 using TorreVia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

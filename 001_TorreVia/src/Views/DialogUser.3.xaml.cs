@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DialogUser : TorreVia.Controls.CustomPopupPage
     {
     }

@@ -3,14 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class NotificationsPage : ContentPage
 	{
-		public NotificationsPage()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds a fresh red delete area with a right-aligned bin icon for each swiped entry; the
 		/// factory runs per item, so no view instance is shared between rows.

@@ -10,6 +10,14 @@ namespace TorreVia.Views
     public partial class NotificationsPage : ContentPage
     {
         bool _swiping = false;
+
+        // The elements the page built in NotificationsPage.2 names.
+        NotificationsPage page;
+        Frame optionsButton;
+        Frame sortingButton;
+        Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh pullToRefresh;
+        StackLayout lstNotifications;
+        ContentView vwNoNotifications;
 		public NotificationsPage()
 		{
             InitializeComponent();
@@ -106,6 +114,32 @@ namespace TorreVia.Views
         void SwipeActionContextMenuView_TouchEnded(ContextMenu.BaseContextMenuView obj)
         {
             _swiping = false;
+        }
+
+        /// <summary>
+        /// One notification row: its text and date, bold while unread, tinted while selected; a
+        /// tap hands the notification to the page's NotificationSelectedCommand.
+        /// </summary>
+        sealed class aw
+        {
+            internal object[] parentValues;
+            internal NotificationsPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var title = new Label();
+                title.SetBinding(Label.TextProperty, "ListDisplayedText");
+                title.SetBinding(StyleProperty, new Binding("IsRead", converter: (IValueConverter)root.FindResource("NotificationReadStyleConverter")));
+                var date = new Label { Style = (Style)root.FindResource("settingsLightColorLabel") };
+                date.SetBinding(Label.TextProperty, "NotificationDateToDisplay");
+                var row = new StackLayout { Padding = new Thickness(16, 12), Spacing = 2, Children = { title, date } };
+                row.SetBinding(BackgroundColorProperty, new Binding("IsSelected", converter: (IValueConverter)root.FindResource("NotificationSelectedToColorConverter")));
+                var tap = new TapGestureRecognizer();
+                tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.NotificationSelectedCommand", source: root));
+                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+                row.GestureRecognizers.Add(tap);
+                return row;
+            }
         }
     }
 }

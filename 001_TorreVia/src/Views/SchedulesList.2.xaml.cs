@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SchedulesList : ContentPage, IInitialize
     {
         /// <summary>

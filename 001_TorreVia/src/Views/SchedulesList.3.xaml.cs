@@ -1,8 +1,5 @@
 using TorreVia.Common.Constants;
 using TorreVia.Common.Utils;
-using TorreVia.EventModel;
-using TorreVia.Models;
-using TorreVia.VideoInstructions.Controls;
 using MobileControls;
 using MobileControls.Common.Constants;
 using Prism;
@@ -11,12 +8,10 @@ using Prism.Services;
 using Syncfusion.SfPullToRefresh.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TorreVia.Resources;
 using TorreVia.Common;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SchedulesList : ContentPage, IInitialize
     {
         private DataTemplate CreateGroupHeaderTemplate()

@@ -10,16 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SchedulesList : ContentPage, IInitialize
     {
-        public SchedulesList()
-        {
-            InitializeComponent();
-            NavigationPage.SetHasBackButton(this, false);
-            this.Title = "Schedules";
-        }
-
         /// <summary>
         /// Builds one row for the schedule list; the cell's BindingContext is a schedule item, so
         /// item fields bind directly while page-level commands and settings bind through the page.
@@ -49,7 +41,7 @@ namespace TorreVia.Views
             // not the view model, so the touch animation follows the user's effects setting.
             scheduleFrame.SetBinding(TouchEffect.NativeAnimationProperty, new Binding("BindingContext.ShowEffectsEnabled", source: this));
             AutomationProperties.SetIsInAccessibleTree(scheduleFrame, true);
-            scheduleFrame.SetValue(AutomationProperties.HelpTextProperty, Translate("DoubleTapToSelect"));
+            scheduleFrame.SetValue(AutomationProperties.HelpTextProperty, TranslateScreenReader("DoubleTapToSelect"));
             // The screen reader reads the name and description as one label, e.g. "Work Weekdays
             // only"; the child views are kept out of the accessible tree so the row is read once.
             scheduleFrame.SetBinding(AutomationProperties.NameProperty, new MultiBinding
@@ -135,8 +127,8 @@ namespace TorreVia.Views
                 CornerRadius = 30
             };
             AutomationProperties.SetIsInAccessibleTree(settingsFrame, true);
-            settingsFrame.SetValue(AutomationProperties.NameProperty, Translate("OpenSettings"));
-            settingsFrame.SetValue(AutomationProperties.HelpTextProperty, Translate("DoubleTapToActivate"));
+            settingsFrame.SetValue(AutomationProperties.NameProperty, TranslateScreenReader("OpenSettings"));
+            settingsFrame.SetValue(AutomationProperties.HelpTextProperty, TranslateScreenReader("DoubleTapToActivate"));
 
             // The two triggers key on the same effects setting: when it is on, pressing fades to
             // 0.6 opacity and scales to 0.7 with a white flash.
@@ -187,26 +179,6 @@ namespace TorreVia.Views
             // A new cell is built on every call, so each row gets its own views, gestures and
             // triggers rather than sharing them.
             return new ViewCell { View = cellLayout };
-        }
-
-        /// <summary>
-        /// Screen reader strings go through the same translation extension the XAML uses, keyed by
-        /// the given name.
-        /// </summary>
-        private object Translate(string key)
-        {
-            return new TranslateScreenReaderExtension { Text = key }.ProvideValue(null);
-        }
-
-        /// <summary>
-        /// Page resources override application resources with the same key; if neither has the key,
-        /// the application dictionary's indexer throws instead of returning null.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

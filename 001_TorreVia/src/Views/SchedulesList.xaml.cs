@@ -12,6 +12,12 @@ namespace TorreVia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SchedulesList : ContentPage, IInitialize
     {
+        // The elements the page built in SchedulesList.2 names.
+        SchedulesList Page;
+        Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh pullToRefresh;
+        ListView lstSchedules;
+        ContentView vwNoSchedules;
+
         public SchedulesList()
         {
             InitializeComponent();
@@ -65,6 +71,8 @@ namespace TorreVia.Views
 
         void Dummy_Tapped(object sender, EventArgs e)
         { }
+
+        object CreateGroupHeader() => CreateGroupHeaderTemplate().CreateContent();
 
         void ExecuteStartRefreshing()
         {

@@ -1,18 +1,11 @@
-using TorreVia.Common.Constant;
 using TorreVia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectSchedule : ContentPage
     {
-        public SelectSchedule()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateGroupHeaderTemplate()
         {
             return new DataTemplate(() =>

@@ -13,6 +13,10 @@ namespace TorreVia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectSchedule : ContentPage
     {
+        SelectSchedule page;
+        ListView lstSchedules;
+        ContentView vwNoSchedules;
+
         public SelectSchedule()
         {
             InitializeComponent();
@@ -328,6 +332,32 @@ namespace TorreVia.Views
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return (T)value;
             return (T)Application.Current.Resources[key];
+        }
+
+        void Dummy_Tapped(object sender, System.EventArgs e)
+        { }
+
+        /// <summary>The group header row (from SelectSchedule.2).</summary>
+        sealed class GroupHeaderTemplateLoader
+        {
+            internal object[] parentValues;
+            internal SelectSchedule root;
+
+            internal object LoadDataTemplate() => root.CreateGroupHeaderTemplate().CreateContent();
+        }
+
+        /// <summary>The schedule row (bf, in SelectSchedule.3).</summary>
+        sealed class ScheduleTemplateLoader
+        {
+            internal object[] parentValues;
+            internal SelectSchedule root;
+
+            internal object LoadDataTemplate() => new bf { root = root }.LoadDataTemplate();
+        }
+
+        private sealed partial class bf
+        {
+            internal SelectSchedule root;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using TorreVia.Common.Converters;
 using TorreVia.Common.Effects;
 using TorreVia.Common.Utils;
-using TorreVia.Models.MobileConnect;
 using TorreVia.ViewModels;
 using FFImageLoading.Forms;
 using MobileControls.Common.Converters;
@@ -22,23 +21,22 @@ namespace TorreVia.Views
 
         public SelectSite()
         {
-            // BindingContext is set before the page is built, so every binding created in
-            // InitializeComponent resolves against the shared view model.
-            BindingContext = SiteViewModel.Instance;
+            // The site rows find the page by the name "page".
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("page", this);
             InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
 
-            // SelectionMode is None, so this handler only fires when SelectedItem is set in code
-            // or by a binding, not by a tap. Only non-null Site values pass the type check, so
-            // clearing the selection never triggers activation.
-            lstSites.PropertyChanged += (sender, args) =>
-            {
-                if (string.Compare(args.PropertyName, nameof(lstSites.SelectedItem), StringComparison.OrdinalIgnoreCase) == 0 && lstSites.SelectedItem is Site)
-                {
-                    // The previous selection is cleared before the chosen site is activated.
-                    SiteViewModel.Instance.SelectedSite = null;
-                    SiteViewModel.Instance.ActivateSites((Site)lstSites.SelectedItem);
-                }
-            };
+        void Dummy_Tapped(object sender, EventArgs e)
+        { }
+
+        /// <summary>The site row (bi, in SelectSite.2).</summary>
+        object LoadSiteTemplate() => new bi { root = this }.LoadDataTemplate();
+
+        private sealed partial class bi
+        {
+            internal SelectSite root;
         }
 
         private static T FromResources<T>(string key)

@@ -1,6 +1,4 @@
 using System.Reactive.Linq;
-using TorreVia.Core;
-using TorreVia.Resources;
 using TorreVia.Services;
 using TorreVia.ViewModels;
 using Newtonsoft.Json;
@@ -12,18 +10,7 @@ using Stream = System.IO.Stream;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SitesPageNew : ContentPage, IInitialize
     {
-        /// <summary>
-        /// Page built from XAML compiled at build time, so markup errors surface when building
-        /// rather than when loading.
-        /// </summary>
-        public SitesPageNew()
-        {
-            // Must run first in the constructor; named elements from the XAML are null until it
-            // returns.
-            InitializeComponent();
-        }
     }
 }

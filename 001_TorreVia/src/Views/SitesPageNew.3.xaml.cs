@@ -1,12 +1,6 @@
 using System.Linq;
 using System.Resources;
-using TorreVia.ApplicationLayer.Services;
-using TorreVia.Common.ResourcesAccess;
-using TorreVia.Common.Tools;
 using TorreVia.Common.Utils;
-using TorreVia.Domain.Dto;
-using TorreVia.Domain.Dto.NetworkLayer;
-using TorreVia.Domain.Services.ApplicationLayer;
 using FFImageLoading.Forms;
 using Prism.Navigation;
 using Syncfusion.XForms.Buttons;
@@ -17,14 +11,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class SitesPageNew : ContentPage, IInitialize
   {
-    public SitesPageNew()
-    {
-      InitializeComponent();
-    }
-
     /// <summary>
     /// Looks in the page's own resources first and falls back to the application resources. A key
     /// found in neither throws from the application dictionary indexer.

@@ -11,16 +11,7 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class UsersPage : ContentPage
 	{
-		/// <summary>
-		/// All behaviour comes from bindings in the XAML.
-		/// </summary>
-		public UsersPage()
-		{
-			// Builds the compiled XAML; named fields such as lstUsers stay null until this runs.
-			InitializeComponent ();
-		}
 	}
 }

@@ -12,7 +12,9 @@ namespace TorreVia.Views
         public UsersPage()
         {
             InitializeComponent();
-            
+            // The user row is built by bt (UsersPage.3).
+            lstUsers.ItemTemplate = new DataTemplate(new bt { parentValues = new object[] { lstUsers, this } }.LoadDataTemplate);
+
             // Hide navigation bar
             NavigationPage.SetHasNavigationBar(this, false);
 
@@ -74,6 +76,11 @@ namespace TorreVia.Views
                 }
             }
             catch { }
+        }
+
+        private sealed partial class bt
+        {
+            internal object[] parentValues;
         }
     }
 }

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WifiList : ContentPage
     {
         /// <summary>
@@ -22,11 +21,6 @@ namespace TorreVia.Views
         private WifiList Page;
         private CachedImage icoRefresh;
         private SfBusyIndicator busyindicator1;
-
-        public WifiList()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {

@@ -3,20 +3,13 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TorreVia.Common;
-using TorreVia.Common.Services;
 using TorreVia.Common.Utils;
 using TorreVia.ViewModels;
 
 namespace TorreVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WifiList : ContentPage
     {
-        public WifiList()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one list row; every binding path is resolved against the row's item, so each item
         /// must expose WifiSsid, SignalStrength, WifiFrequency, IsFrequencyDisplaySupported and

@@ -24,5 +24,13 @@ namespace TorreVia.Views
             // WifiListViewModel, so the default pop never runs.
             return true;
         }
+
+        /// <summary>The network row (CreateWifiCell, in WifiList.3).</summary>
+        sealed class ItemTemplateLoader
+        {
+            internal WifiList root;
+
+            internal object LoadDataTemplate() => root.CreateWifiCell();
+        }
     }
 }

@@ -1,8 +1,4 @@
-using TorreVia.Common.Interfaces;
-using TorreVia.Common.Models;
 using TorreVia.Common.Utils;
-using TorreVia.Extensions;
-using TorreVia.Forms.Settings;
 using FFImageLoading.Forms;
 using MobileControls.Controls;
 using Xamarin.CommunityToolkit.Effects;
@@ -16,6 +12,22 @@ namespace TorreVia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ZoneOverviewPage : GradientContentPage
     {
+        public ZoneOverviewPage()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+            BindableLayout.SetItemTemplate(lstAppliances, CreateApplianceItemTemplate());
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (BindingContext is ViewModels.ZoneOverviewPageViewModel vm)
+            {
+                vm.BackCommand.Execute(null);
+            }
+            return true;
+        }
+
         private DataTemplate CreateApplianceItemTemplate()
         {
             // The factory runs once per realised card, so each card gets its own views and its own

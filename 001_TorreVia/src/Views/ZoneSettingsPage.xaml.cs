@@ -4,10 +4,29 @@ using Xamarin.Forms;
 
 namespace TorreVia.Views
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ZoneSettingsPage : ContentPage
     {
+        public ZoneSettingsPage()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+            BindableLayout.SetItemTemplate(lstAppliances, new DataTemplate(new ProductDataTemplate { parentValues = new object[] { this } }.LoadDataTemplate));
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (BindingContext is ViewModels.ZoneSettingsPageViewModel vm)
+            {
+                vm.NavigateBackToZoneCommand.Execute(null);
+            }
+            return true;
+        }
+
         private sealed partial class ProductDataTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// This builds one product row per call, so each item gets its own elements and
             /// bindings.

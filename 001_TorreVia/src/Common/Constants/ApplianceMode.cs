@@ -15,7 +15,25 @@ namespace TorreVia.Common.Constants
         Unknown,
         ShutdownNow = 12,
         ShutdownConstant,
-        ShutdownTimed
+        ShutdownTimed,
 
+        // The names the zone screens use for the same numbers.
+        Program = Timer,
+        Away = AwayConstant,
+        Comfort = ComfortConstant,
+        Eco = EcoConstant,
+        Shutdown = ShutdownConstant,
+        AwayPermanentBoost = AwayNow,
+        AwayPermanentOverride = AwayConstant,
+        AwayTimerOverride = AwayTimed,
+        ComfortPermanentBoost = ComfortNow,
+        ComfortPermanentOverride = ComfortConstant,
+        ComfortTimerOverride = ComfortTimed,
+        EcoPermanentBoost = EcoNow,
+        EcoPermanentOverride = EcoConstant,
+        EcoTimerOverride = EcoTimed,
+        ShutdownPermanentBoost = ShutdownNow,
+        ShutdownPermanentOverride = ShutdownConstant,
+        ShutdownTimerOverride = ShutdownTimed
     }
 }

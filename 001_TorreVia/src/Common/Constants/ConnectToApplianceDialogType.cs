@@ -4,6 +4,8 @@ namespace TorreVia.Common.Constants
     {
         BLEBonding,
         BLEWriteCharacteristics,
-        BLEBondAndRead
+        BLEBondAndRead,
+        AddNewAppliance,
+        ExistingSSID
     };
 }

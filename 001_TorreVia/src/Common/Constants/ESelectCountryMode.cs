@@ -4,6 +4,7 @@ namespace TorreVia.Common.Constants
     {
         AutoPopup,
         ManualPopup,
-        ManualPopupFromSettings
+        ManualPopupFromSettings,
+        FirstTimePopup = AutoPopup
     }
 }

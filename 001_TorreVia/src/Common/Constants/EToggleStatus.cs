@@ -4,6 +4,8 @@ namespace TorreVia.Common.Constants
     {
         Unknown,
         Active,
-        Inactive
+        Inactive,
+        // The login screen's name for a feature the server did not report (as App treats Unknown).
+        NotActive = Unknown
     }
 }

@@ -4,6 +4,9 @@ namespace TorreVia.Common.Constants
     {
         Continuous,
         UntilNextScheduleChange,
-        UntilDate
+        UntilDate,
+        Constant = Continuous,
+        Now = UntilNextScheduleChange,
+        Timed = UntilDate
     }
 }

@@ -6,6 +6,17 @@ namespace TorreVia.Common.Constants
         Successful,
         UserAlreadyInvited,
         UserAlreadyHasAccess,
-        UserTriedToInviteSelf
+        UserTriedToInviteSelf,
+
+        // The server's codes under the names the invite screens use.
+        ErrorOccurred = Unsuccessful,
+        SiteNotFound = Unsuccessful,
+        InvitationSent = Successful,
+        Invited = Successful,
+        ExistingUserAlreadyHasPendingInvite = UserAlreadyInvited,
+        InviteAlreadyExists = UserAlreadyInvited,
+        NewUserAlreadyHasAccess = UserAlreadyHasAccess,
+        ExistingUserAlreadyHasAccess = UserTriedToInviteSelf,
+        AlreadyHasAccess = UserTriedToInviteSelf
     }
 }

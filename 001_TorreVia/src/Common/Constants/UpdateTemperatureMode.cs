@@ -3,6 +3,8 @@ namespace TorreVia.Common.Constants
     public enum UpdateTemperatureMode
     {
         Comfort,
-        Eco
+        Eco,
+        Heat = Comfort,
+        Cool = Eco
     }
 }

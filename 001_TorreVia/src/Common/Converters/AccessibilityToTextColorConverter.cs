@@ -1,5 +1,4 @@
 using TorreVia.Common.Constants;
-using TorreVia.Common.Extensions;
 using TorreVia.ViewModels;
 using TorreVia.Views;
 using System;

@@ -1,4 +1,3 @@
-using TorreVia.Common.Extensions;
 using TorreVia.Resx;
 using System;
 using System.Globalization;

@@ -6,7 +6,7 @@ using TorreVia.Common.DependancyService;
 using MobileControls.Common.DependancyService;
 using Xamarin.Forms;
 
-namespace TorreVia.Common.Converters
+namespace TorreVia.Common.Utils
 {
     public static class DateTimeExtensions
     {

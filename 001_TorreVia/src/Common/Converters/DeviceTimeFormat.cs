@@ -3,7 +3,7 @@ using TorreVia.Common.DependancyService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace TorreVia.Common.Converters
+namespace TorreVia.Common.Utils
 {
     public class DeviceTimeFormat :IMarkupExtension
     {

@@ -5,7 +5,7 @@ using TorreVia.Common.Constants;
 using MobileControls.Common.DependancyService;
 using Xamarin.Forms;
 
-namespace TorreVia.Common.Converters
+namespace TorreVia.Common.Utils
 {
     public static class IconToVoiceHelper
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using TorreVia.Model;
 
-namespace TorreVia.Common.Converters
+namespace TorreVia.Common.Utils
 {
     public class SchedulePeriodComparer : IEqualityComparer<DirectSchedulePeriod>
     {

@@ -31,14 +31,14 @@ namespace TorreVia.Model.BluetoothParameters
     public abstract class BluetoothParameter : ValidatableBase
     {
         // Fixed per subtype: ids, size and access flags never change after construction.
-        protected BluetoothParameter(string bluetoothParamId, string parameterId16Bit, string serviceId, short parameterSize, bool isReadable = true, bool isWriteable = true,
-            bool includeInPeriodicRead = true)
+        protected BluetoothParameter(string GattCharacteristicsUuid, string parameterId16Bit, string GattCharService, short parameterSize, bool isReadable = true, bool isWritable = true,
+            bool includeInPeriodicRead = true, bool isWriteWithResponse = false)
         {
-            BluetoothParamId = bluetoothParamId;
+            BluetoothParamId = GattCharacteristicsUuid;
             ParameterId16Bit = parameterId16Bit;
-            ServiceId = serviceId;
+            ServiceId = GattCharService;
             IsReadable = isReadable;
-            IsWriteable = isWriteable;
+            IsWriteable = isWritable;
             ParameterSize = parameterSize;
             IncludeInPeriodicRead = includeInPeriodicRead;
         }

@@ -7,6 +7,10 @@ namespace TorreVia.Model.BluetoothParameters
     /// </summary>
     public class UnknownExpression : BluetoothParameter
     {
+        public UnknownExpression() : base(null, null, null, 0, isReadable: false, isWritable: false, includeInPeriodicRead: false)
+        {
+        }
+
         public override void SetObjectFromBytes(byte[] data)
         {
         }
