@@ -729,6 +729,9 @@ namespace TorreVia.Droid {
 			// aapt resource value: 0x7f0500e5
 			public const int tooltip_background_light = 2131034341;
 			
+			// aapt resource value: 0x7f0500e6
+			public const int light_grey = 2131034342;
+			
 			static Color() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

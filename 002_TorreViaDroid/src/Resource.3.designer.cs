@@ -350,6 +350,9 @@ namespace TorreVia.Droid {
 			public const int zones_kitchen_24px = 2131165527;
 			public const int zones_livingroom_24px = 2131165528;
 			public const int zones_room_24px = 2131165529;
+			public const int ic_logo = 2131165530;
+			public const int ic_visibility_off = 2131165531;
+			public const int ic_visibility_on = 2131165532;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -8,6 +8,9 @@ namespace TorreVia.Droid {
 	/// </summary>
 	public partial class Resource {
 		public partial class Style {
+			
+			// aapt resource value: 0x7f0f02e0
+			public const int ThemeOverlay_TorreVia_Picker = 2131690208;
 			static Style() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

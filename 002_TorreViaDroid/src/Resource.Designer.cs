@@ -15,6 +15,20 @@ namespace TorreVia.Droid {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+		
+		public partial class Id {
+			public const int header_title = 2131230908;
+			public const int material_clock_period_toggle = 2131231024;
+			public const int material_timepicker_cancel_button = 2131231039;
+			public const int mtrl_calendar_frame = 2131231055;
+			public const int mtrl_picker_text_input_date = 2131231075;
+		}
+		
+		public partial class Layout {
+			public const int navigation_tabs = 2131427424;
+			public const int tabs = 2131427447;
+			public const int toolbar = 2131427448;
+		}
 	}
 }
 #pragma warning restore 1591

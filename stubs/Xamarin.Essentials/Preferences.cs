@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials' Preferences (written from TorreVia's calls): the app's default
-// preferences, kept as one JSON file, preferences.json, in the phone's data folder (environment variable
-// TORREVIA_DATA_DIR, default <temp>/TorreVia), so they last across starts as on a phone.
+// preferences, kept as one JSON file, preferences.json, in the app's data folder (FileSystem.cs), so they
+// last across starts as on a phone.
 using System;
 using System.IO;
 using Newtonsoft.Json;
@@ -53,10 +53,7 @@ namespace Xamarin.Essentials
         static JObject Load()
         {
             if (values != null) return values;
-            var dataDir = Environment.GetEnvironmentVariable("TORREVIA_DATA_DIR");
-            if (string.IsNullOrEmpty(dataDir)) dataDir = Path.Combine(Path.GetTempPath(), "TorreVia");
-            Directory.CreateDirectory(dataDir);
-            file = Path.Combine(dataDir, "preferences.json");
+            file = Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
             values = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
             return values;
         }

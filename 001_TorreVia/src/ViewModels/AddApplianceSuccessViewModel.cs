@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Akavache;
+using System.Reactive.Linq;
 using TorreVia.Model;
 using Prism.Navigation;
 using Xamarin.Forms;

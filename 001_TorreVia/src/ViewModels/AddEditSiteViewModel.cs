@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using Akavache;
 using TorreVia.Common.Constants;
 using TorreVia.Interfaces;
 using TorreVia.Model;

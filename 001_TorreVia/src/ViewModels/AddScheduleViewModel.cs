@@ -261,7 +261,7 @@ namespace TorreVia.ViewModels
                     AddScheduleRequest.RetryCount++;
                     // Deliberately not awaited, so the finally block re-enables navigation while
                     // the error dialog is still showing.
-                    _ = HandleError(ex, nameof(ExecuteNextCommand), nameof(AddScheduleViewModel), _dialogMessages.AddSchedule_ErrorOccurredAddingSchedule);
+                    HandleError(ex, nameof(ExecuteNextCommand), nameof(AddScheduleViewModel), _dialogMessages.AddSchedule_ErrorOccurredAddingSchedule);
                 }
                 finally
                 {

@@ -10,6 +10,7 @@ using TorreVia.Model;
 using TorreVia.Resx;
 using Acr.UserDialogs;
 using MobileControls.Common.DependancyService;
+using MobileControls.Common;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;

@@ -1,3 +1,4 @@
+using Akavache;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using TorreVia.Common.DependancyService;

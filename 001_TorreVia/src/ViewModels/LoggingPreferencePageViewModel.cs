@@ -8,6 +8,7 @@ using TorreVia.Common.Utils;
 using TorreVia.Interfaces;
 using TorreVia.Model;
 using TorreVia.Resx;
+using MobileControls.Common;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;

@@ -1141,7 +1141,7 @@ namespace TorreVia.ViewModels
                             SiteId = SelectedSite.Id,
                             Mode = (short) mode,
                             OverrideDateTo = overrideEndDate
-                        }).GetAwaiter();
+                        });
 
                         var result = await apiCall;
                         Logger.LogEvent($"Successfully returned from API. Site Id: {SelectedSite?.Id}. Mode: {mode}. {(overrideEndDate.HasValue ? $"Until: {overrideEndDate}." : string.Empty)}.");
@@ -1227,7 +1227,7 @@ namespace TorreVia.ViewModels
                             ZoneId = zoneId,
                             Mode = (short) mode,
                             OverrideDateTo = overrideEndDate
-                        }).GetAwaiter();
+                        });
 
                         var result = await apiCall;
 

@@ -8,6 +8,7 @@ using MobileControls.Common.Utils;
 using Plugin.CurrentActivity;
 using Android.Runtime;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.AccessibilityExtension))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class AccessibilityExtension : IAccessibilityExtensions

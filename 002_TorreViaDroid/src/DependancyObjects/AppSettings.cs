@@ -4,6 +4,7 @@ using TorreVia.Common.DependancyService;
 using Xamarin.Essentials;
 using Log = MobileControls.Common.Utils.Logger;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.AppSettings))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class AppSettings : IAppSettings

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using AndroidBond = Android.Bluetooth.Bond;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.BluetoothExtension))]
 namespace TorreVia.Droid.DependancyObjects
 {
     /// <summary>

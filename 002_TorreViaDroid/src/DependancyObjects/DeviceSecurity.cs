@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using MobileControls.Common.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.DeviceSecurity))]
 namespace TorreVia.Droid.DependancyObjects
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Android.Views.InputMethods;
 using TorreVia.Common.DependancyService;
 using Log = MobileControls.Common.Utils.Logger;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.KeyboardHelper))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class KeyboardHelper : IKeyboardHelper

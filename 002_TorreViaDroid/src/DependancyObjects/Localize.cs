@@ -7,6 +7,7 @@ using MobileControls.Common.DependancyService;
 using MobileControls.Common.Utils;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.Localize))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class Localize : ILocalize

@@ -4,6 +4,7 @@ using System.Drawing;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.LocationFetcher))]
 namespace TorreVia.Droid.DependancyObjects
 {
     /// <summary>

@@ -24,6 +24,7 @@ using Object = Java.Lang.Object;
 using TimeSpan = System.TimeSpan;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.MaterialPickers))]
 namespace TorreVia.Droid.DependancyObjects
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Firebase.Iid;
 
 using Log = MobileControls.Common.Utils.Logger;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.NotificationHelper))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class NotificationHelper : INotificationHelper

@@ -3,6 +3,7 @@ using Android.OS;
 using TorreVia.Common.DependancyService;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.OSVersionHelper))]
 namespace TorreVia.Droid.DependancyObjects
 {
     /// <summary>

@@ -3,6 +3,7 @@ using TorreVia.Common.DependancyService;
 using System.Threading.Tasks;
 using TorreVia.Common.Constants;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.OpenAppHelper))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class OpenAppHelper : Activity, IOpenAppHelper

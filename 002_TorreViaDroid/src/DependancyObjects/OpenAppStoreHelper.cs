@@ -3,6 +3,7 @@ using TorreVia.Common.DependancyService;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.OpenAppStoreHelper))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class OpenAppStoreHelper : Activity, IOpenAppStoreHelper

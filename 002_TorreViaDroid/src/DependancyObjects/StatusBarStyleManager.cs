@@ -1,5 +1,6 @@
 using TorreVia.Common.DependancyService;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.StatusBarStyleManager))]
 namespace TorreVia.Droid.DependancyObjects
 {
     /// <summary>

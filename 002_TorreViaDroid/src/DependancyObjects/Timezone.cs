@@ -2,6 +2,7 @@ using System;
 using Android.Text.Format;
 using TorreVia.Common.DependancyService;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.Timezone))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class Timezone : ITimezone

@@ -9,6 +9,7 @@ using TorreVia.Model;
 using Xamarin.Forms;
 using Log = MobileControls.Common.Utils.Logger;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorreVia.Droid.DependancyObjects.WifiNetworkReceiver))]
 namespace TorreVia.Droid.DependancyObjects
 {
     public class WifiNetworkReceiver : TorreVia.Common.DependancyService.IWifiNetworkReceiver

@@ -8,6 +8,8 @@ using Xamarin.Forms.Platform.Android;
 using ColorExt = Xamarin.Forms.Platform.Android.ColorExtensions;
 using Colors = Xamarin.Forms.Color;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("TorreVia.Common.Effects")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(TorreVia.Droid.Effects.BorderEffect), "BorderEffect")]
 namespace TorreVia.Droid.Effects
 {
     public class BorderEffect : PlatformEffect

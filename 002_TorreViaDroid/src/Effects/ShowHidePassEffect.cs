@@ -6,6 +6,7 @@ using MobileControls.Common.Utils;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(TorreVia.Droid.Effects.ShowHidePassEffect), "ShowHidePassEffect")]
 namespace TorreVia.Droid.Effects
 {
     public class ShowHidePassEffect : PlatformEffect

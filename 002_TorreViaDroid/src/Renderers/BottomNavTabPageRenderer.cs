@@ -18,6 +18,7 @@ using Orientation = Xamarin.Essentials.DeviceDisplay;
 using View = Android.Views.View;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(BottomTabbedPage), typeof(BottomNavTabPageRenderer))]
 namespace TorreVia.Droid.Renderers
 {
     public class BottomNavTabPageRenderer : TabbedPageRenderer

@@ -8,6 +8,7 @@ using MobileControls.Controls;
 using Xamarin.Forms.Platform.Android;
 using Label = Xamarin.Forms.Label;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Label), typeof(CustomLabelRenderer))]
 namespace TorreVia.Droid.Renderers
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using Android.Views;
 using Rg.Plugins.Popup.Droid.Renderers;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TorreVia.Controls.CustomPopupPage), typeof(TorreVia.Droid.Renderers.CustomPopupPageRenderer))]
 namespace TorreVia.Droid.Renderers
 {
     using System;

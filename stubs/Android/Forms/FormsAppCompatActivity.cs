@@ -54,7 +54,16 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         protected override void OnStart() { base.OnStart(); Move(State.Start); }
-        protected override void OnResume() { base.OnResume(); Move(State.Resume); }
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Move(State.Resume);
+            // The window is attached after the first resume: the page on screen appears then.
+            if (!HasResumed && application != null) { HasResumed = true; Platform.Show(this, application); }
+            HasResumed = true;
+        }
+
+        internal bool HasResumed { get; private set; }
         protected override void OnPause() { base.OnPause(); Move(State.Pause); }
         protected override void OnStop() { base.OnStop(); Move(State.Stop); }
         protected override void OnRestart() { base.OnRestart(); Move(State.Restart); }

@@ -51,7 +51,7 @@ namespace Xamarin.Forms.Platform.Android
             var renderer = GetRenderer(page) ?? CreateRendererWithContext(page, activity);
             if (renderer.View.Parent is ViewGroup parent) parent.RemoveView(renderer.View);
             activity.SetContentView(renderer.View);
-            PageVisibility.Track(application);
+            if ((activity as FormsAppCompatActivity)?.HasResumed != false) PageVisibility.Track(application);
         }
 
         /// <summary>Appearing and Disappearing, sent as Android's page renderers send them when they are
