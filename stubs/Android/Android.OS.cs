@@ -66,10 +66,8 @@ namespace Android.OS
     {
         readonly List<long> longs = new List<long>();
         int read;
-        public static Parcel Obtain() => new Parcel();
         public void WriteLong(long value) => longs.Add(value);
         public long ReadLong() => longs[read++];
-        public void SetDataPosition(int position) => read = position;
     }
 }
 

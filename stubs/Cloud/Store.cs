@@ -112,7 +112,7 @@ public class Store
         Appliances.Add(new ApplianceRec
         {
             Id = id, SecurityCode = (cfg["TORREVIA_HEATER_CODE"] ?? "1234").Trim().ToUpperInvariant(),
-            BLEIdentifier = cfg["TORREVIA_HEATER_BLE"] ?? "TV-" + id[^4..], ProductModelName = cfg["TORREVIA_HEATER_MODEL"] ?? "TV-1500",
+            BLEIdentifier = cfg["TORREVIA_HEATER_BLE_NAME"] ?? "TV-" + id[^4..], ProductModelName = cfg["TORREVIA_HEATER_MODEL"] ?? "TV-1500",
             SerialNumber = "SN" + id, FirmwareVersion = "2.1.0",
         });
         // The default schedules: one period a day from midnight, in comfort (2), away (0) and off (3).

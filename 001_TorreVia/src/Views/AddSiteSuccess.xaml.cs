@@ -1,6 +1,4 @@
-using TorreVia.Common.iOS;
 using TorreVia.ViewModels;
-using TorreVia.Common.Interfaces;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

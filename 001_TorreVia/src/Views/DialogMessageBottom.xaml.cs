@@ -1,4 +1,3 @@
-using TorreVia.Common.ViewModelBase;
 using TorreVia.Controls;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using TorreVia.Common.DependancyService;
-using TorreVia.Common.Extensions;
 using TorreVia.ViewModels;
 using MobileControls.Common.Utils;
 using Prism.Navigation;

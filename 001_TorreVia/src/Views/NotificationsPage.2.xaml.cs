@@ -42,7 +42,7 @@ namespace TorreVia.Views
             Resources.Add("NotificationReadStyleConverter", readStyleConverter);
 
             page = this;
-            SetBinding(IsVisibleProperty, "PageIsActive");
+            this.SetBinding(IsVisibleProperty, "PageIsActive");
             BackgroundColor = (Color)FindResource("MainBackgroundColour");
 
             var rootLayout = new StackLayout { Style = (Style)FindResource("fullHeightNoSpacing") };

@@ -30,7 +30,7 @@ namespace TorreVia.Views
                 { "BoolToImageConverter", new BooleanToImageConverter { TrueImage = "lock_24px", FalseImage = "schedule_24px" } }
             };
 
-            SetBinding(IsVisibleProperty, "PageIsActive");
+            this.SetBinding(IsVisibleProperty, "PageIsActive");
             BackgroundColor = (Color)FindResource("backgroundColor");
 
             var header = new Grid { Padding = new Thickness(14, 0, 5, 0) };

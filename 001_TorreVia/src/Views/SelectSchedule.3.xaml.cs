@@ -216,7 +216,7 @@ namespace TorreVia.Views {
                     Value = Color.Transparent
                 });
                 effectsDisabledTrigger.Setters.Add(new Setter {
-                    Property = Layout.PaddingProperty,
+                    Property = Xamarin.Forms.Layout.PaddingProperty,
                     Value = new Thickness(0)
                 });
                 effectsDisabledTrigger.Setters.Add(new Setter {

@@ -53,7 +53,7 @@ namespace TorreVia.Views
                 { "BoolToImageConverter", new BooleanToImageConverter { TrueImage = "lock_24px", FalseImage = "schedule_24px" } }
             };
 
-            SetBinding(VisualElement.IsVisibleProperty, "PageIsActive");
+            this.SetBinding(VisualElement.IsVisibleProperty, "PageIsActive");
             BackgroundColor = FindResource<Color>("backgroundColor");
 
             var rootLayout = new StackLayout { Style = FindResource<Style>("fullHeightNoSpacing") };

@@ -203,7 +203,7 @@ namespace TorreVia.Views
                 effectsOffTrigger.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
                 effectsOffTrigger.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent });
                 effectsOffTrigger.Setters.Add(new Setter { Property = Frame.OutlineColorProperty, Value = Color.Transparent });
-                effectsOffTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) });
+                effectsOffTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) });
                 effectsOffTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0) });
                 effectsOffTrigger.Setters.Add(new Setter { Property = TouchEffect.NativeAnimationProperty, Value = false });
                 settingsFrame.Triggers.Add(effectsOffTrigger);

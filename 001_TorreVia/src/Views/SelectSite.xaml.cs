@@ -87,7 +87,7 @@ namespace TorreVia.Views
                 { "NegateBooleanConverter", new NegateBooleanConverter() }
             };
 
-            SetBinding(IsVisibleProperty, "PageIsActive");
+            this.SetBinding(IsVisibleProperty, "PageIsActive");
             BackgroundColor = FromResources<Color>("backgroundColor");
 
             var rootLayout = new StackLayout

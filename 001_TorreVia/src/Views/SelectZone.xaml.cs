@@ -83,7 +83,7 @@ namespace TorreVia.Views
 
             if (d is SelectZoneViewModel vm)
             {
-                if (vm.SelectOrCreateZone == Constants.ESelectOrCreateZone.CreateZone)
+                if (vm.SelectOrCreateZone == Common.Constants.ESelectOrCreateZone.CreateZone)
                 {
                     _ = pill.TranslateTo(140, 0);
                 }

@@ -1,7 +1,6 @@
 namespace TorreVia.Views
 {
     using TorreVia.Common.Behaviors;
-    using TorreVia.Common.Messages;
     using TorreVia.Common.Utils;
     using TorreVia.ViewModels;
     using Xamarin.Forms;

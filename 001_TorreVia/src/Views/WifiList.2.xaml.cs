@@ -39,7 +39,7 @@ namespace TorreVia.Views
                 { "SignalStrengthConverter", new SignalStrengthConverter() }
             };
 
-            SetBinding(IsVisibleProperty, "PageIsActive");
+            this.SetBinding(IsVisibleProperty, "PageIsActive");
             BackgroundColor = (Color)StaticResource("backgroundColor");
 
             // Header with back button, title and refresh button

@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms.Platform.Android's renderers and effects: Platform (a renderer per shown
 // element, made through the Registrar: what [assembly: ExportRenderer] registered, else a plain one),
-// VisualElementRenderer/ViewRenderer/LabelRenderer/PageRenderer, the AppCompat TabbedPageRenderer with its
+// VisualElementRenderer/ViewRenderer/LabelRenderer/EntryRenderer/PageRenderer, the AppCompat TabbedPageRenderer with its
 // bottom navigation bar, PlatformEffect (attached by the renderer as Android does) and ColorExtensions.
 using System;
 using System.Collections.Generic;
@@ -13,6 +13,8 @@ using Google.Android.Material.BottomNavigation;
 using Xamarin.Forms.Internals;
 using AColor = Android.Graphics.Color;
 using AView = Android.Views.View;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(Xamarin.Forms.Platform.Android.EntryRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -214,6 +216,30 @@ namespace Xamarin.Forms.Platform.Android
             Control.SetTextSize(global::Android.Util.ComplexUnitType.Sp, (float)Element.FontSize);
             if (Element.TextColor != Color.Default) Control.SetTextColor(Element.TextColor.ToAndroid());
         }
+    }
+
+    public class EntryRenderer : ViewRenderer<Entry, EditText>
+    {
+        public EntryRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null) return;
+            if (Control == null) SetNativeControl(new EditText(Context));
+            Control.Text = Element.Text ?? "";
+            UpdatePassword();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (Control == null) return;
+            if (e.PropertyName == Entry.TextProperty.PropertyName) Control.Text = Element.Text ?? "";
+            else if (e.PropertyName == Entry.IsPasswordProperty.PropertyName) UpdatePassword();
+        }
+
+        void UpdatePassword() => Control.TransformationMethod = Element.IsPassword ? global::Android.Text.Method.PasswordTransformationMethod.Instance : null;
     }
 
     public class PageRenderer : VisualElementRenderer<Page>

@@ -19,7 +19,8 @@ namespace Android.Host
         static readonly List<(BroadcastReceiver receiver, IntentFilter filter, Context context)> receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
 
         /// <summary>Raised when the app starts an activity (its own, or another app's screen such as the settings
-        /// or the store); the phone launches it or shows it.</summary>
+        /// or the store); the phone launches it or shows it. As on Android the start is asynchronous: the event
+        /// comes on the main thread after the caller's current work.</summary>
         public static event Action<Context, Intent> ActivityStartRequested;
 
         /// <summary>Raised when an activity calls Finish().</summary>
@@ -31,7 +32,7 @@ namespace Android.Host
         {
             lock (started) started.Add(intent);
             Android.Util.Log.Info("ActivityTaskManager", "START " + intent);
-            ActivityStartRequested?.Invoke(from, intent);
+            MainLoop.Post(() => ActivityStartRequested?.Invoke(from, intent));
         }
 
         internal static void OnFinished(Activity activity) => ActivityFinished?.Invoke(activity);

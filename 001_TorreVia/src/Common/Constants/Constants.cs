@@ -44,9 +44,9 @@ namespace TorreVia.Common.Constants
 
         public static readonly List<string> ZoneIconColorList = new List<string> { "#72246C" };
 
-        public const string PrivacyUrl = "http://127.0.0.1:5080/privacy";
-        public const string CookieUrl = "http://127.0.0.1:5080/cookies";
-        public const string TermsAndConditionsLink = "http://127.0.0.1:5080/terms";
+        public const string PrivacyUrl = "https://www.torrevia.com/privacy";
+        public const string CookieUrl = "https://www.torrevia.com/cookies";
+        public const string TermsAndConditionsLink = "https://www.torrevia.com/terms";
 
         /// <summary>
         /// The zone modes under the names the screen reader uses; the numbers are ApplianceMode's.
