@@ -4,7 +4,6 @@ using TorreVia.BLE;
 using TorreVia.Common;
 using TorreVia.Common.Constants;
 using TorreVia.Common.DependancyService;
-using TorreVia.Common.Helpers;
 using TorreVia.Common.Utils;
 using TorreVia.Configuration;
 using TorreVia.Interfaces;

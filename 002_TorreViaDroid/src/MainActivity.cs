@@ -218,7 +218,7 @@ namespace TorreVia.Droid
             // Verbose logging for every category is turned on in FFImageLoading.
             CachedImageRenderer.Init(true);
 
-            var config = new Configuration
+            var config = new FFImageLoading.Config.Configuration
             {
                 VerboseLogging = true,
                 VerbosePerformanceLogging = true,

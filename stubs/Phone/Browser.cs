@@ -166,7 +166,7 @@ namespace TorreVia.Phone
         {
             lock (gate)
             {
-                var lines = new List<string> { $"== browser: {Title}", $"   {Address}" };
+                var lines = new List<string> { $"== browser: {Title}", $"   {Address?.GetLeftPart(UriPartial.Path)}" };
                 if (Address == null) return new[] { "== browser (loading)" };
                 if (Error != null) lines.Add("   (error: " + Error + ")");
                 lines.AddRange(Texts.Select(t => "   text " + t));

@@ -5,21 +5,24 @@
 // front of the app until back. Every lifecycle call runs on the app's main thread (Android.Host.MainLoop).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Runtime.Loader;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Host;
 using Android.Runtime;
+using Activity = Android.App.Activity;
 
 namespace TorreVia.Phone
 {
     enum Life { Created, Started, Resumed, Paused, Stopped }
 
-    static class PhoneOs
+    public static class PhoneOs
     {
         static readonly List<Activity> task = new List<Activity>();            // the app's activities, top last
         static readonly Dictionary<Activity, Life> life = new Dictionary<Activity, Life>();
@@ -37,6 +40,7 @@ namespace TorreVia.Phone
         /// Application subclass is made and created, and the launcher activity is launched.</summary>
         public static void Boot()
         {
+            Network.Watch();
             foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                 try { AssemblyLoadContext.Default.LoadFromAssemblyName(AssemblyName.GetAssemblyName(file)); } catch { }
             var types = AppDomain.CurrentDomain.GetAssemblies()
@@ -104,7 +108,6 @@ namespace TorreVia.Phone
             activity.Intent = intent;
             lock (task) task.Add(activity);
             life[activity] = Life.Created;
-            Log("START " + intent);
             Guard(type.Name + ".OnCreate", () => activity.PerformCreate(null));
             AtHome = false;
             Front = null;
@@ -150,7 +153,7 @@ namespace TorreVia.Phone
                     case Life.Started: if (up) Step(a, Life.Resumed, "OnResume", a.PerformResume); else Step(a, Life.Stopped, "OnStop", a.PerformStop); break;
                     case Life.Resumed: Step(a, Life.Paused, "OnPause", a.PerformPause); break;
                     case Life.Paused: if (up) Step(a, Life.Resumed, "OnResume", a.PerformResume); else Step(a, Life.Stopped, "OnStop", a.PerformStop); break;
-                    case Life.Stopped: Guard("OnRestart", a.PerformRestart); Step(a, Life.Started, "OnStart", a.PerformStart); break;
+                    case Life.Stopped: if (!up) return; Guard("OnRestart", a.PerformRestart); Step(a, Life.Started, "OnStart", a.PerformStart); break;
                 }
             }
         }
@@ -168,8 +171,6 @@ namespace TorreVia.Phone
             try { call(); }
             catch (Exception ex) { Console.Error.WriteLine($"!! {what} threw: {ex}"); }
         }
-
-        static void Log(string line) => Android.Util.Log.Info("ActivityTaskManager", line);
 
         // ---- what the user does with the system ----
 
@@ -205,7 +206,6 @@ namespace TorreVia.Phone
         /// <summary>Another app's screen comes in front of the app, which is paused and stopped.</summary>
         static void OpenOtherApp(Intent intent)
         {
-            Log("START " + intent);
             var uri = intent.Data?.ToString();
             OpenFront(uri != null && intent.Action == Intent.ActionView && (uri.StartsWith("http://") || uri.StartsWith("https://"))
                 ? new Browser(new Uri(uri), null, null) : (object)intent);
@@ -229,6 +229,20 @@ namespace TorreVia.Phone
             if (top != null && !AtHome && task.Contains(top)) Move(top, Life.Resumed);
         });
 
-        public static string Describe(Activity a) => life.TryGetValue(a, out var l) ? l.ToString().ToLowerInvariant() : "gone";
+        /// <summary>Lets the app settle: queued main-thread work done, no web request under way, no loading
+        /// indicator up (unless another app such as the browser is in front), quiet for a moment; at most 20 s.</summary>
+        public static void Settle()
+        {
+            var watch = Stopwatch.StartNew();
+            var quiet = TimeSpan.FromMilliseconds(600);
+            while (watch.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                if (!MainLoop.WaitUntilIdle(TimeSpan.FromSeconds(20) - watch.Elapsed, quiet)) break;
+                bool loading = Front == null && (Acr.UserDialogs.UserDialogs.Instance as Acr.UserDialogs.UserDialogsState)?.LoadingTitles.Count > 0;
+                if (Network.InFlight == 0 && !loading) return;
+                Thread.Sleep(50);
+            }
+            Console.WriteLine("(the app is still busy after 20 s)");
+        }
     }
 }

@@ -13,12 +13,11 @@ using Android.Host;
 using TorreVia.Phone;
 
 Console.OutputEncoding = System.Text.Encoding.UTF8;
-Network.Watch();
 var data = Package.DataDirectory;
 Console.WriteLine($"phone: data folder {data}" + (System.IO.Directory.Exists(data) ? "" : " (new: the app is newly installed)"));
 System.IO.Directory.CreateDirectory(data);
 PhoneOs.Boot();
-Settle();
+PhoneOs.Settle();
 Show();
 
 string line;
@@ -32,10 +31,11 @@ while ((line = Console.ReadLine()) != null)
     string said = null;
     switch (verb)
     {
-        case "tap": said = OnMain(() => Screen.Tap(rest)); break;
+        case "tap": said = PhoneOs.Front is Browser page ? page.Tap(rest) : OnMain(() => Screen.Tap(rest)); break;
         case "type":
             var words = rest.Split(' ', 2);
-            said = OnMain(() => Screen.Type(words[0], words.Length > 1 ? words[1] : ""));
+            string name = words[0], text = words.Length > 1 ? words[1] : "";
+            said = PhoneOs.Front is Browser form ? form.Type(name, text) : OnMain(() => Screen.Type(name, text));
             break;
         case "back": said = PhoneOs.Back(); break;
         case "scan": said = OnMain(() => Screen.Scan(rest)); break;
@@ -49,7 +49,7 @@ while ((line = Console.ReadLine()) != null)
         default: said = "(commands: tap NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], sleep, resume, wait SECONDS, show, quit)"; break;
     }
     if (said != null) Console.WriteLine(said);
-    Settle();
+    PhoneOs.Settle();
     Show();
 }
 Quit();
@@ -71,20 +71,6 @@ static void Show()
     Console.WriteLine();
 }
 
-static void Settle()
-{
-    var watch = Stopwatch.StartNew();
-    var quiet = TimeSpan.FromMilliseconds(600);
-    while (watch.Elapsed < TimeSpan.FromSeconds(20))
-    {
-        if (!MainLoop.WaitUntilIdle(TimeSpan.FromSeconds(20) - watch.Elapsed, quiet)) break;
-        bool loading = PhoneOs.Front == null && (Acr.UserDialogs.UserDialogs.Instance as Acr.UserDialogs.UserDialogsState)?.LoadingTitles.Count > 0;
-        if (Network.InFlight == 0 && !loading) return;
-        Thread.Sleep(50);
-    }
-    Console.WriteLine("(the app is still busy after 20 s)");
-}
-
 /// A push message from Firebase: KEY=VALUE pairs (a value with spaces in double quotes) make its data.
 static string Push(string args)
 {
@@ -99,14 +85,14 @@ static string Push(string args)
 // The user leaves the app (OnPause, OnStop: the app saves what it keeps), then the system ends the process.
 static void Quit()
 {
-    if (PhoneOs.AppOnScreen) { PhoneOs.Home(); Settle(); }
+    if (PhoneOs.AppOnScreen) { PhoneOs.Home(); PhoneOs.Settle(); }
     Environment.Exit(0);
 }
 
 namespace TorreVia.Phone
 {
     /// <summary>Counts the web requests under way (HttpClient's diagnostic events), so the phone waits for them.</summary>
-    static class Network
+    public static class Network
     {
         static int inFlight;
         public static int InFlight => Volatile.Read(ref inFlight);

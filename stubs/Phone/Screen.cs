@@ -24,7 +24,7 @@ using TimePickerDialog = Google.Android.Material.TimePicker.MaterialTimePicker;
 
 namespace TorreVia.Phone
 {
-    static class Screen
+    public static class Screen
     {
         /// <summary>What a name on the last screen points at.</summary>
         sealed class Target
@@ -72,6 +72,9 @@ namespace TorreVia.Phone
             if (main == null) { lines.Add($"== {activity.GetType().Name} (no page)"); return; }
             Page page = main.Navigation.ModalStack.LastOrDefault() ?? main;
             var path = new List<string>();
+            if (main.Navigation.ModalStack.Count > 0)
+                path.Add("modal over " + string.Join(" > ", new[] { main }.Concat(main.Navigation.ModalStack.Take(main.Navigation.ModalStack.Count - 1)).Select(PageName)));
+            var chain = new List<Page> { page };
             while (true)
             {
                 if (page is NavigationPage nav)
@@ -90,13 +93,24 @@ namespace TorreVia.Phone
                 else if (page is FlyoutPage flyout) page = flyout.IsPresented ? flyout.Flyout : flyout.Detail;
                 else break;
                 if (page == null) return;
+                chain.Add(page);
             }
             lines.Add($"== {PageName(page)}" + (page.Title != null ? " " + Quote(page.Title) : ""));
-            lines.AddRange(path.Where(p => p.Contains(">") || p.StartsWith("tabs")).Select(p => "   " + p));
+            lines.AddRange(path.Where(p => p.Contains(" > ") || p.StartsWith("tabs") || p.StartsWith("modal")).Select(p => "   " + p));
             var popups = PopupNavigation.Instance.PopupStack;
-            if (popups.Count == 0)
+            var dialog = NativeDialog(activity);
+            if (dialog != null)
             {
-                foreach (var item in page.ToolbarItems.Where(t => t.IsEnabled))
+                // A native dialog is modal: only it takes touches.
+                names.Clear();
+                names[dialog is TimePickerDialog ? "timepicker" : dialog is DatePickerDialog ? "datepicker" : "dialog"] = new Target { Element = dialog };
+                if (dialog is TimePickerDialog time) lines.Add($"== time picker {time.Hour:00}:{time.Minute:00} (type timepicker HH:MM, tap timepicker for OK; back cancels)");
+                else if (dialog is DatePickerDialog date) lines.Add($"== date picker {(date.Selection is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).ToString("yyyy-MM-dd") : "")} (type datepicker YYYY-MM-DD, tap datepicker for OK; back cancels)");
+                else lines.Add("== dialog " + dialog.GetType().Name + " (back closes it)");
+            }
+            else if (popups.Count == 0)
+            {
+                foreach (var item in chain.SelectMany(p => p.ToolbarItems).Where(t => t.IsEnabled))
                     Add(1, Name("toolbar", item, text: item.Text), $"toolbar [{item.Text}]");
                 Walk(page, 1, null);
             }
@@ -107,10 +121,6 @@ namespace TorreVia.Phone
                 if (top.CloseWhenBackgroundIsClicked) { names["outside"] = new Target { Element = top }; Add(1, "outside", "(a tap outside the popup closes it)"); }
                 Walk(top, 1, null);
             }
-            var dialog = NativeDialog(activity);
-            if (dialog is TimePickerDialog time) Add(1, Name("timepicker", dialog), $"time picker {time.Hour:00}:{time.Minute:00} (type timepicker HH:MM; back cancels)");
-            else if (dialog is DatePickerDialog date) Add(1, Name("datepicker", dialog), $"date picker {(date.Selection is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).ToString("yyyy-MM-dd") : "")} (type datepicker YYYY-MM-DD; back cancels)");
-            else if (dialog != null) Add(1, Name("dialog", dialog), "dialog " + dialog.GetType().Name);
             if (UserDialogs.Instance is UserDialogsState acr)
             {
                 foreach (var title in acr.LoadingTitles) lines.Add($"   (loading{(string.IsNullOrEmpty(title) ? "" : ": " + title)})");
@@ -205,7 +215,10 @@ namespace TorreVia.Phone
                 return;
             }
             if (e.GetType().GetMethod("Pull", System.Type.EmptyTypes) != null)
-                Add(depth++, Name("pull", e), "(pull NAME refreshes)" + (e.GetType().GetProperty("IsRefreshing")?.GetValue(e) is true ? " (refreshing)" : ""));
+            {
+                var name = Name("pull", e);
+                Add(depth++, name, $"(pull {name} refreshes)" + (e.GetType().GetProperty("IsRefreshing")?.GetValue(e) is true ? " (refreshing)" : ""));
+            }
             foreach (var child in ((IElementController)e).LogicalChildren.ToList()) Walk(child, depth, texts);
         }
 
@@ -315,7 +328,6 @@ namespace TorreVia.Phone
         /// <summary>A tap on what the name points at.</summary>
         public static string Tap(string name)
         {
-            if (PhoneOs.Front is Browser browser) return browser.Tap(name);
             if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
             switch (t.Element)
             {
@@ -401,7 +413,6 @@ namespace TorreVia.Phone
         /// choosing in a picker, or setting a native picker dialog and tapping its OK.</summary>
         public static string Type(string name, string text)
         {
-            if (PhoneOs.Front is Browser browser) return browser.Type(name, text);
             if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
             bool enter = text.EndsWith("\\n");
             if (enter) text = text.Substring(0, text.Length - 2);

@@ -2,7 +2,7 @@
 // it installs): the main thread is Android.Host.MainLoop, timers and the animation ticker run on it, the
 // device info comes from the display metrics, the system text styles are served, and every
 // [assembly: Dependency/ExportRenderer/ExportEffect] of the loaded assemblies is registered through
-// Xamarin.Forms' own Registrar.
+// Xamarin.Forms' own Registrar; Plugin.BLE's devices get their Android BluetoothDevice.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,6 +39,10 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+            // Plugin.BLE's Android build gives each device its BluetoothDevice; the address is the last 12 hex
+            // digits of the device's id (Plugin.BLE builds the id from the address).
+            Plugin.BLE.CrossBluetoothLE.NativeDeviceFactory = d => new global::Android.Bluetooth.BluetoothDevice(
+                string.Join(":", Enumerable.Range(0, 6).Select(i => d.Id.ToString("N").Substring(20 + 2 * i, 2).ToUpperInvariant())), d.Name);
             IsInitialized = true;
         }
     }
