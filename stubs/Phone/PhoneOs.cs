@@ -229,6 +229,19 @@ namespace TorreVia.Phone
             if (top != null && !AtHome && task.Contains(top)) Move(top, Life.Resumed);
         });
 
+        static Uri seenUri;
+        static Xamarin.Essentials.EmailMessage seenMail;
+
+        /// <summary>What the app handed to the browser or the mail app through Xamarin.Essentials comes in front.</summary>
+        static bool OpenedByEssentials()
+        {
+            var uri = Xamarin.Essentials.Browser.LastOpenedUri;
+            var mail = Xamarin.Essentials.Email.LastMessage;
+            if (!ReferenceEquals(uri, seenUri)) { seenUri = uri; MainLoop.Run(() => OpenOtherApp(new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri.ToString())))); return true; }
+            if (mail != seenMail) { seenMail = mail; OpenFront("mail to " + string.Join(", ", mail.To)); return true; }
+            return false;
+        }
+
         /// <summary>Lets the app settle: queued main-thread work done, no web request under way, no loading
         /// indicator up (unless another app such as the browser is in front), quiet for a moment; at most 20 s.</summary>
         public static void Settle()
@@ -238,6 +251,7 @@ namespace TorreVia.Phone
             while (watch.Elapsed < TimeSpan.FromSeconds(20))
             {
                 if (!MainLoop.WaitUntilIdle(TimeSpan.FromSeconds(20) - watch.Elapsed, quiet)) break;
+                if (OpenedByEssentials()) continue;
                 bool loading = Front == null && (Acr.UserDialogs.UserDialogs.Instance as Acr.UserDialogs.UserDialogsState)?.LoadingTitles.Count > 0;
                 if (Network.InFlight == 0 && !loading) return;
                 Thread.Sleep(50);
