@@ -219,7 +219,7 @@ namespace TorreVia.ViewModels
                         // country). If the list throws partway, the catch below rebuilds it from
                         // scratch and keeps no duplicates check there.
                         foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)
-                            .Select(ci => new RegionInfo(ci.LCID)).Distinct())
+                            .Select(ci => new RegionInfo(ci.Name)).Distinct())
                         {
                             var translatedName = ri.DisplayName;
 
@@ -260,7 +260,7 @@ namespace TorreVia.ViewModels
                         //  there was a problem (probably something to do with an invalid culture on iOS)
                         //  try again, but fallback to .NET DisplayNames (English) for country names.
                         foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)
-                            .Select(ci => new RegionInfo(ci.LCID)))
+                            .Select(ci => new RegionInfo(ci.Name)))
                         {
                             // Regions with an empty DisplayName are left out here, so they never
                             // show as blank rows in the list.
