@@ -262,6 +262,8 @@ namespace TorreVia
 
                     navigationParameters = navParam;
                 }
+                // Opened from a notification: the main page goes on to the notifications page.
+                if (OpenNotificationPage) navigationParameters?.Add("loadNotifications", true);
 
                 //There is a problem with navigating to main page if a popup gets closed while an animated page transition had started - This does not happen if we don' check if any navigation is happening
                 if (Xamarin.Forms.Application.Current?.MainPage?.Navigation?.NavigationStack?.Count > 0)

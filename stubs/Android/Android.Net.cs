@@ -35,7 +35,7 @@ namespace Android.Net.Wifi
         public string SSID { get; }
     }
 
-    /// <summary>The phone's Wi-Fi. The phone stand-in sets Networks (what is around) and ConnectedSsid.</summary>
+    /// <summary>The phone's Wi-Fi: three networks around it (one on 5 GHz), connected to the first; the phone stand-in may change Networks and ConnectedSsid.</summary>
     public class WifiManager : Java.Lang.Object
     {
         public const string ActionScanResultsAvailable = "android.net.wifi.SCAN_RESULTS";
@@ -44,8 +44,13 @@ namespace Android.Net.Wifi
         readonly List<ScanResult> lastScan = new List<ScanResult>();
 
         public bool IsWifiEnabled { get; private set; } = true;
-        public List<ScanResult> Networks { get; } = new List<ScanResult>();
-        public string ConnectedSsid { get; set; }
+        public List<ScanResult> Networks { get; } = new List<ScanResult>
+        {
+            new ScanResult { Ssid = "TorreVia-Home", Frequency = 2437, Level = -48 },
+            new ScanResult { Ssid = "TorreVia-Home-5G", Frequency = 5180, Level = -55 },
+            new ScanResult { Ssid = "Neighbour", Frequency = 2412, Level = -80 },
+        };
+        public string ConnectedSsid { get; set; } = "TorreVia-Home";
 
         /// <summary>From Android 10 an app may no longer switch Wi-Fi: the call returns false and changes nothing.</summary>
         public bool SetWifiEnabled(bool enabled)

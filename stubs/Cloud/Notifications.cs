@@ -8,7 +8,7 @@ namespace TorreVia.Cloud;
 public static class Notifications
 {
     public static readonly object[] FeatureToggles =
-        [new { Name = "Voice", FeatureToggles = new[] { new { Name = "ShowGoogleActions", Status = 2, IsActive = false } } }];
+        [new { Name = "Voice", FeatureToggles = new[] { new { Name = "ShowGoogleActions", Status = 1, IsActive = true } } }];
 
     public static void Map(WebApplication app, Store store)
     {

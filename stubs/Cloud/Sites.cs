@@ -51,7 +51,9 @@ public static class Sites
             return 1;
         });
 
-        app.Get(store, "/api/DirectSite/GetAllUsersForSites", (u, _) => store.SitesOf(u).SelectMany(site =>
+        // Only shared sites are listed (the app shows "no users" for a site its owner alone is in).
+        app.Get(store, "/api/DirectSite/GetAllUsersForSites", (u, _) => store.SitesOf(u)
+            .Where(site => site.Members.Count > 1 || store.Invites.Any(i => i.SiteId == site.Id)).SelectMany(site =>
             site.Members.Select(m => store.Users.GetValueOrDefault(m.Key) is { } member
                     ? Row(site, member.Id, member.FirstName, member.LastName, member.FullName, member.Email, m.Value, false)
                     : null)

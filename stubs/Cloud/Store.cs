@@ -6,6 +6,7 @@ public class UserRec
 {
     public string Id, Email, FirstName, LastName, Phone, Country, VoicePin = "";
     public bool TermsAccepted, AgreedToMarketing, AgreedToThirdPartyMarketing, AgreedToLogging;
+    public int IsActive = 1; // 1 active, 0 blocked (an administrator's doing: the /test/users/status hook)
     public DateTime? LastAppLogin;
     public Dictionary<string, string> PushRegistrations = new(); // registration id -> push handle
     public string FullName => $"{FirstName} {LastName}";
@@ -73,7 +74,7 @@ public class Store
     public readonly List<ApplianceRec> Appliances = new();
     public readonly List<ScheduleRec> SchedulesList = new();
     public readonly List<NotificationRec> NotificationsList = new();
-    public readonly string MinAppVersion;
+    public string MinAppVersion; // also set by the /test/minimum-app-version hook
     public readonly bool TermsAcceptedAtStart;
 
     public readonly List<TimezoneRec> Timezones =
@@ -157,7 +158,7 @@ public class Store
 
     public object UserJson(UserRec u) => new
     {
-        u.Id, u.FirstName, u.LastName, EmailAddress = u.Email, PhoneNumber = u.Phone, u.Country, IsActive = 1,
+        u.Id, u.FirstName, u.LastName, EmailAddress = u.Email, PhoneNumber = u.Phone, u.Country, u.IsActive,
         Group = new { Name = "Consumers", GroupType = new { Name = "Consumer" } },
         u.TermsAccepted, u.AgreedToMarketing, u.AgreedToLogging, NoDbRecord = false, u.VoicePin,
     };

@@ -37,7 +37,7 @@ namespace TorreVia.Phone
 
         static readonly Dictionary<string, Target> names = new Dictionary<string, Target>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, int> counters = new Dictionary<string, int>();
-        static readonly HashSet<ToastConfig> toastsSeen = new HashSet<ToastConfig>();
+        static readonly HashSet<object> toastsSeen = new HashSet<object>();
         static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         static List<string> lines;
 
@@ -85,8 +85,10 @@ namespace TorreVia.Phone
                 else if (page is TabbedPage tabs)
                 {
                     var row = new List<string>();
+                    var bar = Descendants(Platform.GetRenderer(tabs)?.View).OfType<Google.Android.Material.Navigation.NavigationBarView>().FirstOrDefault();
                     for (int i = 0; i < tabs.Children.Count; i++)
-                        row.Add((tabs.Children[i] == tabs.CurrentPage ? "*" : "") + Name("tab", tabs.Children[i], tabs, index: i, text: tabs.Children[i].Title) + " " + Quote(tabs.Children[i].Title));
+                        row.Add((tabs.Children[i] == tabs.CurrentPage ? "*" : "") + Name("tab", tabs.Children[i], tabs, index: i, text: tabs.Children[i].Title) + " " + Quote(tabs.Children[i].Title)
+                            + (bar?.BadgedItems.Contains(i) == true ? " (badge)" : ""));
                     path.Add("tabs: " + string.Join("  ", row));
                     page = tabs.CurrentPage;
                 }
@@ -126,6 +128,7 @@ namespace TorreVia.Phone
                 foreach (var title in acr.LoadingTitles) lines.Add($"   (loading{(string.IsNullOrEmpty(title) ? "" : ": " + title)})");
                 foreach (var toast in acr.Toasts.Where(t => toastsSeen.Add(t))) lines.Add($"   (toast: {toast.Message})");
             }
+            foreach (var toast in MobileControls.Android.MobileControls.Toasts.Where(t => t.IsShowing && toastsSeen.Add(t))) lines.Add($"   (toast: {toast.Message})");
         }
 
         static string PageName(Page p) => p.GetType().Name;
@@ -197,7 +200,8 @@ namespace TorreVia.Phone
                     var input = (InputView)e;
                     var value = input is Entry { IsPassword: true } && !string.IsNullOrEmpty(input.Text) ? new string('•', input.Text.Length) : input.Text;
                     var hint = e is Entry en ? en.Placeholder : e is Editor ed ? ed.Placeholder : ((SearchBar)e).Placeholder;
-                    Add(depth, Name("entry", e), $"entry \"{value}\"" + (string.IsNullOrEmpty(hint) ? "" : $" ({hint})") + State(e));
+                    Add(depth, Name("entry", e), $"entry \"{value}\"" + (string.IsNullOrEmpty(hint) ? "" : $" ({hint})") + State(e)
+                        + (e.Parent?.Parent?.GetType().GetProperty("HasError")?.GetValue(e.Parent.Parent) is true ? " (error)" : "")); // a text input layout's error state
                     return;
                 case Switch sw: Add(depth, Name("switch", e), "switch " + (sw.IsToggled ? "on" : "off") + State(e)); return;
                 case CheckBox cb: Add(depth, Name("check", e), "checkbox " + (cb.IsChecked ? "[x]" : "[ ]") + State(e)); return;
@@ -288,7 +292,12 @@ namespace TorreVia.Phone
         static void WalkItems(ItemsView view, int depth)
         {
             var items = (view.ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
-            var made = itemViews.GetOrCreateValue(view);
+            var made = itemViews.GetValue(view, v =>
+            {
+                // A carousel scrolled by the app (ScrollTo) comes to rest on that item, as its renderer's scroll ends.
+                if (v is CarouselView c) c.ScrollToRequested += (s, e) => ((IElementController)c).SetValueFromRenderer(CarouselView.PositionProperty, e.Index);
+                return new Dictionary<object, View>();
+            });
             foreach (var gone in made.Keys.Where(k => !items.Contains(k)).ToList()) { view.RemoveLogicalChild(made[gone]); made.Remove(gone); }
             if (view is CarouselView carousel) items = items.Skip(Math.Max(0, carousel.Position)).Take(1).ToList();
             if (items.Count == 0)
@@ -321,6 +330,8 @@ namespace TorreVia.Phone
         {
             if (names.TryGetValue(name, out target)) return true;
             var shown = names.Values.Where(t => string.Equals(t.Text?.Trim(), name, StringComparison.OrdinalIgnoreCase)).Distinct().ToList();
+            if (shown.Count == 0) // else a text after a " | " (an icon's, a row's)
+                shown = names.Values.Where(t => t.Text?.Split(" | ").Skip(1).Any(x => string.Equals(x.Trim(), name, StringComparison.OrdinalIgnoreCase)) == true).Distinct().ToList();
             target = shown.Count == 1 ? shown[0] : null;
             return target != null;
         }
@@ -424,6 +435,7 @@ namespace TorreVia.Phone
                     return DateTime.TryParse(text, out var d) ? (date.Confirm(d) ? null : "(that date cannot be picked)") : "(the date is YYYY-MM-DD)";
                 case InputView input when input is Entry || input is Editor || input is SearchBar:
                     if (!input.IsEnabled || input.IsReadOnly) return "(the entry takes no text)";
+                    if (text.Length > input.MaxLength) text = text.Substring(0, input.MaxLength); // as Android's length filter
                     var controller = (IVisualElementController)input;
                     controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                     controller.SetValueFromRenderer(input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty, text);

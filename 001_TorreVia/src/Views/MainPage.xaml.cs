@@ -25,6 +25,18 @@ namespace TorreVia.Views
             });
         }
 
+        bool _navigatedTo;
+
+        /// <summary>
+        /// A tab the user selects is a new visit to that tab: its view model loads in OnNavigatedTo.
+        /// </summary>
+        protected override void OnCurrentPageChanged()
+        {
+            base.OnCurrentPageChanged();
+            if (_navigatedTo && CurrentPage?.BindingContext is INavigationAware tab)
+                tab.OnNavigatedTo(new NavigationParameters { { NavigationParameterConstants.NavigationMode, NavigationMode.New } });
+        }
+
         public void OnNavigatedFrom(INavigationParameters parameters)
         {
         }
@@ -40,6 +52,7 @@ namespace TorreVia.Views
                 CurrentPage = Children[2];
                 vm.NavigateToNotificationsCommand.Execute(null);
             }
+            _navigatedTo = true;
         }
     }
 }
