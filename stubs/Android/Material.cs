@@ -36,7 +36,12 @@ namespace Google.Android.Material.Navigation
         public int SelectedItemId { get; private set; }
         public IReadOnlyCollection<int> BadgedItems => badges.Keys;
 
-        public IMenuItem AddItem(int id, string title) => menu.Add(id, title);
+        /// <summary>Adds the menu item and, as the bar's menu view does, its item view with the item's id.</summary>
+        public IMenuItem AddItem(int id, string title)
+        {
+            AddView(new BottomNavigation.BottomNavigationItemView(Context) { Id = id });
+            return menu.Add(id, title);
+        }
 
         public Badge.BadgeDrawable GetOrCreateBadge(int menuItemId)
         {

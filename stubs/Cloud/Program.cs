@@ -3,7 +3,8 @@
 // kept in memory. Settings (environment variables or appsettings.json):
 //   TORREVIA_CLOUD_PORT (http, default 5080), TORREVIA_CLOUD_HTTPS_PORT (https, default 5443),
 //   TORREVIA_CERT_DIR (default /tmp/torrevia-cloud), TORREVIA_MIN_APP_VERSION (default 0.0.0),
-//   TORREVIA_HEATER_ID / TORREVIA_HEATER_CODE / TORREVIA_HEATER_BLE_NAME / TORREVIA_HEATER_MODEL (the heater),
+//   TORREVIA_HEATER_ID / TORREVIA_HEATER_CODE / TORREVIA_HEATER_BLE_NAME (the heaters: comma-separated lists, the i-th
+//   of each belonging together) / TORREVIA_HEATER_MODEL,
 //   TORREVIA_TERMS_ACCEPTED (new users start with the terms accepted, default false),
 //   TORREVIA_TOKEN_KEY (signs the tokens, so they outlive a restart).
 using System.Net;

@@ -109,13 +109,17 @@ public class Store
     {
         MinAppVersion = cfg["TORREVIA_MIN_APP_VERSION"] ?? "0.0.0";
         TermsAcceptedAtStart = cfg.GetValue("TORREVIA_TERMS_ACCEPTED", false);
-        var id = (cfg["TORREVIA_HEATER_ID"] ?? "0A1B2C3D4E5F").Trim().ToUpperInvariant();
-        Appliances.Add(new ApplianceRec
-        {
-            Id = id, SecurityCode = (cfg["TORREVIA_HEATER_CODE"] ?? "1234").Trim().ToUpperInvariant(),
-            BLEIdentifier = cfg["TORREVIA_HEATER_BLE_NAME"] ?? "TV-" + id[^4..], ProductModelName = cfg["TORREVIA_HEATER_MODEL"] ?? "TV-1500",
-            SerialNumber = "SN" + id, FirmwareVersion = "2.1.0",
-        });
+        // The heaters: the i-th of each comma-separated list (TORREVIA_HEATER_ID, _CODE, _BLE_NAME) belong together.
+        string[] List(string key, string fallback) => (cfg[key] ?? fallback).Split(',').Select(v => v.Trim()).ToArray();
+        string[] ids = List("TORREVIA_HEATER_ID", "0A1B2C3D4E5F,1F2E3D4C5B6A"), codes = List("TORREVIA_HEATER_CODE", "1234,5678"),
+            names = List("TORREVIA_HEATER_BLE_NAME", "");
+        foreach (var (id, i) in ids.Select((id, i) => (id.ToUpperInvariant(), i)))
+            Appliances.Add(new ApplianceRec
+            {
+                Id = id, SecurityCode = (codes.ElementAtOrDefault(i) ?? codes[^1]).ToUpperInvariant(),
+                BLEIdentifier = string.IsNullOrEmpty(names.ElementAtOrDefault(i)) ? "TV-" + id[^4..] : names[i],
+                ProductModelName = cfg["TORREVIA_HEATER_MODEL"] ?? "TV-1500", SerialNumber = "SN" + id, FirmwareVersion = "2.1.0",
+            });
         // The default schedules: one period a day from midnight, in comfort (2), away (0) and off (3).
         foreach (var (sid, name, mode) in new[] { (DefaultComfort, "24h Comfort", 2), (Guid.Parse("d29c9a5c-2de5-42bb-b977-ad8418d6317b"), "24h Away", 0), (Guid.Parse("95799c85-8ac6-4053-9c86-6c778af333d3"), "24h Off", 3) })
             SchedulesList.Add(new ScheduleRec { Id = sid, ScheduleName = name, ScheduleDescription = name, IsDefault = true, Periods = AllDays((short)mode) });

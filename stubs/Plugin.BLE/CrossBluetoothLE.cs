@@ -1,6 +1,6 @@
 // Stand-in for Plugin.BLE's CrossBluetoothLE and adapter (2.x shape), written from TorreVia's calls: the
-// phone's Bluetooth LE, switched on, with one simulated heater in range (SimulatedHeater.cs). A scan
-// reports the heater once (unless something is connected to it), then ends at ScanTimeout (raising
+// phone's Bluetooth LE, switched on, with the simulated heaters in range (SimulatedHeater.cs). A scan
+// reports each heater once (unless something is connected to it), then ends at ScanTimeout (raising
 // ScanTimeoutElapsed) or when stopped; events come on the thread that started the scan.
 using System;
 using System.Collections.Generic;
@@ -76,8 +76,7 @@ namespace Plugin.BLE
                 var started = DateTime.UtcNow;
                 // The heater advertises about twice a second.
                 await Task.Delay(500, mine.Token);
-                var heater = SimulatedHeater.Device;
-                if (heater.State == DeviceState.Disconnected)
+                foreach (var heater in SimulatedHeater.Devices.Where(h => h.State == DeviceState.Disconnected))
                     DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = heater });
                 var left = TimeSpan.FromMilliseconds(ScanTimeout) - (DateTime.UtcNow - started);
                 if (left > TimeSpan.Zero) await Task.Delay(left, mine.Token);

@@ -1,10 +1,11 @@
-// Stand-in for the heater at the other end of Plugin.BLE: one simulated appliance in set-up mode. It
+// Stand-in for the heaters at the other end of Plugin.BLE: simulated appliances in set-up mode. Each
 // advertises under its Bluetooth name with service 0x5000, accepts connections, keeps the bytes written to
 // each characteristic and answers reads with them. Its Wi-Fi join: once 2000 is written to the connection
 // status (5012) it reads back 2000, then each later read moves on: 1000, 400, 0 (connected). When
 // TORREVIA_HEATER_WIFI_PASSWORD is set and the written Wi-Fi password differs, the later reads give 1
-// (failed) instead. Identity: TORREVIA_HEATER_ID (12 hex digits, default 0A1B2C3D4E5F),
-// TORREVIA_HEATER_CODE (default 1234), TORREVIA_HEATER_BLE_NAME (default "TV-" + last 4 digits of the id).
+// (failed) instead. Identity: TORREVIA_HEATER_ID (12 hex digits each, comma-separated, one heater each; default
+// 0A1B2C3D4E5F,1F2E3D4C5B6A), TORREVIA_HEATER_BLE_NAME (the names in the same order; default "TV-" + the last 4
+// digits of each id). Their security codes (TORREVIA_HEATER_CODE) are the cloud's business.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,18 +21,12 @@ namespace Plugin.BLE
     {
         internal static readonly Guid ServiceId = Uuid(0x5000);
         static readonly Guid StatusId = Uuid(0x5012), PasswordId = Uuid(0x5002);
-        static SimulatedHeater device;
+        static IReadOnlyList<SimulatedHeater> devices;
 
-        /// <summary>The appliance id (also the QR code's first part), from TORREVIA_HEATER_ID.</summary>
-        public static string ApplianceId => Setting("TORREVIA_HEATER_ID", "0A1B2C3D4E5F").ToUpperInvariant();
-
-        /// <summary>The appliance's security code (the QR code's second part), from TORREVIA_HEATER_CODE.</summary>
-        public static string SecurityCode => Setting("TORREVIA_HEATER_CODE", "1234");
-
-        /// <summary>The name it advertises (the appliance's BLEIdentifier), from TORREVIA_HEATER_BLE_NAME.</summary>
-        public static string BleName => Setting("TORREVIA_HEATER_BLE_NAME", "TV-" + ApplianceId.Substring(Math.Max(0, ApplianceId.Length - 4)));
-
-        internal static SimulatedHeater Device => device ?? (device = new SimulatedHeater());
+        /// <summary>The heaters in range: one per id of TORREVIA_HEATER_ID, advertising the name at the same place
+        /// in TORREVIA_HEATER_BLE_NAME (the appliance's BLEIdentifier).</summary>
+        internal static IReadOnlyList<SimulatedHeater> Devices => devices ?? (devices = Settings("TORREVIA_HEATER_ID", "0A1B2C3D4E5F,1F2E3D4C5B6A")
+            .Select((id, i) => new SimulatedHeater(id.ToUpperInvariant(), Settings("TORREVIA_HEATER_BLE_NAME", "").ElementAtOrDefault(i))).ToList());
 
         readonly object gate = new object();
         readonly Service service;
@@ -39,11 +34,11 @@ namespace Plugin.BLE
         int joinStep = -1;   // -1: no Wi-Fi join under way; else the number of status reads since 2000 was written
         bool joinFails;
 
-        SimulatedHeater()
+        SimulatedHeater(string applianceId, string bleName)
         {
             // Bluetooth ids of Android devices are built from the address; the appliance id has its shape.
-            Id = Guid.TryParse("00000000-0000-0000-0000-" + ApplianceId, out var id) ? id : Guid.NewGuid();
-            Name = BleName;
+            Id = Guid.TryParse("00000000-0000-0000-0000-" + applianceId, out var id) ? id : Guid.NewGuid();
+            Name = string.IsNullOrEmpty(bleName) ? "TV-" + applianceId.Substring(Math.Max(0, applianceId.Length - 4)) : bleName;
             // Characteristic (16-bit UUID), largest value, readable, writable, first value.
             service = new Service(this, new[]
             {
@@ -123,10 +118,10 @@ namespace Plugin.BLE
 
         static Guid Uuid(int shortId) => new Guid($"0000{shortId:X4}-0000-1000-8000-00805F9B34FB");
 
-        static string Setting(string name, string fallback)
+        static string[] Settings(string name, string fallback)
         {
             var value = Environment.GetEnvironmentVariable(name);
-            return string.IsNullOrWhiteSpace(value) ? fallback : value.Trim();
+            return (string.IsNullOrWhiteSpace(value) ? fallback : value).Split(',').Select(v => v.Trim()).ToArray();
         }
 
         sealed class Service : IService

@@ -53,6 +53,8 @@ namespace Xamarin.Forms.Platform.Android
             var renderer = GetRenderer(page) ?? CreateRendererWithContext(page, activity);
             if (renderer.View.Parent is ViewGroup parent) parent.RemoveView(renderer.View);
             activity.SetContentView(renderer.View);
+            var display = activity.Resources.DisplayMetrics;
+            renderer.View.Layout(0, 0, display.WidthPixels, display.HeightPixels);
             if ((activity as FormsAppCompatActivity)?.HasResumed != false) PageVisibility.Track(application);
         }
 
@@ -155,6 +157,13 @@ namespace Xamarin.Forms.Platform.Android
             children[child] = renderer;
             if (renderer.View.Parent is ViewGroup parent) parent.RemoveView(renderer.View);
             AddView(renderer.View);
+            if (child is Page && Width > 0) renderer.View.Layout(0, 0, Width, Height); // the next layout pass
+        }
+
+        /// <summary>The layout pass: a page fills the renderer it sits in.</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            foreach (var child in children) if (child.Key is Page) child.Value.View.Layout(0, 0, r - l, b - t);
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
