@@ -175,9 +175,11 @@ namespace TorreVia.Tests
         {
             SignedOut();
             Help("ChangeCountry");
-            Pick("Germany");
+            var picker = Picker();
+            var country = Other(picker);
+            Pick(picker, country);
             Ui.Until(() => Ui.Top is LoginSignup, "the login screen");
-            Assert.Equal("Germany", Call(() => Authentication.GetUserCountryFromCache()).Name);
+            Assert.Equal(country, Call(() => Authentication.GetUserCountryFromCache()).Name);
             Assert.Null(Call(() => Authentication.GetUserFromCache()).Id); // picking does not sign in
         }
 
@@ -186,10 +188,12 @@ namespace TorreVia.Tests
         {
             SignedIn("country");
             Ui.Tap(Settings.ChangeCountryCommand);
-            Pick("Germany");
+            var picker = Picker();
+            var country = Other(picker);
+            Pick(picker, country);
             Ui.Until(() => Ui.Top is MainPage, "back on settings");
-            Assert.Equal("Germany", Cloud.Country);
-            Assert.Equal("Germany", Call(() => Authentication.GetUserCountryFromCache()).Name);
+            Assert.Equal(country, Cloud.Country);
+            Assert.Equal(country, Call(() => Authentication.GetUserCountryFromCache()).Name);
         }
 
         [Fact]
@@ -243,7 +247,7 @@ namespace TorreVia.Tests
             Ui.Tap(cards.NextCommand, carousel);
             Ui.Tap(cards.NextCommand, carousel);
             Ui.Tap(cards.BackCommand, carousel);
-            Assert.Equal(1, Ui.OnMain(() => carousel.Position));
+            Assert.Equal(1, cards.Position);
             Ui.Tap(cards.CloseCommand);
             Ui.Tap(Ui.ViewModel<AddEditSiteViewModel>().CloseCommand);
             Answer(1); // yes, cancel adding the site
@@ -284,22 +288,24 @@ namespace TorreVia.Tests
         {
             // No country is social-only in the app (the list is empty); the rule is tried with one made so here.
             var email = SignedIn("social");
-            Constants.COUNTRIES_WITH_SOCIAL_ONLY_LOGIN.Add("Germany");
+            Ui.Tap(Settings.ChangeCountryCommand);
+            var picker = Picker();
+            var country = Other(picker);
+            Constants.COUNTRIES_WITH_SOCIAL_ONLY_LOGIN.Add(country);
             try
             {
-                Ui.Tap(Settings.ChangeCountryCommand);
-                Pick("Germany");
+                Pick(picker, country);
                 Assert.Equal(Messages.ChangeCountryLogInAgain.Title, Ui.ViewModel<CommonDialogViewModel>().Config.TitleText);
                 Answer(1); // Cancel, OK save
                 Ui.Until(() => Ui.Top is LoginSignup, "signed out");
                 Assert.True(Ui.App.SocialLoginOnly);
                 Assert.EndsWith("_SocialOnly", B2CSettings.PolicySignUpSignIn);
                 Ui.SignIn(email); // through the social-only policy
-                Assert.Equal("Germany", Cloud.Country);
+                Assert.Equal(country, Cloud.Country);
             }
             finally
             {
-                Constants.COUNTRIES_WITH_SOCIAL_ONLY_LOGIN.Remove("Germany");
+                Constants.COUNTRIES_WITH_SOCIAL_ONLY_LOGIN.Remove(country);
                 Ui.App.SocialLoginOnly = Call(() => Authentication.IsUserCountrySocialOnlyLogin());
             }
             Assert.False(B2CSettings.PolicySignUpSignIn.EndsWith("_SocialOnly"));
@@ -473,12 +479,12 @@ namespace TorreVia.Tests
 
             Ui.OnMain(() => Ui.Top.Navigation.PopAsync());
             Ui.Tap(Settings.ChangeCountryCommand);
-            var picker = Ui.ViewModel<CountryPickerViewModel>();
-            Ui.Until(() => picker.SelectedListItem != null, "my country");
-            Ui.Tap(picker.CountrySelectedCommand, Ui.OnMain(() => picker.ListItems.First(c => c.Name == "Germany")));
+            var picker = Picker();
+            var country = Other(picker);
+            Ui.Tap(picker.CountrySelectedCommand, Ui.OnMain(() => picker.ListItems.First(c => c.Name == country)));
             Ui.Tap(picker.CloseCommand);
             Assert.Equal(Messages.UnsavedChanges.Title, CloseMessage());
-            Assert.NotEqual("Germany", Cloud.Country);
+            Assert.NotEqual(country, Cloud.Country);
         }
 
         // ---- Voice ----
@@ -508,7 +514,7 @@ namespace TorreVia.Tests
             Assert.Equal(2, Ui.OnMain(() => test.VoiceTestResults.Count(r => r.IsSite && r.IsError)));
             Ui.OnMain(() => test.VoiceTestResults.First(r => r.SiteId == mine.Id).NewSiteName = "Beach House");
             Ui.Tap(test.NextCommand);
-            Ui.Until(() => test.AllSitesReady, "all sites ready");
+            Ui.Until(() => test.AllSitesReady && test.CanNavigate, "all sites ready");
             Assert.Equal("Beach House", Call(() => Api.GetSites()).Single(s => s.Id == mine.Id).Name);
             Ui.Tap(test.NextCommand);
             Ui.ViewModel<VoiceLinkAccountViewModel>();
@@ -575,7 +581,8 @@ namespace TorreVia.Tests
         static void Call(Func<Task> call) => Task.Run(call).GetAwaiter().GetResult();
         static MainPage Main => Ui.OnMain(() => Ui.Stack.OfType<MainPage>().Single());
         static SitesPageNewViewModel Sites => Ui.OnMain(() => (SitesPageNewViewModel)Main.Children[0].BindingContext);
-        static SettingsPageViewModel Settings => Ui.OnMain(() => (SettingsPageViewModel)Main.Children[2].BindingContext);
+        /// <summary>The settings tab, selected as the user taps it.</summary>
+        static SettingsPageViewModel Settings => Ui.OnMain(() => { var main = Main; main.CurrentPage = main.Children[2]; return (SettingsPageViewModel)main.CurrentPage.BindingContext; });
         static Activity Activity => Ui.OnMain(() => (Activity)Ui.App.ParentActivityOrWindow);
 
         /// <summary>A new user signed in, past the welcome page, on the main page; returns the e-mail address.</summary>
@@ -635,11 +642,20 @@ namespace TorreVia.Tests
             Ui.Until(() => Ui.Top is not ContextDialog && (Ui.Top is not LoginSignup || login.CanNavigate), item + " done");
         }
 
-        /// <summary>Picks the country (by English name) in the country picker on top and taps Update.</summary>
-        static void Pick(string country)
+        /// <summary>The country picker on top, once it has marked the country the app knows.</summary>
+        static CountryPickerViewModel Picker()
         {
             var picker = Ui.ViewModel<CountryPickerViewModel>();
-            Ui.Until(() => picker.ListItems?.Count > 0 && picker.CanNavigate, "the countries");
+            Ui.Until(() => picker.SelectedListItem != null && picker.CanNavigate, "the countries, mine marked");
+            return picker;
+        }
+
+        /// <summary>A country (English name) other than the one marked.</summary>
+        static string Other(CountryPickerViewModel picker) => Ui.OnMain(() => picker.SelectedListItem.Name == "Germany" ? "France" : "Germany");
+
+        /// <summary>Picks the country and taps Update.</summary>
+        static void Pick(CountryPickerViewModel picker, string country)
+        {
             Ui.Tap(picker.CountrySelectedCommand, Ui.OnMain(() => picker.ListItems.First(c => c.Name == country)));
             Ui.Tap(picker.OKCommand);
         }

@@ -93,6 +93,8 @@ namespace TorreVia.Model
             {
                 if (Equals(_predefinedZone, value)) return;
                 SetProperty(ref _predefinedZone, value);
+                // A zone named from the predefined list takes that name (AddZone compares it).
+                if (value?.Name != null) ZoneName = value.Name;
             }
         }
 

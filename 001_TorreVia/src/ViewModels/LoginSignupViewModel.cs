@@ -205,6 +205,8 @@ namespace TorreVia.ViewModels
             }
             else
             {
+                // Signed in, as OnStart marks a cached user: resume runs its checks from now on.
+                ((App)Application.Current).IsLoggedIn = true;
                 await RegisterForNotifications();
                 PrefetchData();
                 PrefetchFeatureToggleData();
