@@ -1,5 +1,5 @@
 // Stand-in for TorreVia's cloud: in-app notifications and push registration, the voice-readiness test,
-// and the feature toggles. POST /test/notifications is the one test hook: it leaves a notification for
+// and the feature toggles. POST /test/notifications is its test hook: it leaves a notification for
 // a user, as the cloud does before it sends a push (the phone plays the push itself).
 using System.Text.Json.Nodes;
 

@@ -120,7 +120,7 @@ namespace TorreVia.Tests
         [Fact]
         public void The_start_opens_a_tapped_notification_and_a_welcome_still_due()
         {
-            var email = SignedIn("routes");
+            SignedIn("routes");
             Push(new() { ["title"] = "Closed", ["body"] = "The app was closed", ["type"] = "1", ["subtype"] = "2" });
             Android.App.NotificationManager.FromContext(null).Tap(0);
             Restart(Intents.Started.Last());
@@ -140,12 +140,12 @@ namespace TorreVia.Tests
         public void An_app_older_than_the_cloud_minimum_is_sent_to_the_update_page_on_resume(string app, string minimum, bool outdated)
         {
             var email = SignedIn("version");
-            Notify(email, "Counted only when the app may run");
             try
             {
                 Environment.SetEnvironmentVariable("TORREVIA_APP_VERSION", app);
                 MinimumVersion(minimum);
                 Sleep();
+                Notify(email, "Counted only when the app may run");
                 Resume();
                 if (outdated) Ui.Until(() => Ui.Top is UpdateAppPage, "the update page");
                 else Ui.Until(() => Preferences.Get("UnreadNotifications", 0) == 1 && Ui.Top is MainPage, "the main page, its badge refreshed");
@@ -439,9 +439,9 @@ namespace TorreVia.Tests
             SignedIn("helplinks");
             foreach (var open in new Func<ICommand>[] { () => Settings.NavigateToHelpCommand, () => Open<VoiceSetupLandingViewModel>(Settings.NavigateToVoiceSetupCommand).NavigateToHelpCommand })
             {
-                Browser.OpenAsync("about:blank");
+                var before = Browser.LastOpenedUri;
                 Ui.Tap(open());
-                Ui.Until(() => Browser.LastOpenedUri.Host == "www.help-portal.example", "the help portal");
+                Ui.Until(() => Browser.LastOpenedUri != before && Browser.LastOpenedUri.Host == "www.help-portal.example", "the help portal");
             }
         }
 
