@@ -441,7 +441,7 @@ namespace TorreVia.Tests
             {
                 var before = Browser.LastOpenedUri;
                 Ui.Tap(open());
-                Ui.Until(() => Browser.LastOpenedUri != before && Browser.LastOpenedUri.Host == "www.help-portal.example", "the help portal");
+                Ui.Until(() => !ReferenceEquals(Browser.LastOpenedUri, before) && Browser.LastOpenedUri.Host == "www.help-portal.example", "the help portal");
             }
         }
 
