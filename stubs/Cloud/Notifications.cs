@@ -8,7 +8,7 @@ namespace TorreVia.Cloud;
 public static class Notifications
 {
     public static readonly object[] FeatureToggles =
-        [new { Name = "Voice", FeatureToggles = new[] { new { Name = "ShowGoogleActions", Status = 1, IsActive = true } } }];
+        [new { Name = "Voice", FeatureToggles = new[] { new { Name = "ShowGoogleActions", Status = 1 } } }];
 
     public static void Map(WebApplication app, Store store)
     {

@@ -17,6 +17,5 @@ namespace TorreVia.Model
     {
         public string Name { get; set; }
         public EToggleStatus Status { get; set; }
-        public bool IsActive { get; set; }
     }
 }
