@@ -100,7 +100,9 @@ namespace TorreVia.Tests
         static void SkipInfoCards<T>()
         {
             Ui.Until(() => Ui.Top?.BindingContext is T || Ui.Top is InfoCardPage, typeof(T).Name);
-            if (Ui.OnMain(() => Ui.Top is InfoCardPage)) Ui.Tap(Ui.ViewModel<InfoCardPageViewModel>().CloseCommand);
+            // The cards may be pushed over the page just after it shows.
+            if (Ui.OnMain(() => Ui.Top is InfoCardPage) || Ui.TryUntil(() => Ui.Top is InfoCardPage, 2))
+                Ui.Tap(Ui.ViewModel<InfoCardPageViewModel>().CloseCommand);
         }
 
         static void Pick(string item)
