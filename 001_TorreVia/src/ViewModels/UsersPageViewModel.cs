@@ -899,13 +899,11 @@ namespace TorreVia.ViewModels
                             {
                                 DirectSiteUser remove;
 
-                                // An entry with no UserId is matched by email. Entries with that
-                                // email are filtered out of the whole cache, across every site,
-                                // before the matched object is removed again by reference.
+                                // An entry with no UserId is matched by email on its site.
                                 if (string.IsNullOrEmpty(user.UserId))
                                 {
                                     remove = users.FirstOrDefault(x => x.Email == user.Email && x.SiteId == user.SiteId);
-                                    users = users.Where(x => x.Email != user.Email).ToList();
+                                    users = users.Where(x => x.Email != user.Email || x.SiteId != user.SiteId).ToList();
 
                                 }
                                 else
@@ -1321,13 +1319,12 @@ namespace TorreVia.ViewModels
                                 {
                                     DirectSiteUser remove;
 
-                                    // With no UserId the match falls back to email. Every cached
-                                    // entry with that email, on any site, is dropped, not only the
-                                    // one on this user's site.
+                                    // With no UserId the match falls back to email on this
+                                    // user's site.
                                     if (string.IsNullOrEmpty(user.UserId))
                                     {
                                         remove = users.FirstOrDefault(x => x.Email == user.Email && x.SiteId == user.SiteId);
-                                        users = users.Where(x => x.Email != user.Email).ToList();
+                                        users = users.Where(x => x.Email != user.Email || x.SiteId != user.SiteId).ToList();
 
                                     }
                                     else
