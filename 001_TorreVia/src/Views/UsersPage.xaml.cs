@@ -14,6 +14,8 @@ namespace TorreVia.Views
             InitializeComponent();
             // The user row is built by bt (UsersPage.3).
             lstUsers.ItemTemplate = new DataTemplate(new bt { parentValues = new object[] { lstUsers, this } }.LoadDataTemplate);
+            // Each site's users under a header with the site's name (LoadDataTemplate, UsersPage.xaml.g.cs).
+            lstUsers.GroupHeaderTemplate = new DataTemplate(LoadDataTemplate);
 
             // Hide navigation bar
             NavigationPage.SetHasNavigationBar(this, false);
