@@ -1,7 +1,7 @@
 // Stands in for the phone itself: it boots Android with the app installed (PhoneOs), shows the screen as text
 // after each step (Screen), and takes the user's actions, one command a line on stdin:
 //   tap NAME | type NAME TEXT (TEXT ending in \n presses Enter) | back | scan TEXT | push KEY=VALUE... |
-//   pull [NAME] | sleep | resume | wait SECONDS | show | quit
+//   pull [NAME] | swipe NAME | sleep | resume | wait SECONDS | show | quit
 // After each command it lets the app settle: queued main-thread work done, no web request under way, no
 // loading indicator up (the browser waiting for the user aside), quiet for a moment; at most 20 s.
 using System;
@@ -40,13 +40,14 @@ while ((line = Console.ReadLine()) != null)
         case "back": said = PhoneOs.Back(); break;
         case "scan": said = OnMain(() => Screen.Scan(rest)); break;
         case "pull": said = OnMain(() => Screen.Pull(rest)); break;
+        case "swipe": said = OnMain(() => Screen.Swipe(rest)); break;
         case "push": said = Push(rest); break;
         case "sleep": PhoneOs.Home(); break;
         case "resume": PhoneOs.Return(); break;
         case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1)); break;
         case "show": break;
         case "quit": Quit(); return;
-        default: said = "(commands: tap NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], sleep, resume, wait SECONDS, show, quit)"; break;
+        default: said = "(commands: tap NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], swipe NAME, sleep, resume, wait SECONDS, show, quit)"; break;
     }
     if (said != null) Console.WriteLine(said);
     PhoneOs.Settle();

@@ -471,6 +471,16 @@ namespace TorreVia.Phone
             return null;
         }
 
+        /// <summary>A swipe across the named view: the swipeable row it sits in opens (its context area then shows
+        /// beside the row, to be tapped) or closes.</summary>
+        public static string Swipe(string name)
+        {
+            if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
+            for (var x = t.Element as Element; x != null && !(x is Page); x = x.Parent)
+                if (x.GetType().GetMethod("Swipe", System.Type.EmptyTypes) is System.Reflection.MethodInfo swipe) { swipe.Invoke(x, null); return null; }
+            return "(nothing there moves with a swipe)";
+        }
+
         /// <summary>The camera sees a QR code: the scanner view on the screen gets it.</summary>
         public static string Scan(string text)
         {

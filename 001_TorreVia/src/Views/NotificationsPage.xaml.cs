@@ -117,8 +117,9 @@ namespace TorreVia.Views
         }
 
         /// <summary>
-        /// One notification row: its text and date, bold while unread, tinted while selected; a
-        /// tap hands the notification to the page's NotificationSelectedCommand.
+        /// One notification row: its text and how long ago it came, bold while unread, tinted while
+        /// selected; a tap hands the notification to the page's NotificationSelectedCommand, and a swipe
+        /// reveals the delete area, whose tap hands it to DeleteNotificationCommand.
         /// </summary>
         sealed class aw
         {
@@ -131,14 +132,35 @@ namespace TorreVia.Views
                 title.SetBinding(Label.TextProperty, "ListDisplayedText");
                 title.SetBinding(StyleProperty, new Binding("IsRead", converter: (IValueConverter)root.FindResource("NotificationReadStyleConverter")));
                 var date = new Label { Style = (Style)root.FindResource("settingsLightColorLabel") };
-                date.SetBinding(Label.TextProperty, "NotificationDateToDisplay");
+                date.SetBinding(Label.TextProperty, new Binding("CreatedOn", converter: (IValueConverter)root.FindResource("DateTimeToTimeAgoConverter")));
+                date.SetBinding(Label.TextColorProperty, new Binding("IsRead", converter: (IValueConverter)root.FindResource("NotificationReadDateColorConverter")));
                 var row = new StackLayout { Padding = new Thickness(16, 12), Spacing = 2, Children = { title, date } };
                 row.SetBinding(BackgroundColorProperty, new Binding("IsSelected", converter: (IValueConverter)root.FindResource("NotificationSelectedToColorConverter")));
+                // What a screen reader says: the text and its age, except while selecting (the page's mode is
+                // bound too, so the name follows it), and what a double tap does.
+                row.SetBinding(AutomationProperties.NameProperty, new MultiBinding
+                {
+                    Bindings =
+                    {
+                        new Binding("ListDisplayedText"),
+                        new Binding("CreatedOn", converter: (IValueConverter)root.FindResource("DateTimeToTimeAgoReaderConverter")),
+                        new Binding("BindingContext.InDeleteMode", source: root)
+                    },
+                    Converter = (IMultiValueConverter)root.FindResource("DeleteModeTextConverter"),
+                    ConverterParameter = root
+                });
+                row.SetBinding(AutomationProperties.HelpTextProperty, new Binding("IsSelected",
+                    converter: (IValueConverter)root.FindResource("DeleteModeHelpTextConverter"), converterParameter: root));
                 var tap = new TapGestureRecognizer();
                 tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.NotificationSelectedCommand", source: root));
                 tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                 row.GestureRecognizers.Add(tap);
-                return row;
+
+                var swipe = new ContextMenu.SwipeActionContextMenuView { View = row, ContextTemplate = CreateDeleteSwipeTemplate() };
+                swipe.SetBinding(ContextMenu.SwipeActionContextMenuView.SwipeCommandProperty, new Binding("BindingContext.DeleteNotificationCommand", source: root));
+                swipe.TouchStarted += root.SwipeActionContextMenuView_TouchStarted;
+                swipe.TouchEnded += root.SwipeActionContextMenuView_TouchEnded;
+                return swipe;
             }
         }
     }
