@@ -180,6 +180,12 @@ namespace TorreVia.Tests
             Ui.Until(() => Titles(page).SequenceEqual(new[] { "Second" }), "only the one not selected");
             Assert.False(page.InDeleteMode);
             Assert.Equal("Second", Call(() => Api.GetNotifications()).Single().Title);
+
+            // The one left, by a swipe on its row and a tap on the delete area that the swipe reveals.
+            SwipeAndTapRevealed(Ui.OnMain(() => page.Notifications[0]));
+            Answer(EDialogMessageId.DeleteNotification_Single_Confirmation, "Button2");
+            Ui.Until(() => page.HasNoNotifications, "no notification left");
+            Assert.Empty(Call(() => Api.GetNotifications()));
         }
 
         [Fact]
@@ -304,6 +310,42 @@ namespace TorreVia.Tests
         }
 
         [Fact]
+        public void Removing_an_invitation_to_one_site_keeps_that_persons_membership_of_another()
+        {
+            var shared = SharedSite();
+            var other = NewSite("Other");
+            Invite(other.Id, shared.Member);
+            Invite(other.Id, "users-c@example.com");
+            var users = OpenUsers();
+            Ui.Until(() => Rows(users).Length == 5, "the users of both sites");
+            DirectSiteUser Invitation() => Rows(users).SingleOrDefault(u => u.SiteId == other.Id && u.Email == shared.Member);
+            void AssertMembershipKept()
+            {
+                Assert.Contains(Rows(users), u => u.SiteId == shared.Site.Id && u.Email == shared.Member);
+                Assert.Contains(BlobCache.LocalMachine.GetObject<List<DirectSiteUser>>("SiteUsers").Wait(), u => u.SiteId == shared.Site.Id && u.Email == shared.Member);
+            }
+
+            // Removed alone, from the person's dialog.
+            Ui.Tap(users.SelectUserCommand, Invitation());
+            var dialog = Ui.ViewModel<DialogUserViewModel>();
+            Ui.Tap(dialog.DeleteCommand);
+            Ui.Tap(dialog.RightButtonCommand);
+            Ui.Until(() => Invitation() == null, "the invitation gone");
+            AssertMembershipKept();
+
+            // Removed with the selection.
+            Invite(other.Id, shared.Member);
+            Ui.Tap(users.RefreshUsersCommand);
+            Ui.Until(() => Invitation() != null, "the invitation again");
+            Ui.Tap(users.EnterDeleteModeCommand);
+            Ui.Tap(users.SelectUserCommand, Invitation());
+            Ui.Tap(users.DeleteAllSelectedCommand);
+            Answer(EDialogMessageId.DeleteUser_Single_Confirmation, "Button2");
+            Ui.Until(() => Invitation() == null && !users.InDeleteMode, "the invitation gone again");
+            AssertMembershipKept();
+        }
+
+        [Fact]
         public void A_transfer_to_someone_who_has_left_gives_the_transfer_error()
         {
             var shared = SharedSite();
@@ -421,6 +463,19 @@ namespace TorreVia.Tests
             Ui.Tap(Ui.ViewModel<DialogNotificationOptionsViewModel>().ContextItemTappedCommand, ((int)item).ToString());
             Ui.Until(() => Ui.Top?.BindingContext is not DialogNotificationOptionsViewModel, "the options closed");
         }
+
+        /// <summary>A swipe across the notification's row on the page on top, then a tap on what it reveals.</summary>
+        static void SwipeAndTapRevealed(Notification notification) => Ui.OnMain(() =>
+        {
+            var row = Inside(Ui.Top).OfType<ContextMenu.SwipeActionContextMenuView>().Single(r => r.BindingContext == notification);
+            row.Swipe();
+            var revealed = Inside(row).OfType<Xamarin.Forms.View>().Single(v => v != row.View && v.GestureRecognizers.Count > 0);
+            foreach (var tap in revealed.GestureRecognizers.OfType<Xamarin.Forms.TapGestureRecognizer>()) tap.SendTapped(revealed);
+            return revealed;
+        });
+
+        static IEnumerable<Xamarin.Forms.Element> Inside(Xamarin.Forms.Element e) =>
+            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Inside));
 
         /// <summary>The app's message on top (CommonDialog): its title, once its button is tapped.</summary>
         static string CloseMessage()
