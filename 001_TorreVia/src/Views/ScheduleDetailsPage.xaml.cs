@@ -10,6 +10,7 @@ namespace TorreVia.Views
         public ScheduleDetailsPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(periodsLayout, CreatePeriodTemplate());
 
             // Hides the bar so the back button here is the only way back.
             NavigationPage.SetHasNavigationBar(this, false);
