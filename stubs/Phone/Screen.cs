@@ -15,6 +15,7 @@ using Android.App;
 using AndroidX.Fragment.App;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfGauge.XForms;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -173,6 +174,24 @@ namespace TorreVia.Phone
                 var s => s.GetType().Name,
             };
 
+        /// <summary>A gauge as it is drawn: per scale its range, then each stretch of it that a bar shows, with that
+        /// bar's colour (every bar runs from the scale's start to its value; a later bar covers an earlier one).</summary>
+        static string GaugeOf(SfLinearGauge gauge) => string.Join("; ", gauge.Scales.Select(scale =>
+        {
+            var bars = scale.Pointers?.OfType<BarPointer>().ToList() ?? new List<BarPointer>();
+            var edges = bars.Select(b => Math.Clamp(b.Value, scale.Minimum, scale.Maximum)).Append(scale.Minimum).Distinct().OrderBy(v => v).ToList();
+            var stretches = new List<(double From, double To, BarPointer Bar)>();
+            for (int i = 1; i < edges.Count; i++)
+            {
+                var top = bars.LastOrDefault(b => b.Value >= edges[i]);
+                if (stretches.Count > 0 && stretches[^1].Bar == top) stretches[^1] = (stretches[^1].From, edges[i], top);
+                else stretches.Add((edges[i - 1], edges[i], top));
+            }
+            string Hex(Color c) => "#" + string.Concat(new[] { c.R, c.G, c.B }.Select(x => ((int)Math.Round(x * 255)).ToString("X2")));
+            return $"bar {scale.Minimum}-{scale.Maximum}: " + (stretches.Count == 0 ? "(empty)"
+                : string.Join(", ", stretches.Select(t => $"{t.From}-{t.To} {(t.Bar == null ? "(none)" : Hex(t.Bar.Color))}")));
+        }));
+
         static string State(Element e) => e is VisualElement v && !v.IsEnabled ? " (disabled)" : "";
 
         /// <summary>Writes the element's lines; inside a touchable view or a list item, plain texts and images go
@@ -211,6 +230,10 @@ namespace TorreVia.Phone
                 case TimePicker tp: Add(depth, Name("time", e), "time " + tp.Time.ToString(@"hh\:mm")); return;
                 case ActivityIndicator ai: if (ai.IsRunning) Add(depth, Name("busy", e), "(busy)"); return;
                 case ZXingScannerView camera: Add(depth, Name("camera", e), "camera " + (camera.IsScanning ? "(scanning: scan TEXT)" : "(off)")); return;
+                case SfLinearGauge gauge:
+                    if (texts != null) texts.Add(GaugeOf(gauge));
+                    else Add(depth, Name("gauge", e), "gauge " + GaugeOf(gauge));
+                    return;
             }
             if (ImageOf(e) is string image)
             {

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Akavache;
 using MobileControls.Views;
 using Prism.Ioc;
+using Syncfusion.SfGauge.XForms;
 using TorreVia.Common.Constants;
 using TorreVia.Interfaces;
 using TorreVia.Model;
@@ -176,8 +177,9 @@ namespace TorreVia.Tests
             Ui.Tap(details.OpenWeeklySummaryCommand);
             var week = Ui.ViewModel<DialogScheduleWeeklyViewViewModel>();
             Assert.Equal("Weekdays", week.Title);
-            Assert.Equal(new double[] { 1440, 1350, 570, 420 }, week.PeriodPointersThurs.Select(p => p.Value));
-            Assert.Equal(new double[] { 1440, 600 }, week.PeriodPointersSat.Select(p => p.Value));
+            // Each period's bar runs to the next start in its mode's colour, the longest drawn first.
+            Assert.Equal(new[] { (1440d, "#FF4A5AED"), (1350d, "#FF9B9B9B"), (570d, "#FFD12948"), (420d, "#FF0E7D0C") }, Bar("barThursday"));
+            Assert.Equal(new[] { (1440d, "#FF0E7D0C"), (600d, "#FFD12948") }, Bar("barSaturday"));
             Ui.Tap(week.DaySelectedCommand, "6");
 
             Ui.Until(() => Ui.Top?.BindingContext == details && details.SelectedDay == 6, "Sunday in the schedule");
@@ -469,6 +471,10 @@ namespace TorreVia.Tests
             Do(() => { add.AddScheduleRequest.ScheduleName = name; add.AddScheduleRequest.ScheduleDescription = description; });
             return add;
         }
+
+        /// <summary>The bars of the gauge of this name on the page on top, as drawn: each one's end and colour.</summary>
+        static (double, string)[] Bar(string gauge) =>
+            Ui.OnMain(() => Ui.Top.FindByName<SfLinearGauge>(gauge).Scales.Single().Pointers.Cast<BarPointer>().Select(b => (b.Value, b.Color.ToHex())).ToArray());
 
         static (int, int)[] Day(ScheduleDetailsPageViewModel details) => Ui.OnMain(() => details.Periods.Select(p => ((int)p.StartTime, (int)p.Mode)).ToArray());
         static DirectSchedulePeriod Period(ScheduleDetailsPageViewModel details, int start) => Ui.OnMain(() => details.Periods.Single(p => p.StartTime == start));
