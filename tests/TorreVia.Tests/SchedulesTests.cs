@@ -166,6 +166,22 @@ namespace TorreVia.Tests
         }
 
         [Fact]
+        public void A_default_schedule_offers_no_import_nor_reset()
+        {
+            SignedInWithSite("Home A");
+            var list = OpenSchedules(2);
+            Ui.Tap(list.ScheduleSelectedCommand, Rows(list).First(s => s.IsDefault));
+            var details = Ui.ViewModel<ScheduleDetailsPageViewModel>();
+            Ui.Until(() => details.Periods?.Count > 0, "the default's periods");
+
+            Assert.False(Ui.OnMain(() => Ui.Top.FindByName<Label>("importDay").IsVisible || Ui.Top.FindByName<Label>("resetDay").IsVisible));
+            Ui.Tap(details.OpenOptionsCommand, Ui.OnMain(() => Ui.Top.FindByName<Frame>("optionsFrame")));
+            var options = Ui.ViewModel<DialogScheduleOptionsViewModel>();
+            Assert.True(options.InDefaultMode); // its menu has no import either
+            Ui.Tap(options.CloseCommand);
+        }
+
+        [Fact]
         public void The_weekly_summary_shows_each_day_and_opens_the_one_tapped()
         {
             var site = SignedInWithSite("Home A");
