@@ -53,7 +53,7 @@ namespace TorreVia.ViewModels
         {
             _dialogMessages = dialogMessages;
             _apiService = apiService;
-            this.OKCommand = new Command(async () => { await ExecuteOkCommand(null); });
+            this.OKCommand = new Command(async (obj) => { await ExecuteOkCommand(obj); });
             this.CloseCommand = new Command(ExecuteCloseCommand);
             this.TimeZoneSelectedCommand = new Command(ExecuteTimezoneSelectedCommand);
         }

@@ -11,6 +11,7 @@ namespace TorreVia.Views
         public AddZone()
         {
             InitializeComponent();
+            lstZones.ItemTemplate = new DataTemplate(CreateZoneItemCell);
             NavigationPage.SetHasNavigationBar(this, false);
         }
 

@@ -14,6 +14,8 @@ namespace TorreVia.Views
         public SelectZone()
         {
             InitializeComponent();
+            lstZones.ItemTemplate = CreateZoneItemTemplate();
+            lstPredefinedZones.ItemTemplate = new DataTemplate(CreateZoneCell);
             Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
         }
 
