@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MobileControls.Models;
 using MobileControls.Views;
+using Syncfusion.XForms.Buttons;
 using Prism.Ioc;
 using TorreVia.Common.Constants;
 using TorreVia.Interfaces;
@@ -187,6 +188,23 @@ namespace TorreVia.Tests
             Ui.Until(() => overview.SelectedSite?.Name == "Beach" && overview.HasNoZones, "the new site on the overview");
             var beach = Cloud(a => a.GetSites()).Single(s => s.Name == "Beach");
             Assert.Equal((52, 51.5, -0.12), (beach.TimeZoneId, beach.Latitude, beach.Longitude));
+        }
+
+        [Fact]
+        public void Skipping_the_location_creates_the_site_with_no_position()
+        {
+            UserWithSite(LivingRoom);
+            Ui.Tap(Overview.OpenAddSiteCommand);
+            SkipInfoCards<AddEditSiteViewModel>();
+            var name = Ui.ViewModel<AddEditSiteViewModel>();
+            Do(() => name.SiteDetails.Name = "Barn");
+            Ui.Tap(name.NextCommand);
+            var zones = Ui.ViewModel<TimeZonePickerViewModel>();
+            Ui.Until(() => zones.ListItems?.Count > 0, "the time zones");
+            Ui.Tap(zones.OKCommand, "Skip");
+            Ui.ViewModel<AddSiteSuccessViewModel>();
+            var barn = Cloud(a => a.GetSites()).Single(s => s.Name == "Barn");
+            Assert.Equal((null, null), (barn.Latitude, barn.Longitude));
         }
 
         [Fact]
@@ -481,6 +499,31 @@ namespace TorreVia.Tests
             Eventually(() => Cloud(a => a.GetZonesForSite(site.Id)).Count == 1, "the kitchen deleted");
             Assert.Equal(heater.Id, Cloud(a => a.GetZonesForSite(site.Id)).Single().DirectAppliances.Single().Id);
             Ui.Until(() => Overview.Zones?.Count == 1, "one zone on the overview");
+        }
+
+        [Fact]
+        public void Move_with_no_zone_picked_or_named_is_disabled_and_sends_nothing()
+        {
+            var site = UserWithSite(Kitchen, Office);
+            var heater = AddHeater(Cloud(a => a.GetZonesForSite(site.Id)).Single(z => z.ZoneName == "Kitchen"));
+            Refresh(2);
+            Ui.Tap(OpenZone("Kitchen").ZoneSettingsCommand);
+            Ui.Tap(Ui.ViewModel<ZoneSettingsPageViewModel>().DeleteZoneCommand);
+            Answer(Text("DeleteZone"));
+            Answer(Text("Move"));
+            var select = Ui.ViewModel<SelectZoneViewModel>();
+            Ui.Until(() => select.Zones?.Count == 1, "the zone to move to");
+            var move = Ui.OnMain(() => Xamarin.Forms.NameScopeExtensions.FindByName<SfButton>(Ui.Top, "btnSelectZone"));
+            foreach (var tab in new[] { ESelectOrCreateZone.CreateZone, ESelectOrCreateZone.MyZones })
+            {
+                Ui.Tap(select.SwitchSelectOrCreateZoneCommand, tab);
+                Do(() => move.SendClicked());
+                Assert.False(Ui.TryUntil(() => Ui.Top?.BindingContext != select, 2), "left the zone picker: " + Ui.Describe());
+            }
+            var kept = Cloud(a => a.GetZonesForSite(site.Id));
+            Assert.Equal((2, "Kitchen"), (kept.Count, kept.Single(z => z.DirectAppliances.Any(a => a.Id == heater.Id)).ZoneName));
+            Ui.Tap(select.ZonePickedCommand, Ui.OnMain(() => select.Zones.Single()));
+            Assert.True(Ui.OnMain(() => move.IsEnabled));
         }
 
         [Fact]
