@@ -3,6 +3,7 @@
 // sort of zones, the names a site may take). Each test signs a new user in and makes what it starts from in the
 // cloud through the app's own API client.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,6 +15,7 @@ using TorreVia.Interfaces;
 using TorreVia.Model;
 using TorreVia.ViewModels;
 using TorreVia.Views;
+using Xamarin.Forms;
 using Xunit;
 using Toasts = MobileControls.Android.MobileControls;
 
@@ -76,12 +78,12 @@ namespace TorreVia.Tests
             return overview;
         }
 
-        /// <summary>The heater the cloud knows, put in the zone through the API (the add-appliance job is issue 10).</summary>
-        static DirectAppliance AddHeater(DirectZone zone)
+        /// <summary>A heater the cloud knows, put in the zone through the API (the add-appliance job is issue 10).</summary>
+        static DirectAppliance AddHeater(DirectZone zone, string id = "0A1B2C3D4E5F", string code = "1234")
         {
             var result = Cloud(a => a.AddAppliance(new AddApplianceRequest
             {
-                Id = "0A1B2C3D4E5F", SecurityCode = "1234", SiteId = zone.SiteId, ZoneId = zone.Id,
+                Id = id, SecurityCode = code, SiteId = zone.SiteId, ZoneId = zone.Id,
                 ApplianceFriendlyName = "Heater", TakeOwnershipFromCurrentPrimaryUser = true,
             }));
             Assert.Equal(1, result.ResultCode);
@@ -104,6 +106,23 @@ namespace TorreVia.Tests
             if (Ui.OnMain(() => Ui.Top is InfoCardPage) || Ui.TryUntil(() => Ui.Top is InfoCardPage, 2))
                 Ui.Tap(Ui.ViewModel<InfoCardPageViewModel>().CloseCommand);
         }
+
+        /// <summary>What a view shows: the texts of its visible labels and the files of its visible images, in order.</summary>
+        static string[] Shown(Element view) => Ui.OnMain(() => Visible(view).Where(s => !string.IsNullOrEmpty(s)).ToArray());
+
+        static IEnumerable<string> Visible(Element e) => e is VisualElement { IsVisible: false } ? Enumerable.Empty<string>()
+            : e is Label label ? new[] { label.Text }
+            : e is Image image ? new[] { (image.Source as FileImageSource)?.File }
+            : ((IElementController)e).LogicalChildren.SelectMany(Visible);
+
+        static SitesPageNew OverviewPage => Ui.OnMain(() => Ui.Stack.OfType<MainPage>().Single().Children.OfType<SitesPageNew>().Single());
+
+        /// <summary>What the card of a zone shows on the overview, as its list builds the card.</summary>
+        static string[] Card(string zone) => Shown(Ui.OnMain(() =>
+        {
+            var cells = ((ITemplatedItemsView<Cell>)OverviewPage.FindByName<ListView>("lstZones")).TemplatedItems;
+            return Enumerable.Range(0, cells.Count).Select(i => (ViewCell)cells[i]).Single(c => ((DirectZone)c.BindingContext).ZoneName == zone).View;
+        }));
 
         static void Pick(string item)
         {
@@ -144,22 +163,35 @@ namespace TorreVia.Tests
         public void The_overview_shows_the_selected_site_with_its_zones_and_their_state()
         {
             var site = UserWithSite(LivingRoom, Kitchen);
-            var overview = Overview;
+            var zones = Cloud(a => a.GetZonesForSite(site.Id));
+            var kitchen = zones.Single(z => z.ZoneName == "Kitchen");
+            AddHeater(kitchen);
+            AddHeater(zones.Single(z => z.ZoneName == "Living room"), "1F2E3D4C5B6A", "5678");
+            Cloud(a => a.ApplyZoneOverride(new ZoneOverrideRequest { SiteId = site.Id, ZoneId = kitchen.Id, Mode = (short)ApplianceMode.EcoConstant }));
+            var overview = Refresh(2);
+            Ui.Until(() => overview.AtLeastOneZoneHasAppliances, "the heaters on the overview");
             Do(() =>
             {
                 Assert.Equal(site.Id, overview.SelectedSite.Id);
                 Assert.True(overview.ShowSiteOverview && !overview.HasNoZones && !overview.HasNoSites);
-                Assert.All(overview.Zones, z => Assert.Equal((short)ApplianceMode.Timer, z.DirectZoneSetting.CurrentMode));
                 Assert.All(overview.Zones, z => Assert.Equal(21, z.DirectZoneSetting.ComfortTemp));
             });
+            Assert.Equal(new[] { "mode_eco_18px", "Eco", "18°", "override_18px", Text("Continuous") }, Card("Kitchen").Skip(2));
+            Assert.Equal(new[] { "mode_comfort_18px", "Comfort", "21°", "schedule_18px" }, Card("Living room").Skip(2).Take(4));
+            var shown = Shown(OverviewPage);
+            Assert.Contains(Text("SwitchMode"), shown);
+            Assert.DoesNotContain(Text("CurrentModeUppercase"), shown);
         }
 
         [Fact]
         public void Switching_site_shows_the_other_sites_zones()
         {
             UserWithSite(LivingRoom);
+            Assert.DoesNotContain("arrow_drop_down_24px", Shown(OverviewPage));
             var farm = AddSite("Farm", Kitchen, Office);
-            var overview = Overview;
+            var overview = Refresh(1);
+            Ui.Until(() => overview.HasMoreThanOneSite, "a second site");
+            Assert.Contains("arrow_drop_down_24px", Shown(OverviewPage));
             Ui.Tap(overview.SwitchSiteCommand);
             var select = Ui.ViewModel<SelectSiteViewModel>();
             Ui.Until(() => select.Sites?.Count == 1, "the other site in the list");
@@ -284,10 +316,15 @@ namespace TorreVia.Tests
         public void Overriding_a_whole_site_reaches_every_zone_and_auto_sends_it_back_to_its_schedule()
         {
             var site = UserWithSite(LivingRoom, Kitchen);
-            var overview = Overview;
+            AddHeater(Cloud(a => a.GetZonesForSite(site.Id)).First());
+            var overview = Refresh(2);
+            Ui.Until(() => overview.AtLeastOneZoneHasAppliances, "the switch mode row");
             Ui.Tap(overview.OpenOverridePopupCommand, "3");
             Override(0);
             Ui.Until(() => overview.Zones.All(z => z.DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortConstant), "comfort on every tile");
+            Ui.Until(() => overview.AllZonesInSameMode, "the site's mode");
+            var shown = Shown(OverviewPage);
+            Assert.Equal(Text("comfort"), shown[Array.IndexOf(shown, Text("CurrentModeUppercase")) + 1]);
             Eventually(() => Cloud(a => a.GetZonesForSite(site.Id)).All(z => z.DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortConstant), "comfort in the cloud");
             Ui.Tap(overview.OpenOverridePopupCommand, "1");
             Eventually(() => Cloud(a => a.GetZonesForSite(site.Id)).All(z => z.DirectZoneSetting.CurrentMode == (short)ApplianceMode.Timer), "the schedule in the cloud");
@@ -303,9 +340,14 @@ namespace TorreVia.Tests
             Do(() =>
             {
                 Assert.Equal(21, zone.CurrentModeTemp);
-                Assert.True(zone.InComfortMode && zone.DisplayScheduleDetails && !zone.DisplayOverrideDetails);
+                Assert.Equal(21, zone.TemperatureList[zone.SelectedTemperatureIndex]);
+                Assert.True(zone.InComfortMode && zone.DisplayScheduleDetails && !zone.DisplayOverrideDetails && !zone.DisplayModeImage);
                 Assert.Equal(Text("ComfortTemperature"), zone.PageSubtitle);
             });
+            Assert.Contains("+", Shown(Ui.Top));
+            Cloud(a => a.UpdateZoneComfortTemperature(new UpdateZoneTempRequest { SiteId = zone.SelectedZone.SiteId, ZoneId = zone.SelectedZone.Id, NewTemperature = 23 }));
+            Do(() => Ui.Top.FindByName<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>("pullToRefresh").Pull());
+            Ui.Until(() => zone.CurrentModeTemp == 23 && zone.TemperatureList[zone.SelectedTemperatureIndex] == 23, "the cloud's 23 degrees after a pull");
         }
 
         [Fact]
@@ -317,8 +359,10 @@ namespace TorreVia.Tests
             Ui.Tap(overview.OpenNowOverridePopupCommand, office.Id);
             var dialog = Ui.ViewModel<DialogOverrideViewModel>();
             Ui.Until(() => dialog.ModeSelectionVisible, "the mode buttons");
+            Assert.DoesNotContain(Text("ConfirmPeriod"), Shown(Ui.Top));
             Ui.Tap(dialog.SelectModeCommand, "2");
             Ui.Until(() => !dialog.ModeSelectionVisible, "the durations");
+            Assert.Contains(Text("ConfirmPeriod"), Shown(Ui.Top));
             Override(1);
             Eventually(() => CloudZone(office).DirectZoneSetting.CurrentMode == (short)ApplianceMode.EcoNow, "eco until the next change");
             Assert.Equal((short)ApplianceMode.Timer, Cloud(a => a.GetZonesForSite(office.SiteId)).Single(z => z.ZoneName == "Kitchen").DirectZoneSetting.CurrentMode);
@@ -344,6 +388,27 @@ namespace TorreVia.Tests
         }
 
         [Fact]
+        public void The_end_of_a_timed_override_is_no_longer_shown_once_the_zone_is_overridden_until_the_next_change()
+        {
+            UserWithSite(Kitchen);
+            var zone = OpenZone("Kitchen");
+            Ui.Tap(zone.OpenOverridePopupCommand, "3");
+            Override(2, DateTime.UtcNow.Date.AddDays(1).AddHours(11).AddMinutes(30));
+            Ui.Until(() => zone.SelectedZone.DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortTimed, "comfort until tomorrow 11:30");
+            var end = Ui.OnMain(() => zone.SelectedZone.DirectZoneSetting.NextPeriodString);
+            Assert.Contains("11:30", end);
+            Ui.Until(() => zone.UntilNextModeChangeString.Contains(end), "the end on the zone page");
+            Ui.Tap(zone.OpenOverridePopupCommand, "3");
+            Override(1);
+            Ui.Until(() => zone.SelectedZone.DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortNow, "comfort until the next change");
+            Assert.DoesNotContain(end, Ui.OnMain(() => zone.UntilNextModeChangeString));
+            Ui.Tap(zone.BackCommand);
+            var overview = Overview;
+            Ui.Until(() => Ui.Top is MainPage && overview.Zones.Single().DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortNow, "the overview");
+            Assert.DoesNotContain(end, Ui.OnMain(() => overview.Zones.Single().DirectZoneSetting.UntilNextModeChangeString));
+        }
+
+        [Fact]
         public void The_set_point_changes_with_plus_and_minus_and_by_typing()
         {
             UserWithSite(Kitchen);
@@ -358,6 +423,22 @@ namespace TorreVia.Tests
             Ui.Tap(zone.TemperatureInputCommand);
             Ui.Until(() => !zone.InEditTempMode && zone.CurrentModeTemp == 19, "19 degrees typed");
             Eventually(() => CloudZone(zone.SelectedZone).DirectZoneSetting.ComfortTemp == 19, "19 degrees in the cloud");
+        }
+
+        [Fact]
+        public void A_zone_in_away_shows_its_image_and_no_set_point_to_change_so_its_comfort_temperature_stays()
+        {
+            UserWithSite(Kitchen);
+            var zone = OpenZone("Kitchen");
+            Ui.Tap(zone.OpenOverridePopupCommand, "4");
+            Override(0);
+            Ui.Until(() => zone.DisplayModeImage && zone.SelectedZone.DirectZoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant, "away on the zone page");
+            var shown = Shown(Ui.Top);
+            Assert.Contains("mode_away_24px", shown);
+            Assert.DoesNotContain("+", shown);
+            Assert.DoesNotContain("-", shown);
+            Eventually(() => CloudZone(zone.SelectedZone).DirectZoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant, "away in the cloud");
+            Assert.Equal(21, CloudZone(zone.SelectedZone).DirectZoneSetting.ComfortTemp);
         }
 
         [Fact]

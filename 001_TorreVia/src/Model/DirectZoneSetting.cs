@@ -110,14 +110,17 @@ namespace TorreVia.Model
 
         /// <summary>
         /// When the zone's mode next changes, in the site's time: the end of a timed override, or
-        /// else the start of the schedule's next period. Empty when neither is known.
+        /// else the start of the schedule's next period. Empty when neither is known. Other modes
+        /// keep the end of an earlier timed override in OverrideDateTo, so only the timed modes
+        /// read it.
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]
         public string NextPeriodString
         {
             get
             {
-                if (OverrideDateTo.HasValue && CurrentMode != (short)ApplianceMode.Program)
+                if (OverrideDateTo.HasValue && (CurrentMode == (short)ApplianceMode.AwayTimed || CurrentMode == (short)ApplianceMode.ComfortTimed
+                    || CurrentMode == (short)ApplianceMode.EcoTimed || CurrentMode == (short)ApplianceMode.ShutdownTimed))
                 {
                     var app = (App)Application.Current;
                     var end = app.GetDateTimeForSiteTimeZone(OverrideDateTo.Value);

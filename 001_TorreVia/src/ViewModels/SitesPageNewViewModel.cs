@@ -1340,6 +1340,7 @@ namespace TorreVia.ViewModels
                 if (SelectedSite != null)
                 {
                     HasNoSites = false;
+                    HasMoreThanOneSite = allSites.Count > 1;
 
                     //Set the timezone to the one for the selected site
                     (Xamarin.Forms.Application.Current as App).TimeZoneForSelectedSite = SelectedSite.TimeZoneName;
@@ -1407,6 +1408,7 @@ namespace TorreVia.ViewModels
                     var getSitesAfterZones = BlobCache.LocalMachine.GetObject<List<DirectSite>>("Sites")
                         .Catch(Observable.Return(new List<DirectSite>())).GetAwaiter();
                     allSites = await getSitesAfterZones;
+                    HasMoreThanOneSite = allSites.Count > 1;
                     var existingSite = allSites.FirstOrDefault(x => x.Id == SelectedSite.Id);
 
                     //Its possible that a site no-longer exists so we need to check it is still valid

@@ -1543,13 +1543,13 @@ namespace TorreVia.ViewModels
                     if (zoneReturned != null)
                     {
                         capturedToken.ThrowIfCancellationRequested();
-                        // SelectedZone is set on the main thread. UpdateDisplay also queues its
-                        // own work to the main thread, so it runs after this assignment.
+                        // SelectedZone is set on the main thread, and UpdateDisplay reads it
+                        // there, after this assignment.
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             SelectedZone = zoneReturned;
+                            UpdateDisplay(false, true);
                         });
-                        UpdateDisplay(false, true);
                     }
                 }
                 catch (Exception exception)

@@ -16,6 +16,7 @@ namespace TorreVia.Views
         public SitesPageNew()
         {
             InitializeComponent();
+            lstZones.ItemTemplate = new DataTemplate(CreateZoneCell);
 
             NavigationPage.SetHasNavigationBar(this, false);
 
