@@ -344,6 +344,24 @@ namespace TorreVia.Tests
         }
 
         [Fact]
+        public void A_timed_override_ends_at_the_time_picked_in_the_sites_own_time_zone()
+        {
+            SignIn(Ui.NewEmail("sites-tokyo"));
+            var site = Cloud(a => a.CreateSite(new AddSiteRequest { SiteDetails = new AddEditDirectSite { Name = "Tokyo", TimeZoneId = 110 } }));
+            AddZone(site, Kitchen, null);
+            Refresh(1);
+            var zone = OpenZone("Kitchen");
+            var local = DateTime.UtcNow.AddHours(9 + 3);
+            local = new DateTime(local.Year, local.Month, local.Day, local.Hour, local.Minute, 0);
+            Ui.Tap(zone.OpenOverridePopupCommand, "3");
+            Override(2, local);
+            Eventually(() => CloudZone(zone.SelectedZone).DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortTimed, "comfort until a date");
+            var setting = CloudZone(zone.SelectedZone).DirectZoneSetting;
+            Assert.Equal(local.AddHours(-9), setting.OverrideDateTo?.ToUniversalTime());
+            Assert.Equal(local.ToString("HH:mm"), setting.NextPeriodString);
+        }
+
+        [Fact]
         public void The_set_point_changes_with_plus_and_minus_and_by_typing()
         {
             UserWithSite(Kitchen);
