@@ -26,6 +26,9 @@ namespace TorreVia.Services
         public AuthenticationService(IConfiguration configuration)
         {
             _configuration = configuration;
+            // A restarted app knows the kind of account before its first token refresh.
+            if (Application.Current is App app)
+                app.IsMobileUser = Preferences.Get(nameof(App.IsMobileUser), false);
         }
 
         private B2CSettings Settings => _configuration.B2CSettings;
@@ -123,6 +126,7 @@ namespace TorreVia.Services
             {
                 app.AccountIsSocialLogin = claims["idp"] != null;
                 app.IsMobileUser = !string.IsNullOrEmpty(userContext.PhoneNumber) && string.IsNullOrEmpty(userContext.EMailAddress);
+                Preferences.Set(nameof(App.IsMobileUser), app.IsMobileUser);
             }
             return userContext;
         }
