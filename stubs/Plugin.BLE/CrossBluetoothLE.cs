@@ -24,6 +24,9 @@ namespace Plugin.BLE
         /// BluetoothDevice, which the Android project bonds through). Without it NativeDevice is null.
         /// </summary>
         public static Func<IDevice, object> NativeDeviceFactory { get; set; }
+
+        /// <summary>Set by the host: whether the platform has a bond with a device (Android lists bonded devices).</summary>
+        public static Func<IDevice, bool> IsBonded { get; set; }
     }
 
     /// <summary>The phone's Bluetooth: On unless the host switches it (State's setter raises StateChanged).</summary>
@@ -129,10 +132,10 @@ namespace Plugin.BLE
             return Task.CompletedTask;
         }
 
-        /// <summary>The devices connected now (bonds are the platform's: see NativeDeviceFactory).</summary>
+        /// <summary>The devices connected now, then the bonded ones (bonds are the platform's: see IsBonded).</summary>
         public IReadOnlyList<IDevice> GetSystemConnectedOrPairedDevices(Guid[] services = null)
         {
-            return ConnectedDevices
+            return ConnectedDevices.Union(SimulatedHeater.Devices.Where(h => CrossBluetoothLE.IsBonded?.Invoke(h) == true))
                 .Where(d => services == null || services.Length == 0 || (d is SimulatedHeater && services.Contains(SimulatedHeater.ServiceId)))
                 .ToList();
         }

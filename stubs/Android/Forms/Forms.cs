@@ -43,6 +43,7 @@ namespace Xamarin.Forms
             // digits of the device's id (Plugin.BLE builds the id from the address).
             Plugin.BLE.CrossBluetoothLE.NativeDeviceFactory = d => new global::Android.Bluetooth.BluetoothDevice(
                 string.Join(":", Enumerable.Range(0, 6).Select(i => d.Id.ToString("N").Substring(20 + 2 * i, 2).ToUpperInvariant())), d.Name);
+            Plugin.BLE.CrossBluetoothLE.IsBonded = d => (d.NativeDevice as global::Android.Bluetooth.BluetoothDevice)?.BondState == global::Android.Bluetooth.Bond.Bonded;
             IsInitialized = true;
         }
     }
