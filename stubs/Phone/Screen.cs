@@ -346,7 +346,7 @@ namespace TorreVia.Phone
                 case Page tab when t.Owner is TabbedPage tabs: SelectTab(tabs, t.Index); return null;
                 case ToolbarItem item: ((IMenuItemController)item).Activate(); return null;
                 case Span span: foreach (var r in span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) r.SendTapped((View)t.Owner); return null;
-                case PopupPage popup: _ = popup.SendBackgroundClick(); return null;
+                case PopupPage popup: return TapOutside(popup);
                 case TimePickerDialog time: time.Confirm(time.Hour, time.Minute); return null;
                 case DatePickerDialog date: return date.Confirm(date.Selection is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime : DateTime.Today) ? null : "(that date cannot be picked)";
                 case Cell cell when t.Owner is ListView list:
@@ -356,6 +356,17 @@ namespace TorreVia.Phone
                 case Element e: return TapUp(e);
             }
             return "(that cannot be tapped)";
+        }
+
+        /// <summary>A touch at the screen's top-left corner, through the popup's renderer as Android sends it: the
+        /// renderer takes a touch outside the popup's content as a tap on its background.</summary>
+        static string TapOutside(PopupPage popup)
+        {
+            var view = Platform.GetRenderer(popup)?.View;
+            if (view == null) return "(the popup is not on the screen)";
+            view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 0, 0));
+            view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, 0, 0));
+            return null;
         }
 
         /// <summary>The bottom navigation bar's item, through the tabbed page's renderer as Android does.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Rg.Plugins.Popup's PopupNavigation: the real stack of open popups, in front of the
-// app's pages (the platform shows PopupStack). Push sends Appearing, removal Disappearing and Popped.
+// app's pages (the platform shows PopupStack through IPopupPlatform). Push sends Appearing, removal Disappearing and Popped.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -23,6 +23,15 @@ namespace Rg.Plugins.Popup.Contracts
         Task PopAllAsync(bool animate = true);
 
         Task RemovePageAsync(PopupPage page, bool animate = true);
+    }
+
+    /// <summary>The platform's part (Rg.Plugins.Popup.Android registers it): it puts a pushed popup on the screen
+    /// through its renderer, and takes it off when it is removed.</summary>
+    public interface IPopupPlatform
+    {
+        Task AddAsync(PopupPage page);
+
+        Task RemoveAsync(PopupPage page);
     }
 }
 
@@ -67,8 +76,9 @@ namespace Rg.Plugins.Popup.Services
                     _stack.Add(page);
                 }
                 page.Parent = Application.Current;
+                var shown = DependencyService.Get<IPopupPlatform>()?.AddAsync(page);
                 page.SendAppearing();
-                return Task.CompletedTask;
+                return shown ?? Task.CompletedTask;
             }
 
             public Task PopAsync(bool animate = true)
@@ -93,9 +103,10 @@ namespace Rg.Plugins.Popup.Services
                 lock (_stack)
                     if (!_stack.Remove(page)) throw new InvalidOperationException("The page is not in PopupStack.");
                 page.SendDisappearing();
+                var hidden = DependencyService.Get<IPopupPlatform>()?.RemoveAsync(page);
                 page.Parent = null;
                 Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
-                return Task.CompletedTask;
+                return hidden ?? Task.CompletedTask;
             }
         }
     }
