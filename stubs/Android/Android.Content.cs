@@ -17,6 +17,7 @@ namespace Android.Content
         public const string WifiService = "wifi";
         public const string AccessibilityService = "accessibility";
         public const string ActivityService = "activity";
+        public const string LocationService = "location";
 
         public virtual Java.Lang.Object GetSystemService(string name) => Android.Host.SystemServices.Get(name);
         public virtual Context ApplicationContext => (Context)Android.App.Application.Context ?? this;

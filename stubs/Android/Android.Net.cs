@@ -77,6 +77,15 @@ namespace Android.Net.Wifi
     }
 }
 
+namespace Android.Locations
+{
+    /// <summary>The phone's location switch (on unless the phone turns it off).</summary>
+    public class LocationManager : Java.Lang.Object
+    {
+        public bool IsLocationEnabled { get; set; } = true;
+    }
+}
+
 namespace Android.Bluetooth
 {
     public enum Bond { None = 10, Bonding = 11, Bonded = 12 }

@@ -4,6 +4,7 @@
 // init, MSAL's Android AuthenticationContinuationHelper, and the SkiaSharp.Views.Forms namespace.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -24,6 +25,12 @@ namespace Xamarin.Essentials
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             lock (results) results.Add((requestCode, permissions, grantResults));
+        }
+
+        /// <summary>The answers of a request that reached Essentials through the activity; null if none did.</summary>
+        public static Permission[] ResultOf(int requestCode)
+        {
+            lock (results) return results.LastOrDefault(r => r.requestCode == requestCode).results;
         }
     }
 }

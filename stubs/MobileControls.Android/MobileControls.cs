@@ -59,12 +59,14 @@ namespace MobileControls.Android
             }
         }
 
-        /// <summary>The Android host stand-in has no location provider to switch off: location is on.</summary>
+        /// <summary>The phone's location switch, from its LocationManager.</summary>
         sealed class LocationService : ILocationService
         {
             const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
 
-            public bool IsGlobalLocationServiceEnabled() => true;
+            public bool IsGlobalLocationServiceEnabled() =>
+                (((global::Android.Content.Context)Activity ?? global::Android.App.Application.Context)?.GetSystemService(global::Android.Content.Context.LocationService)
+                    as global::Android.Locations.LocationManager)?.IsLocationEnabled != false;
 
             public void EnableLocationService()
             {

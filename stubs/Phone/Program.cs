@@ -1,7 +1,7 @@
 // Stands in for the phone itself: it boots Android with the app installed (PhoneOs), shows the screen as text
 // after each step (Screen), and takes the user's actions, one command a line on stdin:
 //   tap NAME | type NAME TEXT (TEXT ending in \n presses Enter) | back | scan TEXT | push KEY=VALUE... |
-//   pull [NAME] | sleep | resume | wait SECONDS | show | quit
+//   pull [NAME] | sleep | resume | wait SECONDS | show | quit | set NAME on|off (the phone's settings: Settings.cs)
 // After each command it lets the app settle: queued main-thread work done, no web request under way, no
 // loading indicator up (the browser waiting for the user aside), quiet for a moment; at most 20 s.
 using System;
@@ -16,6 +16,7 @@ Console.OutputEncoding = System.Text.Encoding.UTF8;
 var data = Package.DataDirectory;
 Console.WriteLine($"phone: data folder {data}" + (System.IO.Directory.Exists(data) ? "" : " (new: the app is newly installed)"));
 System.IO.Directory.CreateDirectory(data);
+DeviceSettings.Install();
 PhoneOs.Boot();
 PhoneOs.Settle();
 Show();
@@ -37,7 +38,7 @@ while ((line = Console.ReadLine()) != null)
             string name = words[0], text = words.Length > 1 ? words[1] : "";
             said = PhoneOs.Front is Browser form ? form.Type(name, text) : OnMain(() => Screen.Type(name, text));
             break;
-        case "back": said = PhoneOs.Back(); break;
+        case "back": MainLoop.Run(Screen.DismissKeyboard); said = PhoneOs.Back(); break;
         case "scan": said = OnMain(() => Screen.Scan(rest)); break;
         case "pull": said = OnMain(() => Screen.Pull(rest)); break;
         case "push": said = Push(rest); break;
@@ -45,8 +46,9 @@ while ((line = Console.ReadLine()) != null)
         case "resume": PhoneOs.Return(); break;
         case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1)); break;
         case "show": break;
+        case "set": said = DeviceSettings.Set(rest); break;
         case "quit": Quit(); return;
-        default: said = "(commands: tap NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], sleep, resume, wait SECONDS, show, quit)"; break;
+        default: said = "(commands: tap NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], sleep, resume, wait SECONDS, show, set NAME on|off, quit)"; break;
     }
     if (said != null) Console.WriteLine(said);
     PhoneOs.Settle();

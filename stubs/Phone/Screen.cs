@@ -40,6 +40,7 @@ namespace TorreVia.Phone
         static readonly HashSet<object> toastsSeen = new HashSet<object>();
         static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         static List<string> lines;
+        static int announcementsSeen;
 
         public static DialogFragment NativeDialog(Activity activity) =>
             (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportFragmentManager.Fragments.OfType<DialogFragment>().LastOrDefault(d => d.IsShowing);
@@ -129,6 +130,10 @@ namespace TorreVia.Phone
                 foreach (var toast in acr.Toasts.Where(t => toastsSeen.Add(t))) lines.Add($"   (toast: {toast.Message})");
             }
             foreach (var toast in MobileControls.Android.MobileControls.Toasts.Where(t => t.IsShowing && toastsSeen.Add(t))) lines.Add($"   (toast: {toast.Message})");
+            var spoken = Android.Host.SystemServices.Accessibility.Announced;
+            foreach (var text in spoken.Skip(announcementsSeen)) lines.Add($"   (screen reader: {text})");
+            announcementsSeen = spoken.Count;
+            if (Android.Host.SystemServices.InputMethod.IsSoftInputShown) lines.Add("   (keyboard up)");
         }
 
         static string PageName(Page p) => p.GetType().Name;
@@ -431,7 +436,8 @@ namespace TorreVia.Phone
             return false;
         }
 
-        /// <summary>Typing into an entry (focus, text, Enter when the text ends in \n, then the keyboard closes),
+        /// <summary>Typing into an entry (focus and the keyboard, text, Enter when the text ends in \n, then the entry
+        /// is unfocused; the keyboard stays up until the app hides it or back closes it),
         /// choosing in a picker, or setting a native picker dialog and tapping its OK.</summary>
         public static string Type(string name, string text)
         {
@@ -449,6 +455,9 @@ namespace TorreVia.Phone
                     if (text.Length > input.MaxLength) text = text.Substring(0, input.MaxLength); // as Android's length filter
                     var controller = (IVisualElementController)input;
                     controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                    // Android focuses the entry's view and shows the keyboard, which stays up until the app hides it.
+                    var native = Platform.GetRenderer(input)?.View;
+                    if (native != null && native.RequestFocus()) Android.Host.SystemServices.InputMethod.ShowSoftInput(native, Android.Views.InputMethods.ShowFlags.Implicit);
                     controller.SetValueFromRenderer(input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty, text);
                     if (enter)
                     {
@@ -470,6 +479,17 @@ namespace TorreVia.Phone
         }
 
         static string Do(Action action) { action(); return null; }
+
+        /// <summary>Back closes a keyboard that the app left up (and, here, goes back too).</summary>
+        public static void DismissKeyboard()
+        {
+            var keyboard = Android.Host.SystemServices.InputMethod;
+            if (!keyboard.IsSoftInputShown) return;
+            var view = keyboard.Target;
+            if (!keyboard.HideSoftInputFromWindow(view?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None))
+                keyboard.ToggleSoftInput(0, Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
+            view?.ClearFocus();
+        }
 
         /// <summary>The pull-down gesture on a refreshable view (the named one, else the first on the screen).</summary>
         public static string Pull(string name)

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials' Connectivity and Permissions (written from the calls of TorreVia, its
 // Android project and the MobileControls stand-in): the phone's network state (online unless the host
-// says otherwise) and its runtime permissions (the phone's user allows what is asked).
+// says otherwise) and its runtime permissions (the phone's user answers what is asked: see Ask).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -34,12 +34,17 @@ namespace Xamarin.Essentials
                 return Task.FromResult(statuses.TryGetValue(typeof(TPermission), out var status) ? status : PermissionStatus.Denied);
         }
 
-        /// <summary>The phone's user allows it.</summary>
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
+        /// <summary>Set by the platform (the phone): shows the system's dialog for an Android permission and answers
+        /// through the activity, as Essentials asks on Android. Without it the user allows.</summary>
+        public static Func<string, Task<PermissionStatus>> Ask { get; set; }
+
+        public static async Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
+            var android = typeof(TPermission) == typeof(Camera) ? "android.permission.CAMERA" : "android.permission.ACCESS_FINE_LOCATION";
+            var status = Ask == null ? PermissionStatus.Granted : await Ask(android);
             lock (statuses)
-                statuses[typeof(TPermission)] = PermissionStatus.Granted;
-            return Task.FromResult(PermissionStatus.Granted);
+                statuses[typeof(TPermission)] = status;
+            return status;
         }
     }
 }

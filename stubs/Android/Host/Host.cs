@@ -103,6 +103,7 @@ namespace Android.Host
         public static Android.Views.InputMethods.InputMethodManager InputMethod { get; } = new Android.Views.InputMethods.InputMethodManager();
         public static Android.Net.Wifi.WifiManager Wifi { get; } = new Android.Net.Wifi.WifiManager();
         public static Android.Views.Accessibility.AccessibilityManager Accessibility { get; } = new Android.Views.Accessibility.AccessibilityManager();
+        public static Android.Locations.LocationManager Location { get; } = new Android.Locations.LocationManager();
 
         internal static Java.Lang.Object Get(string name) => name switch
         {
@@ -111,6 +112,7 @@ namespace Android.Host
             Context.WifiService => Wifi,
             Context.AccessibilityService => Accessibility,
             Context.ActivityService => ActivityManager.FromContext(null),
+            Context.LocationService => Location,
             _ => null,
         };
     }
