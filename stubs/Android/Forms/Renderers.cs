@@ -1,7 +1,8 @@
 // Stands in for Xamarin.Forms.Platform.Android's renderers and effects: Platform (a renderer per shown
 // element, made through the Registrar: what [assembly: ExportRenderer] registered, else a plain one),
 // VisualElementRenderer/ViewRenderer/LabelRenderer/EntryRenderer/PageRenderer, the AppCompat TabbedPageRenderer with its
-// bottom navigation bar, PlatformEffect (attached by the renderer as Android does) and ColorExtensions.
+// bottom navigation bar, PlatformEffect (attached by the renderer as Android does) and ColorExtensions. A page is laid
+// out through Xamarin.Forms at the size of its native view, and each native view follows its element's bounds.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -32,7 +33,11 @@ namespace Xamarin.Forms.Platform.Android
             BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
 
         public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
-        public static void SetRenderer(VisualElement element, IVisualElementRenderer renderer) => element.SetValue(RendererProperty, renderer);
+        public static void SetRenderer(VisualElement element, IVisualElementRenderer renderer)
+        {
+            element.SetValue(RendererProperty, renderer);
+            element.IsPlatformEnabled = renderer != null; // Xamarin.Forms measures and lays out what the platform shows
+        }
 
         /// <summary>The renderer registered for the element's type (or a plain one), with the element set.</summary>
         public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
@@ -139,10 +144,26 @@ namespace Xamarin.Forms.Platform.Android
             element.ChildRemoved += OnChildRemoved;
             OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
             foreach (var child in ((IElementController)element).LogicalChildren.OfType<VisualElement>()) AddChild(child);
+            UpdateBounds();
             ((IElementController)element).EffectControlProvider = this;
         }
 
-        void OnPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+        void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "X" || e.PropertyName == "Y" || e.PropertyName == "Width" || e.PropertyName == "Height") UpdateBounds();
+            OnElementPropertyChanged(sender, e);
+        }
+
+        float Density => Context?.Resources?.DisplayMetrics.Density ?? 1;
+
+        /// <summary>As Android's element tracker: a view's native bounds (in pixels, in the view it sits in) follow
+        /// its Xamarin.Forms layout (in dp); a page fills the view it sits in.</summary>
+        void UpdateBounds()
+        {
+            if (Element == null || Element is Page || Element.Width < 0 || Element.Height < 0) return;
+            float d = Density;
+            Layout((int)(Element.X * d), (int)(Element.Y * d), (int)((Element.X + Element.Width) * d), (int)((Element.Y + Element.Height) * d));
+        }
         void OnChildAdded(object sender, ElementEventArgs e) { if (e.Element is VisualElement v) AddChild(v); }
 
         void OnChildRemoved(object sender, ElementEventArgs e)
@@ -160,14 +181,24 @@ namespace Xamarin.Forms.Platform.Android
             if (child is Page && Width > 0) renderer.View.Layout(0, 0, Width, Height); // the next layout pass
         }
 
-        /// <summary>The layout pass: a page fills the renderer it sits in.</summary>
+        /// <summary>The layout pass: a page fills the renderer it sits in, and Xamarin.Forms lays it out at that size.</summary>
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
+            if (Element is Page page) page.Layout(new Rectangle(0, 0, (r - l) / Density, (b - t) / Density));
             foreach (var child in children) if (child.Key is Page) child.Value.View.Layout(0, 0, r - l, b - t);
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+
+        /// <summary>A touch on a view with tap gestures is a tap (on Up), as Android's gesture handling gives it.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (!(Element is View view) || !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return base.OnTouchEvent(e);
+            if (e.Action == MotionEventActions.Up)
+                foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
+            return true;
+        }
 
         void IEffectControlProvider.RegisterEffect(Effect effect)
         {
