@@ -41,6 +41,7 @@ namespace TorreVia.Phone
         static readonly HashSet<object> toastsSeen = new HashSet<object>();
         static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         static List<string> lines;
+        static int announcementsSeen;
 
         public static DialogFragment NativeDialog(Activity activity) =>
             (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportFragmentManager.Fragments.OfType<DialogFragment>().LastOrDefault(d => d.IsShowing);
@@ -130,6 +131,10 @@ namespace TorreVia.Phone
                 foreach (var toast in acr.Toasts.Where(t => toastsSeen.Add(t))) lines.Add($"   (toast: {toast.Message})");
             }
             foreach (var toast in MobileControls.Android.MobileControls.Toasts.Where(t => t.IsShowing && toastsSeen.Add(t))) lines.Add($"   (toast: {toast.Message})");
+            var spoken = Android.Host.SystemServices.Accessibility.Announced;
+            foreach (var text in spoken.Skip(announcementsSeen)) lines.Add($"   (screen reader: {text})");
+            announcementsSeen = spoken.Count;
+            if (Android.Host.SystemServices.InputMethod.IsSoftInputShown) lines.Add("   (keyboard up)");
         }
 
         static string PageName(Page p) => p.GetType().Name;
@@ -369,7 +374,7 @@ namespace TorreVia.Phone
                 case Page tab when t.Owner is TabbedPage tabs: SelectTab(tabs, t.Index); return null;
                 case ToolbarItem item: ((IMenuItemController)item).Activate(); return null;
                 case Span span: foreach (var r in span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) r.SendTapped((View)t.Owner); return null;
-                case PopupPage popup: _ = popup.SendBackgroundClick(); return null;
+                case PopupPage popup: return TapOutside(popup);
                 case TimePickerDialog time: time.Confirm(time.Hour, time.Minute); return null;
                 case DatePickerDialog date: return date.Confirm(date.Selection is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime : DateTime.Today) ? null : "(that date cannot be picked)";
                 case Cell cell when t.Owner is ListView list:
@@ -379,6 +384,17 @@ namespace TorreVia.Phone
                 case Element e: return TapUp(e);
             }
             return "(that cannot be tapped)";
+        }
+
+        /// <summary>A touch at the screen's top-left corner, through the popup's renderer as Android sends it: the
+        /// renderer takes a touch outside the popup's content as a tap on its background.</summary>
+        static string TapOutside(PopupPage popup)
+        {
+            var view = Platform.GetRenderer(popup)?.View;
+            if (view == null) return "(the popup is not on the screen)";
+            view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 0, 0));
+            view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, 0, 0));
+            return null;
         }
 
         /// <summary>The bottom navigation bar's item, through the tabbed page's renderer as Android does.</summary>
@@ -443,7 +459,8 @@ namespace TorreVia.Phone
             return false;
         }
 
-        /// <summary>Typing into an entry (focus, text, Enter when the text ends in \n, then the keyboard closes),
+        /// <summary>Typing into an entry (focus and the keyboard, text, Enter when the text ends in \n, then the entry
+        /// is unfocused; the keyboard stays up until the app hides it or back closes it),
         /// choosing in a picker, or setting a native picker dialog and tapping its OK.</summary>
         public static string Type(string name, string text)
         {
@@ -461,6 +478,9 @@ namespace TorreVia.Phone
                     if (text.Length > input.MaxLength) text = text.Substring(0, input.MaxLength); // as Android's length filter
                     var controller = (IVisualElementController)input;
                     controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                    // Android focuses the entry's view and shows the keyboard, which stays up until the app hides it.
+                    var native = Platform.GetRenderer(input)?.View;
+                    if (native != null && native.RequestFocus()) Android.Host.SystemServices.InputMethod.ShowSoftInput(native, Android.Views.InputMethods.ShowFlags.Implicit);
                     controller.SetValueFromRenderer(input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty, text);
                     if (enter)
                     {
@@ -482,6 +502,17 @@ namespace TorreVia.Phone
         }
 
         static string Do(Action action) { action(); return null; }
+
+        /// <summary>Back closes a keyboard that the app left up (and, here, goes back too).</summary>
+        public static void DismissKeyboard()
+        {
+            var keyboard = Android.Host.SystemServices.InputMethod;
+            if (!keyboard.IsSoftInputShown) return;
+            var view = keyboard.Target;
+            if (!keyboard.HideSoftInputFromWindow(view?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None))
+                keyboard.ToggleSoftInput(0, Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
+            view?.ClearFocus();
+        }
 
         /// <summary>The pull-down gesture on a refreshable view (the named one, else the first on the screen).</summary>
         public static string Pull(string name)
