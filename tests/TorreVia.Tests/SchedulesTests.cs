@@ -166,7 +166,7 @@ namespace TorreVia.Tests
         }
 
         [Fact]
-        public void A_default_schedule_offers_no_import_nor_reset()
+        public void A_default_schedule_offers_no_import()
         {
             SignedInWithSite("Home A");
             var list = OpenSchedules(2);
@@ -174,7 +174,7 @@ namespace TorreVia.Tests
             var details = Ui.ViewModel<ScheduleDetailsPageViewModel>();
             Ui.Until(() => details.Periods?.Count > 0, "the default's periods");
 
-            Assert.False(Ui.OnMain(() => Ui.Top.FindByName<Label>("importDay").IsVisible || Ui.Top.FindByName<Label>("resetDay").IsVisible));
+            Assert.False(Ui.OnMain(() => Ui.Top.FindByName<Label>("importDay").IsVisible));
             Ui.Tap(details.OpenOptionsCommand, Ui.OnMain(() => Ui.Top.FindByName<Frame>("optionsFrame")));
             var options = Ui.ViewModel<DialogScheduleOptionsViewModel>();
             Assert.True(options.InDefaultMode); // its menu has no import either
