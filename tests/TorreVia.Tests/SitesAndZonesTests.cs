@@ -462,10 +462,11 @@ namespace TorreVia.Tests
         }
 
         [Fact]
-        public void A_zone_in_away_shows_its_image_and_no_set_point_to_change_so_its_comfort_temperature_stays()
+        public void A_zone_in_away_shows_its_image_and_no_set_point_or_keypad_so_its_comfort_temperature_stays()
         {
             UserWithSite(Kitchen);
             var zone = OpenZone("Kitchen");
+            Ui.Tap(zone.EnterEditTempModeCommand);
             Ui.Tap(zone.OpenOverridePopupCommand, "4");
             Override(0);
             Ui.Until(() => zone.DisplayModeImage && zone.SelectedZone.DirectZoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant, "away on the zone page");
@@ -473,8 +474,12 @@ namespace TorreVia.Tests
             Assert.Contains("mode_away_24px", shown);
             Assert.DoesNotContain("+", shown);
             Assert.DoesNotContain("-", shown);
+            Assert.DoesNotContain("5", shown);
             Eventually(() => CloudZone(zone.SelectedZone).DirectZoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant, "away in the cloud");
-            Assert.Equal(21, CloudZone(zone.SelectedZone).DirectZoneSetting.ComfortTemp);
+            Ui.Tap(zone.NumberInputCommand, 2);
+            Ui.Tap(zone.NumberInputCommand, 5);
+            Ui.Tap(zone.TemperatureInputCommand);
+            Assert.False(Ui.TryUntil(() => CloudZone(zone.SelectedZone).DirectZoneSetting.ComfortTemp != 21, 3), "the comfort temperature changed in away");
         }
 
         [Fact]
@@ -601,7 +606,7 @@ namespace TorreVia.Tests
         }
 
         [Fact]
-        public void Move_with_no_zone_picked_or_named_is_disabled_and_sends_nothing()
+        public void Move_is_enabled_only_while_the_open_tab_has_a_choice_and_sends_nothing_without_one()
         {
             var site = UserWithSite(Kitchen, Office);
             var heater = AddHeater(Cloud(a => a.GetZonesForSite(site.Id)).Single(z => z.ZoneName == "Kitchen"));
@@ -623,6 +628,15 @@ namespace TorreVia.Tests
             Assert.Equal((2, "Kitchen"), (kept.Count, kept.Single(z => z.DirectAppliances.Any(a => a.Id == heater.Id)).ZoneName));
             Ui.Tap(select.ZonePickedCommand, Ui.OnMain(() => select.Zones.Single()));
             Assert.True(Ui.OnMain(() => move.IsEnabled));
+            Ui.Tap(select.SwitchSelectOrCreateZoneCommand, ESelectOrCreateZone.CreateZone);
+            Assert.False(Ui.OnMain(() => move.IsEnabled));
+            Ui.Until(() => select.PredefinedZones?.Any() == true, "the names offered");
+            Ui.Tap(select.PredefinedZoneSelectedCommand, Ui.OnMain(() => select.PredefinedZones.First()));
+            Assert.True(Ui.OnMain(() => move.IsEnabled));
+            Ui.Tap(select.SwitchSelectOrCreateZoneCommand, ESelectOrCreateZone.MyZones);
+            Assert.True(Ui.OnMain(() => move.IsEnabled), "the zone restored after a tab switch can't be picked");
+            Do(() => move.SendClicked());
+            Eventually(() => Cloud(a => a.GetZonesForSite(site.Id)).Any(z => z.ZoneName == "Office" && z.DirectAppliances.Any(a => a.Id == heater.Id)), "the heater moved to the office");
         }
 
         [Fact]

@@ -84,6 +84,7 @@ namespace TorreVia.ViewModels
                 if (_isPredefinedZoneSelected == value) return;
 
                 SetProperty(ref _isPredefinedZoneSelected, value);
+                OnPropertyChanged(nameof(HasChoiceOnOpenTab));
             }
         }
 
@@ -223,6 +224,7 @@ namespace TorreVia.ViewModels
             {
                 if (_selectOrCreate == value) { return; }
                 SetProperty(ref _selectOrCreate, value);
+                OnPropertyChanged(nameof(HasChoiceOnOpenTab));
             }
         }
 
@@ -289,6 +291,11 @@ namespace TorreVia.ViewModels
             }
         }
 
+        /// <summary>
+        /// The open tab has a choice: an existing zone on My zones, a new zone's name on Create zone.
+        /// </summary>
+        public bool HasChoiceOnOpenTab => SelectOrCreateZone == ESelectOrCreateZone.MyZones ? ZoneSelected : IsPredefinedZoneSelected;
+
         public bool ZoneSelected
         {
             get => _zoneSelected;
@@ -296,6 +303,7 @@ namespace TorreVia.ViewModels
             {
                 if (_zoneSelected == value) { return; }
                 SetProperty(ref _zoneSelected, value);
+                OnPropertyChanged(nameof(HasChoiceOnOpenTab));
             }
         }
 
@@ -510,7 +518,8 @@ namespace TorreVia.ViewModels
                     // tabs.
                     if (storedNewZone == null)
                     {
-                        ZoneDetails = new DirectZone();
+                        // The new zone gets the kitchen icon shown before the user picks one.
+                        ZoneDetails = new DirectZone() { Icon = "zones_kitchen_24px" };
                         storedNewZone = ZoneDetails;
                     }
 

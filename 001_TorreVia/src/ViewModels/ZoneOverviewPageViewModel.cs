@@ -1110,7 +1110,7 @@ namespace TorreVia.ViewModels
                             try
                             {
                                 // This branch choice is made again when the task runs, so it
-                                // follows InEcoMode at that moment.
+                                // follows the mode at that moment. Away and off modes change neither.
                                 if (InEcoMode)
                                 {
                                     Logger.LogEvent(
@@ -1125,7 +1125,7 @@ namespace TorreVia.ViewModels
                                     // update connection state of appliances to "connected"
                                     await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
                                 }
-                                else
+                                else if (InComfortMode)
                                 {
                                     Logger.LogEvent(
                                         $"Calling API to update zone comfort temperature. Mode: Comfort. Zone Id: {SelectedZone?.Id}. Site Id: {SelectedZone?.SiteId}. New Temperature: {CurrentModeTemp}.");
