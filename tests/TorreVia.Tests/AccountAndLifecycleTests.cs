@@ -214,7 +214,7 @@ namespace TorreVia.Tests
         [Fact]
         public void The_login_help_changes_the_phone_number_resets_the_password_and_opens_support()
         {
-            var email = Ui.NewEmail("acct-help");
+            var email = SignedIn("help"); // the sign-in browser's session: the account the phone policy acts on
             SignedOut();
             SignInPage.Answer = $"email={Uri.EscapeDataString(email)}&phone_number=%2B3212345678";
             Help("ChangePhoneNumber");
@@ -225,7 +225,8 @@ namespace TorreVia.Tests
             Assert.IsType<LoginSignup>(Ui.Top);
 
             Ui.SignIn(email);
-            Assert.Equal("+3212345678", Cloud.PhoneNumber); // the number given to the phone policy
+            var tokens = Call(() => Ui.App.Container.Resolve<IAuthenticationService>().AcquireToken(true));
+            Assert.Equal("+3212345678", tokens.PhoneNumber); // the number given to the phone policy
         }
 
         [Fact]
