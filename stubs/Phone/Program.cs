@@ -1,7 +1,8 @@
 // Stands in for the phone itself: it boots Android with the app installed (PhoneOs), shows the screen as text
 // after each step (Screen), and takes the user's actions, one command a line on stdin:
-//   tap NAME | type NAME TEXT (TEXT ending in \n presses Enter) | back | scan TEXT | push KEY=VALUE... |
-//   pull [NAME] | swipe NAME | sleep | resume | wait SECONDS | show | quit | set NAME on|off (the phone's settings: Settings.cs)
+//   tap NAME | tapend NAME (the end of an entry, where its end icon is) | type NAME TEXT (TEXT ending in \n presses
+//   Enter) | back | scan TEXT | push KEY=VALUE... | pull [NAME] | swipe NAME | sleep | resume | wait SECONDS | show |
+//   quit | set NAME on|off (the phone's settings: Settings.cs)
 // After each command it lets the app settle: queued main-thread work done, no web request under way, no
 // loading indicator up (the browser waiting for the user aside), quiet for a moment; at most 20 s.
 using System;
@@ -33,6 +34,7 @@ while ((line = Console.ReadLine()) != null)
     switch (verb)
     {
         case "tap": said = PhoneOs.Front is Browser page ? page.Tap(rest) : OnMain(() => Screen.Tap(rest)); break;
+        case "tapend": said = OnMain(() => Screen.TapEnd(rest)); break;
         case "type":
             var words = rest.Split(' ', 2);
             string name = words[0], text = words.Length > 1 ? words[1] : "";
@@ -49,7 +51,7 @@ while ((line = Console.ReadLine()) != null)
         case "show": break;
         case "set": said = DeviceSettings.Set(rest); break;
         case "quit": Quit(); return;
-        default: said = "(commands: tap NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], swipe NAME, sleep, resume, wait SECONDS, show, set NAME on|off, quit)"; break;
+        default: said = "(commands: tap NAME, tapend NAME, type NAME TEXT, back, scan TEXT, push KEY=VALUE..., pull [NAME], swipe NAME, sleep, resume, wait SECONDS, show, set NAME on|off, quit)"; break;
     }
     if (said != null) Console.WriteLine(said);
     PhoneOs.Settle();

@@ -4,7 +4,8 @@
 // entry, button, switch, image and list item, each with a name to refer to it (its AutomationId or x:Name, else
 // kind and number). Touches go where Android sends them: a button's click, a view's tap gesture or touch
 // effect, a list's row tap or selection, a switch's toggle, typing into an entry; a touch on a view that takes
-// none goes to the view it sits in. Everything here runs on the app's main thread.
+// none goes to the view it sits in, and one on an InputTransparent view to what lies under it. Everything here
+// runs on the app's main thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -121,8 +122,9 @@ namespace TorreVia.Phone
             else
             {
                 var top = popups[popups.Count - 1];
-                lines.Add($"== popup {PageName(top)}" + (popups.Count > 1 ? $" (over {string.Join(", ", popups.Take(popups.Count - 1).Select(PageName))})" : ""));
-                if (top.CloseWhenBackgroundIsClicked) { names["outside"] = new Target { Element = top }; Add(1, "outside", "(a tap outside the popup closes it)"); }
+                lines.Add($"== popup {PageName(top)}" + (popups.Count > 1 ? $" (over {string.Join(", ", popups.Take(popups.Count - 1).Select(PageName))})" : "") + Position(top));
+                names["outside"] = new Target { Element = top };
+                Add(1, "outside", top.CloseWhenBackgroundIsClicked ? "(a tap outside the popup closes it)" : "(a tap outside the popup does not close it)");
                 Walk(top, 1, null);
             }
             if (UserDialogs.Instance is UserDialogsState acr)
@@ -138,6 +140,19 @@ namespace TorreVia.Phone
         }
 
         static string PageName(Page p) => p.GetType().Name;
+
+        /// <summary>Where the popup's content stands on the screen: its box (the content, or the one view inside it
+        /// where the content fills the popup as its background), its top in dp with its translation.</summary>
+        static string Position(PopupPage popup)
+        {
+            var box = popup.Content;
+            while (box is Layout && box.Height >= popup.Height
+                   && ((IElementController)box).LogicalChildren.OfType<View>().Where(Visible).ToList() is { Count: 1 } inner) box = inner[0];
+            if (box == null) return "";
+            double top = 0;
+            for (Element x = box; x is VisualElement v && x != popup; x = x.Parent) top += v.Y + v.TranslationY;
+            return $" (content top {top:0} dp, translation {box.TranslationY:0})";
+        }
 
         static string Quote(string s) => s == null ? "" : "\"" + s.Replace("\r", "").Replace("\n", " / ").Trim() + "\"";
 
@@ -222,9 +237,11 @@ namespace TorreVia.Phone
                 case Editor _:
                 case SearchBar _:
                     var input = (InputView)e;
-                    var value = input is Entry { IsPassword: true } && !string.IsNullOrEmpty(input.Text) ? new string('•', input.Text.Length) : input.Text;
+                    var edit = NativeEntry(input); // an entry's text as its native view shows it (dots while hidden), and its end icon
+                    var value = edit != null ? edit.DisplayedText : input is Entry { IsPassword: true } && !string.IsNullOrEmpty(input.Text) ? new string('•', input.Text.Length) : input.Text;
+                    var icon = edit?.GetCompoundDrawables()[2] is Android.Graphics.Drawables.ResourceDrawable end ? $" <{Android.Host.AppResources.Name(end.ResourceId)}>" : "";
                     var hint = e is Entry en ? en.Placeholder : e is Editor ed ? ed.Placeholder : ((SearchBar)e).Placeholder;
-                    Add(depth, Name("entry", e), $"entry \"{value}\"" + (string.IsNullOrEmpty(hint) ? "" : $" ({hint})") + State(e)
+                    Add(depth, Name("entry", e), $"entry \"{value}\"" + icon + (string.IsNullOrEmpty(hint) ? "" : $" ({hint})") + State(e)
                         + (e.Parent?.Parent?.GetType().GetProperty("HasError")?.GetValue(e.Parent.Parent) is true ? " (error)" : "")); // a text input layout's error state
                     return;
                 case Switch sw: Add(depth, Name("switch", e), "switch " + (sw.IsToggled ? "on" : "off") + State(e)); return;
@@ -414,11 +431,13 @@ namespace TorreVia.Phone
                     foreach (var d in Descendants(group.GetChildAt(i))) yield return d;
         }
 
-        /// <summary>A touch goes to the view under the finger, and up to the views it sits in until one takes it.</summary>
+        /// <summary>A touch goes to the view under the finger, and up to the views it sits in until one takes it; a
+        /// view that takes no touch (InputTransparent) passes it to what lies under it.</summary>
         static string TapUp(Element e)
         {
-            for (var x = e; x != null && !(x is Page); x = x.Parent)
+            for (var x = e; x != null && !(x is Page); x = TakesNoTouch(x) ? Under(x) : x.Parent)
             {
+                if (TakesNoTouch(x)) continue;
                 if (x is VisualElement v && !v.IsEnabled) return "(disabled: nothing happens)";
                 if (TapOne(x)) return null;
                 if (x is Cell cell && x.Parent is ListView list)
@@ -438,6 +457,33 @@ namespace TorreVia.Phone
                 }
             }
             return "(nothing happens)";
+        }
+
+        /// <summary>InputTransparent, or inside a layout whose InputTransparent its children take too (CascadeInputTransparent).</summary>
+        static bool TakesNoTouch(Element x)
+        {
+            for (var a = x; a != null && !(a is Page); a = a.Parent)
+                if (a is VisualElement v && v.InputTransparent && (a == x || (a is Layout l && l.CascadeInputTransparent))) return true;
+            return false;
+        }
+
+        /// <summary>What lies under a view at its centre: in the view it sits in, the topmost of the views drawn
+        /// before it that covers that point (the deepest there that takes touches), else the view it sits in.</summary>
+        static Element Under(Element x)
+        {
+            if (x is VisualElement v && x.Parent is VisualElement)
+                foreach (var below in ((IElementController)x.Parent).LogicalChildren.TakeWhile(c => c != x).Reverse())
+                    if (At(below, v.Bounds.Center) is Element hit) return hit;
+            return x.Parent;
+        }
+
+        /// <summary>The deepest view at the point (in the coordinates of the view it sits in) that takes touches.</summary>
+        static Element At(Element e, Point p)
+        {
+            if (!(e is VisualElement v) || !Visible(v) || !v.Bounds.Contains(p)) return null;
+            foreach (var child in ((IElementController)v).LogicalChildren.Reverse())
+                if (At(child, new Point(p.X - v.X, p.Y - v.Y)) is Element hit) return hit;
+            return TakesNoTouch(v) ? null : v;
         }
 
         static bool TapOne(Element x)
@@ -502,6 +548,23 @@ namespace TorreVia.Phone
         }
 
         static string Do(Action action) { action(); return null; }
+
+        static Android.Widget.EditText NativeEntry(InputView input) => (Platform.GetRenderer(input) as ViewRenderer<Entry, Android.Widget.EditText>)?.Control;
+
+        /// <summary>A touch at the end of an entry, where its end icon is (the middle of the icon, else the last
+        /// pixel), given to the entry's native view as Android gives it: its touch listener first.</summary>
+        public static string TapEnd(string name)
+        {
+            if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
+            var edit = t.Element is Entry entry ? NativeEntry(entry) : null;
+            if (edit == null || edit.Width <= 0) return "(that is no entry on the screen)";
+            var icon = edit.GetCompoundDrawables()[2]?.Bounds.Width() ?? 2;
+            float x = edit.GetX() + edit.Width - edit.PaddingRight - icon / 2, y = edit.GetY() + edit.Height / 2;
+            var view = (Android.Views.View)edit.Parent;
+            view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, x, y));
+            view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, x, y));
+            return null;
+        }
 
         /// <summary>Back closes a keyboard that the app left up (and, here, goes back too).</summary>
         public static void DismissKeyboard()

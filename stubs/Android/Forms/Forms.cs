@@ -123,14 +123,15 @@ namespace Xamarin.Forms.Platform.Android
         public void QuitApplication() => (Forms.Context as global::Android.App.Activity)?.Finish();
 
         /// <summary>The size a view's text needs (there is no native view to measure): characters by an
-        /// average glyph width of half the font size, lines by 1.2 times it.</summary>
+        /// average glyph width of half the font size, lines by 1.2 times it; an input view, like an EditText, has a
+        /// line even while empty.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
         {
             var text = view.GetType().GetProperty("Text")?.GetValue(view) as string ?? "";
             var fontSize = view.GetType().GetProperty("FontSize")?.GetValue(view) is double f && f > 0 ? f : 14;
             double lineWidth = text.Length * fontSize * 0.5;
             double width = double.IsInfinity(widthConstraint) || widthConstraint <= 0 ? lineWidth : Math.Min(lineWidth, widthConstraint);
-            int lines = text.Length == 0 ? 0 : Math.Max(1, (int)Math.Ceiling(lineWidth / Math.Max(1, width)));
+            int lines = text.Length == 0 ? (view is InputView ? 1 : 0) : Math.Max(1, (int)Math.Ceiling(lineWidth / Math.Max(1, width)));
             var size = new Size(width, lines * fontSize * 1.2);
             return new SizeRequest(size, size);
         }

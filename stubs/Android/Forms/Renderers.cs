@@ -2,7 +2,8 @@
 // element, made through the Registrar: what [assembly: ExportRenderer] registered, else a plain one),
 // VisualElementRenderer/ViewRenderer/LabelRenderer/EntryRenderer/PageRenderer, the AppCompat TabbedPageRenderer with its
 // bottom navigation bar, PlatformEffect (attached by the renderer as Android does) and ColorExtensions. A page is laid
-// out through Xamarin.Forms at the size of its native view, and each native view follows its element's bounds.
+// out through Xamarin.Forms at the size of its native view, and each native view follows its element's bounds (a
+// view renderer's native control fills it).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -150,18 +151,21 @@ namespace Xamarin.Forms.Platform.Android
 
         void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "X" || e.PropertyName == "Y" || e.PropertyName == "Width" || e.PropertyName == "Height") UpdateBounds();
+            if (e.PropertyName == "X" || e.PropertyName == "Y" || e.PropertyName == "Width" || e.PropertyName == "Height"
+                || e.PropertyName == "TranslationX" || e.PropertyName == "TranslationY") UpdateBounds();
             OnElementPropertyChanged(sender, e);
         }
 
         float Density => Context?.Resources?.DisplayMetrics.Density ?? 1;
 
-        /// <summary>As Android's element tracker: a view's native bounds (in pixels, in the view it sits in) follow
-        /// its Xamarin.Forms layout (in dp); a page fills the view it sits in.</summary>
+        /// <summary>As Android's element tracker: a view's native bounds (in pixels, in the view it sits in) and
+        /// translation follow its Xamarin.Forms layout (in dp); a page fills the view it sits in.</summary>
         void UpdateBounds()
         {
             if (Element == null || Element is Page || Element.Width < 0 || Element.Height < 0) return;
             float d = Density;
+            TranslationX = (float)(Element.TranslationX * d);
+            TranslationY = (float)(Element.TranslationY * d);
             Layout((int)(Element.X * d), (int)(Element.Y * d), (int)((Element.X + Element.Width) * d), (int)((Element.Y + Element.Height) * d));
         }
         void OnChildAdded(object sender, ElementEventArgs e) { if (e.Element is VisualElement v) AddChild(v); }
@@ -226,6 +230,14 @@ namespace Xamarin.Forms.Platform.Android
             if (Control != null) RemoveView(Control);
             Control = control;
             AddView(control, 0);
+            if (Width > 0) control.Layout(0, 0, Width, Height);
+        }
+
+        /// <summary>The native control fills the renderer.</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            base.OnLayout(changed, l, t, r, b);
+            Control?.Layout(0, 0, r - l, b - t);
         }
     }
 

@@ -127,6 +127,12 @@ namespace Android.Host
         public static int Id(string name) => Get("Id", name);
         public static int Layout(string name) => Get("Layout", name);
 
+        /// <summary>The name of a resource id (e.g. "ic_visibility_on"), as Resources.GetResourceEntryName gives it.</summary>
+        public static string Name(int id) =>
+            Application.Current?.GetType().Assembly.GetTypes().Where(t => t.DeclaringType?.Name == "Resource")
+                .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static)).FirstOrDefault(f => f.GetValue(null) is int v && v == id)?.Name
+            ?? id.ToString();
+
         public static int Get(string kind, string name)
         {
             var assembly = Application.Current?.GetType().Assembly;
