@@ -2,9 +2,10 @@
 // own types (the main page, its navigation, tab and modal stacks, Rg popups, Acr.UserDialogs' loading and
 // toasts, Android's native dialogs and notifications) and writes it as text, one line per visible label,
 // entry, button, switch, image and list item, each with a name to refer to it (its AutomationId or x:Name, else
-// kind and number). Touches go where Android sends them: a button's click, a view's tap gesture or touch
-// effect, a list's row tap or selection, a switch's toggle, typing into an entry; a touch on a view that takes
-// none goes to the view it sits in, and one on an InputTransparent view to what lies under it. Everything here
+// kind and number). Touches go where Android sends them: at the middle of what is named, to the topmost view
+// there that takes it (a button's click, a view's tap gesture or touch effect, a list's row tap or selection, a
+// switch's toggle), then to the views it sits in; typing into an entry; a touch on a view that takes none goes to
+// the view it sits in, and one on an InputTransparent view to what lies under it. Everything here
 // runs on the app's main thread.
 using System;
 using System.Collections;
@@ -370,21 +371,22 @@ namespace TorreVia.Phone
 
         // ---------------------------------------------------------------- the finger
 
-        /// <summary>By name, else by what it shows (when only one thing shows that).</summary>
-        static bool Find(string name, out Target target)
+        /// <summary>By name, else by what it shows (when only one thing shows that); else why not.</summary>
+        static string Find(string name, out Target target)
         {
-            if (names.TryGetValue(name, out target)) return true;
+            if (names.TryGetValue(name, out target)) return null;
             var shown = names.Values.Where(t => string.Equals(t.Text?.Trim(), name, StringComparison.OrdinalIgnoreCase)).Distinct().ToList();
             if (shown.Count == 0) // else a text after a " | " (an icon's, a row's)
                 shown = names.Values.Where(t => t.Text?.Split(" | ").Skip(1).Any(x => string.Equals(x.Trim(), name, StringComparison.OrdinalIgnoreCase)) == true).Distinct().ToList();
             target = shown.Count == 1 ? shown[0] : null;
-            return target != null;
+            return shown.Count > 1 ? $"(more than one thing shows '{name}': use its name)" : target == null ? $"(nothing called '{name}' on the screen)" : null;
         }
 
-        /// <summary>A tap on what the name points at.</summary>
+        /// <summary>A tap on what the name points at: a touch at its middle where it shows, else (nothing native there)
+        /// on it, going up to the views it sits in.</summary>
         public static string Tap(string name)
         {
-            if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
+            if (Find(name, out var t) is string missing) return missing;
             switch (t.Element)
             {
                 case int id: return NotificationManager.FromContext(null).Tap(id) ? null : "(the notification is gone)";
@@ -395,10 +397,11 @@ namespace TorreVia.Phone
                 case TimePickerDialog time: time.Confirm(time.Hour, time.Minute); return null;
                 case DatePickerDialog date: return date.Confirm(date.Selection is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime : DateTime.Today) ? null : "(that date cannot be picked)";
                 case Cell cell when t.Owner is ListView list:
-                    if (cell is ViewCell vc && vc.View != null && TapOne(vc.View)) return null;
+                    if (cell is ViewCell vc && vc.View != null && TouchMiddle(vc.View) is string said) return said == "" ? null : said;
+                    if (cell is ViewCell vc2 && vc2.View != null && TapOne(vc2.View)) return null;
                     if (t.Group >= 0) list.NotifyRowTapped(t.Group, t.Index, cell); else list.NotifyRowTapped(t.Index, cell);
                     return null;
-                case Element e: return TapUp(e);
+                case Element e: return TouchMiddle(e) is string said2 ? (said2 == "" ? null : said2) : TapUp(e);
             }
             return "(that cannot be tapped)";
         }
@@ -436,27 +439,71 @@ namespace TorreVia.Phone
         static string TapUp(Element e)
         {
             for (var x = e; x != null && !(x is Page); x = TakesNoTouch(x) ? Under(x) : x.Parent)
-            {
-                if (TakesNoTouch(x)) continue;
-                if (x is VisualElement v && !v.IsEnabled) return "(disabled: nothing happens)";
-                if (TapOne(x)) return null;
-                if (x is Cell cell && x.Parent is ListView list)
-                {
-                    var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                    if (!list.IsGroupingEnabled) list.NotifyRowTapped(cells.IndexOf(cell), cell);
-                    else { var (group, index) = cells.GetGroupAndIndexOfItem(cell.BindingContext); list.NotifyRowTapped(group, index, cell); }
-                    return null;
-                }
-                if (x.Parent is SelectableItemsView items && items.SelectionMode != SelectionMode.None)
-                {
-                    var item = x.BindingContext;
-                    if (items.SelectionMode == SelectionMode.Single) items.SelectedItem = item;
-                    else if (items.SelectedItems.Contains(item)) items.SelectedItems.Remove(item);
-                    else items.SelectedItems.Add(item);
-                    return null;
-                }
-            }
+                if (!TakesNoTouch(x) && TakeTouch(x) is string said) return said == "" ? null : said;
             return "(nothing happens)";
+        }
+
+        /// <summary>How a view takes a touch: "" when it acts on it, a message when it keeps it and nothing happens,
+        /// null when it passes it on.</summary>
+        static string TakeTouch(Element x)
+        {
+            if (x is VisualElement v && !v.IsEnabled) return "(disabled: nothing happens)";
+            if (TapOne(x)) return "";
+            if (x is Cell cell && x.Parent is ListView list)
+            {
+                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                if (!list.IsGroupingEnabled) list.NotifyRowTapped(cells.IndexOf(cell), cell);
+                else { var (group, index) = cells.GetGroupAndIndexOfItem(cell.BindingContext); list.NotifyRowTapped(group, index, cell); }
+                return "";
+            }
+            if (x.Parent is SelectableItemsView items && items.SelectionMode != SelectionMode.None)
+            {
+                var item = x.BindingContext;
+                if (items.SelectionMode == SelectionMode.Single) items.SelectedItem = item;
+                else if (items.SelectedItems.Contains(item)) items.SelectedItems.Remove(item);
+                else items.SelectedItems.Add(item);
+                return "";
+            }
+            return null;
+        }
+
+        /// <summary>A touch at the middle of the view where it shows (its native view, inside each view it sits in),
+        /// given from the top of its window as Android dispatches it; null when nothing native is there.</summary>
+        static string TouchMiddle(Element e)
+        {
+            var view = e is VisualElement v ? Platform.GetRenderer(v)?.View : null;
+            if (view == null || view.Width <= 0 || view.Height <= 0) return null;
+            float x = view.Width / 2f, y = view.Height / 2f;
+            for (; view.Parent != null; view = view.Parent)
+            {
+                x += view.GetX(); y += view.GetY();
+                if (view.Parent.Parent != null && (x < 0 || y < 0 || x >= view.Parent.Width || y >= view.Parent.Height)) return null;
+            }
+            return Touch(view, x, y) ?? "(nothing happens)";
+        }
+
+        /// <summary>A touch at (x, y) in the view, passed on as Android's views do: to the topmost child under it first,
+        /// then to the view. A renderer's view takes it as its element does (a hidden one, a page's tab or page not
+        /// shown, or one that takes no touch passes it on; a disabled one keeps it; a page ends it); another native
+        /// view through its own touch handling.</summary>
+        static string Touch(Android.Views.View view, float x, float y)
+        {
+            var element = (view as IVisualElementRenderer)?.Element;
+            if (element == null && !Descendants(view).Skip(1).OfType<IVisualElementRenderer>().Any())
+                return view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, x, y))
+                    | view.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, x, y)) ? "" : null;
+            if (element != null && (!element.IsVisible || element.Parent is IPageContainer<Page> pages && pages.CurrentPage != element)) return null;
+            if (element != null && !TakesNoTouch(element) && !element.IsEnabled) return "(disabled: nothing happens)";
+            if (view is Android.Views.ViewGroup group)
+                for (int i = group.ChildCount - 1; i >= 0; i--)
+                {
+                    var c = group.GetChildAt(i);
+                    float cx = x - c.GetX(), cy = y - c.GetY();
+                    if (cx >= 0 && cy >= 0 && cx < c.Width && cy < c.Height && Touch(c, cx, cy) is string said) return said;
+                }
+            if (element == null || TakesNoTouch(element)) return null;
+            if (element is Page) return "(nothing happens)";
+            return TakeTouch(element) ?? (element.Parent is Cell cell ? TakeTouch(cell) : null);
         }
 
         /// <summary>InputTransparent, or inside a layout whose InputTransparent its children take too (CascadeInputTransparent).</summary>
@@ -510,7 +557,7 @@ namespace TorreVia.Phone
         /// choosing in a picker, or setting a native picker dialog and tapping its OK.</summary>
         public static string Type(string name, string text)
         {
-            if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
+            if (Find(name, out var t) is string missing) return missing;
             bool enter = text.EndsWith("\\n");
             if (enter) text = text.Substring(0, text.Length - 2);
             switch (t.Element)
@@ -555,7 +602,7 @@ namespace TorreVia.Phone
         /// pixel), given to the entry's native view as Android gives it: its touch listener first.</summary>
         public static string TapEnd(string name)
         {
-            if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
+            if (Find(name, out var t) is string missing) return missing;
             var edit = t.Element is Entry entry ? NativeEntry(entry) : null;
             if (edit == null || edit.Width <= 0) return "(that is no entry on the screen)";
             var icon = edit.GetCompoundDrawables()[2]?.Bounds.Width() ?? 2;
@@ -581,7 +628,7 @@ namespace TorreVia.Phone
         public static string Pull(string name)
         {
             var target = string.IsNullOrEmpty(name) ? names.Values.FirstOrDefault(t => t.Element?.GetType().GetMethod("Pull", System.Type.EmptyTypes) != null)
-                : Find(name, out var t) ? t : null;
+                : Find(name, out var t) == null ? t : null;
             var pull = target?.Element?.GetType().GetMethod("Pull", System.Type.EmptyTypes);
             if (pull == null) return "(nothing to pull)";
             pull.Invoke(target.Element, null);
@@ -592,7 +639,7 @@ namespace TorreVia.Phone
         /// beside the row, to be tapped) or closes.</summary>
         public static string Swipe(string name)
         {
-            if (!Find(name, out var t)) return $"(nothing called '{name}' on the screen)";
+            if (Find(name, out var t) is string missing) return missing;
             for (var x = t.Element as Element; x != null && !(x is Page); x = x.Parent)
                 if (x.GetType().GetMethod("Swipe", System.Type.EmptyTypes) is System.Reflection.MethodInfo swipe) { swipe.Invoke(x, null); return null; }
             return "(nothing there moves with a swipe)";

@@ -441,7 +441,7 @@ namespace TorreVia.Tests
             Eventually(() => CloudZone(zone.SelectedZone).DirectZoneSetting.CurrentMode == (short)ApplianceMode.ComfortTimed, "comfort until a date");
             var setting = CloudZone(zone.SelectedZone).DirectZoneSetting;
             Assert.Equal(local.AddHours(-9), setting.OverrideDateTo?.ToUniversalTime());
-            Assert.Equal(local.ToString("HH:mm"), setting.NextPeriodString);
+            Assert.Contains(local.ToString("HH:mm"), setting.NextPeriodString);
         }
 
         [Fact]

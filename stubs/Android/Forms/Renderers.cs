@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms.Platform.Android's renderers and effects: Platform (a renderer per shown
 // element, made through the Registrar: what [assembly: ExportRenderer] registered, else a plain one),
-// VisualElementRenderer/ViewRenderer/LabelRenderer/EntryRenderer/PageRenderer, the AppCompat TabbedPageRenderer with its
+// VisualElementRenderer/ViewRenderer/LabelRenderer/EntryRenderer/ListViewRenderer/PageRenderer, the AppCompat TabbedPageRenderer with its
 // bottom navigation bar, PlatformEffect (attached by the renderer as Android does) and ColorExtensions. A page is laid
 // out through Xamarin.Forms at the size of its native view, and each native view follows its element's bounds (a
 // view renderer's native control fills it).
@@ -17,6 +17,7 @@ using AColor = Android.Graphics.Color;
 using AView = Android.Views.View;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(Xamarin.Forms.Platform.Android.EntryRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(Xamarin.Forms.Platform.Android.ListViewRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -292,6 +293,79 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         void UpdatePassword() => Control.TransformationMethod = Element.IsPassword ? global::Android.Text.Method.PasswordTransformationMethod.Instance : null;
+    }
+
+    /// <summary>A list as Android's list view shows it: its header, each group's header and each cell's view, then its
+    /// footer, one row under the other from its top, each laid out through Xamarin.Forms at the list's width (a row is
+    /// the cell's height, else its view's measured height, else the list's row height when rows are even). The rows
+    /// follow the list's items and their views' size changes.</summary>
+    public class ListViewRenderer : VisualElementRenderer<ListView>
+    {
+        readonly List<View> rows = new List<View>();
+        readonly HashSet<View> watched = new HashSet<View>();
+        bool pending;
+
+        public ListViewRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null) return;
+            var items = ((ITemplatedItemsView<Cell>)e.NewElement).TemplatedItems;
+            items.CollectionChanged += (s, a) => Schedule();
+            items.GroupedCollectionChanged += (s, a) => Schedule();
+        }
+
+        void Schedule()
+        {
+            if (pending) return;
+            pending = true;
+            Device.BeginInvokeOnMainThread(() => { pending = false; LayoutRows(); });
+        }
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            base.OnLayout(changed, l, t, r, b);
+            LayoutRows();
+        }
+
+        IEnumerable<View> Rows()
+        {
+            var controller = (IListViewController)Element;
+            yield return controller.HeaderElement as View;
+            var cells = ((ITemplatedItemsView<Cell>)Element).TemplatedItems;
+            if (Element.IsGroupingEnabled)
+                for (int g = 0; g < cells.Count; g++)
+                {
+                    var group = cells.GetGroup(g);
+                    yield return (group.HeaderContent as ViewCell)?.View;
+                    for (int i = 0; i < group.Count; i++) yield return (group[i] as ViewCell)?.View;
+                }
+            else
+                for (int i = 0; i < cells.Count; i++) yield return (cells[i] as ViewCell)?.View;
+            yield return controller.FooterElement as View;
+        }
+
+        void LayoutRows()
+        {
+            if (Element == null || Element.Width <= 0) return;
+            var now = Rows().Where(v => v != null).ToList();
+            foreach (var gone in rows.Except(now).ToList()) { rows.Remove(gone); if (Platform.GetRenderer(gone)?.View is AView v && v.Parent == this) RemoveView(v); }
+            double width = Element.Width, y = 0;
+            foreach (var view in now)
+            {
+                var renderer = Platform.GetRenderer(view) ?? Platform.CreateRendererWithContext(view, Context);
+                if (renderer.View.Parent != this) { (renderer.View.Parent as ViewGroup)?.RemoveView(renderer.View); AddView(renderer.View); }
+                if (!rows.Contains(view)) rows.Add(view);
+                if (watched.Add(view)) view.MeasureInvalidated += (s, a) => Schedule();
+                if (!view.IsVisible) continue;
+                var cell = view.Parent as Cell;
+                double height = cell?.Height > 0 ? cell.Height : cell != null && !Element.HasUnevenRows && Element.RowHeight > 0 ? Element.RowHeight
+                    : view.Measure(width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+                view.Layout(new Rectangle(0, y, width, height));
+                y += height;
+            }
+        }
     }
 
     public class PageRenderer : VisualElementRenderer<Page>
