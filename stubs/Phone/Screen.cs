@@ -397,11 +397,14 @@ namespace TorreVia.Phone
                 case TimePickerDialog time: time.Confirm(time.Hour, time.Minute); return null;
                 case DatePickerDialog date: return date.Confirm(date.Selection is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime : DateTime.Today) ? null : "(that date cannot be picked)";
                 case Cell cell when t.Owner is ListView list:
-                    if (cell is ViewCell vc && vc.View != null && TouchMiddle(vc.View) is string said) return said == "" ? null : said;
-                    if (cell is ViewCell vc2 && vc2.View != null && TapOne(vc2.View)) return null;
+                    if (cell is ViewCell vc && vc.View != null)
+                    {
+                        if (TouchMiddle(vc.View) is string said) return Said(said);
+                        if (TapOne(vc.View)) return null;
+                    }
                     if (t.Group >= 0) list.NotifyRowTapped(t.Group, t.Index, cell); else list.NotifyRowTapped(t.Index, cell);
                     return null;
-                case Element e: return TouchMiddle(e) is string said2 ? (said2 == "" ? null : said2) : TapUp(e);
+                case Element e: return TouchMiddle(e) is string touched ? Said(touched) : TapUp(e);
             }
             return "(that cannot be tapped)";
         }
@@ -439,9 +442,12 @@ namespace TorreVia.Phone
         static string TapUp(Element e)
         {
             for (var x = e; x != null && !(x is Page); x = TakesNoTouch(x) ? Under(x) : x.Parent)
-                if (!TakesNoTouch(x) && TakeTouch(x) is string said) return said == "" ? null : said;
+                if (!TakesNoTouch(x) && TakeTouch(x) is string said) return Said(said);
             return "(nothing happens)";
         }
+
+        /// <summary>What the phone says of a touch that TakeTouch or Touch answered: nothing when a view acted on it.</summary>
+        static string Said(string answer) => answer == "" ? null : answer;
 
         /// <summary>How a view takes a touch: "" when it acts on it, a message when it keeps it and nothing happens,
         /// null when it passes it on.</summary>

@@ -302,7 +302,6 @@ namespace Xamarin.Forms.Platform.Android
     public class ListViewRenderer : VisualElementRenderer<ListView>
     {
         readonly List<View> rows = new List<View>();
-        readonly HashSet<View> watched = new HashSet<View>();
         bool pending;
 
         public ListViewRenderer(Context context) : base(context) { }
@@ -315,6 +314,8 @@ namespace Xamarin.Forms.Platform.Android
             items.CollectionChanged += (s, a) => Schedule();
             items.GroupedCollectionChanged += (s, a) => Schedule();
         }
+
+        void OnRowMeasureInvalidated(object sender, EventArgs e) => Schedule();
 
         void Schedule()
         {
@@ -350,14 +351,18 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (Element == null || Element.Width <= 0) return;
             var now = Rows().Where(v => v != null).ToList();
-            foreach (var gone in rows.Except(now).ToList()) { rows.Remove(gone); if (Platform.GetRenderer(gone)?.View is AView v && v.Parent == this) RemoveView(v); }
+            foreach (var gone in rows.Except(now).ToList())
+            {
+                rows.Remove(gone);
+                gone.MeasureInvalidated -= OnRowMeasureInvalidated;
+                if (Platform.GetRenderer(gone)?.View is AView v && v.Parent == this) RemoveView(v);
+            }
             double width = Element.Width, y = 0;
             foreach (var view in now)
             {
                 var renderer = Platform.GetRenderer(view) ?? Platform.CreateRendererWithContext(view, Context);
                 if (renderer.View.Parent != this) { (renderer.View.Parent as ViewGroup)?.RemoveView(renderer.View); AddView(renderer.View); }
-                if (!rows.Contains(view)) rows.Add(view);
-                if (watched.Add(view)) view.MeasureInvalidated += (s, a) => Schedule();
+                if (!rows.Contains(view)) { rows.Add(view); view.MeasureInvalidated += OnRowMeasureInvalidated; }
                 if (!view.IsVisible) continue;
                 var cell = view.Parent as Cell;
                 double height = cell?.Height > 0 ? cell.Height : cell != null && !Element.HasUnevenRows && Element.RowHeight > 0 ? Element.RowHeight
