@@ -51,9 +51,10 @@ namespace TorreVia
                 }
             }
 
-            // The modal is popped on every path that reaches here, including after navigating to
-            // MainPage.
-            await Current.MainPage.Navigation.PopModalAsync();
+            // The modal is popped on every path that reaches here while it is still on the modal
+            // stack; navigating to MainPage replaces the page that held it.
+            if (Current.MainPage.Navigation.ModalStack.Count > 0)
+                await Current.MainPage.Navigation.PopModalAsync();
         }
 
         /// <summary>
