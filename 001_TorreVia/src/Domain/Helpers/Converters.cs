@@ -377,7 +377,7 @@ namespace TorreVia.Domain.Helpers
                 var gauge = (CompareValue)value;
 
                 // The chip's own type is used as the statistic type.
-                return TextWithEnum.ConvertToText(gauge.type, gauge);
+                return TextWithEnum.ConvertToText((StatisticValueType)gauge.type, gauge);
 
             }
         }
@@ -391,7 +391,7 @@ namespace TorreVia.Domain.Helpers
             {
                 var gauge = (CompareValue)value;
 
-                return TextWithEnum.ConvertToText(gauge.type, gauge);
+                return TextWithEnum.ConvertToText((StatisticValueType)gauge.type, gauge);
             }
 
         }
@@ -402,9 +402,8 @@ namespace TorreVia.Domain.Helpers
         public object Convert(object value, Type targetType,
             object parameter, CultureInfo culture)
         {
-            // The "null" placeholder text contains no '|', so any value branch that is taken shows
-            // "null".
-            return TextWithEnum.ConvertToText((StatisticValueType)value, new CompareValue("null", StatisticChipType.input, Color.White));
+            // Only the description of the statistic type is shown.
+            return ((StatisticValueType)value).GetDescription();
 
         }
 
