@@ -190,7 +190,7 @@ namespace TorreVia.Services
             // connect is tried.
             await Task.Delay(2000);
 
-            if (targetBleDevice.State != DeviceState.Connected)
+            if (targetBleDevice?.State != DeviceState.Connected)
             {
                 targetBleDevice = await ConnectToDevice(device);
             }
