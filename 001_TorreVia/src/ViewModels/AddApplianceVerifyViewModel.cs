@@ -856,6 +856,7 @@ namespace TorreVia.ViewModels
                         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                         {
                             DependencyService.Get<MobileControls.Common.DependancyService.IToast>().ShowToast(Resx.LanguageResources.NoInternetTitle, ToastDuration.Long);
+                            CheckingScanResult = false;
                             return;
                         }
                         
