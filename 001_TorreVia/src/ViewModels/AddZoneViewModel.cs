@@ -550,7 +550,7 @@ namespace TorreVia.ViewModels
                     predefinedZoneIdsToExclude.Remove(OrigionalPredefinedZoneId.Value);//dont want to remove the original zone
                 }
                 // Determine which zones can be displayed in the zones list
-                var availablePredefinedZones = await Akavache.BlobCache.LocalMachine.GetObject<List<PredefinedZone>>("PredefinedZones").Catch(Observable.Return(new List<PredefinedZone>()));
+                var availablePredefinedZones = (await GetPredefinedZones()).ToList();
 
                 // If the used ids match the number of predefined zones, all types are taken. For
                 // example, 5 used out of 5 available gives HasNoZones. In edit mode the original
