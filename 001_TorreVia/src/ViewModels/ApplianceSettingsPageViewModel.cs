@@ -394,15 +394,18 @@ namespace TorreVia.ViewModels
                         .Catch(Observable.Return(new List<DirectZone>()));
 
                     // This is null when the cached list is empty or does not hold this zone. The
-                    // next line would then throw, which the outer catch reports as a delete error
-                    // even though the service call has already succeeded.
-                    var zone = zones.FirstOrDefault(x => x.Id == ApplianceZone.Id);
+                    // cache is then left as it is and the step goes on, since the service call has
+                    // already succeeded.
+                    var zone = zones?.FirstOrDefault(x => x.Id == ApplianceZone.Id);
 
-                    // Only the appliance with the removed Id is dropped from the zone's list;
-                    // every other appliance in that zone stays in the cache unchanged.
-                    zone.DirectAppliances = zone.DirectAppliances.Where(x => x.Id != SelectedAppliance.Id).ToList();
+                    if (zone != null)
+                    {
+                        // Only the appliance with the removed Id is dropped from the zone's list;
+                        // every other appliance in that zone stays in the cache unchanged.
+                        zone.DirectAppliances = zone.DirectAppliances.Where(x => x.Id != SelectedAppliance.Id).ToList();
 
-                    await BlobCache.LocalMachine.InsertObject($"Zones{ApplianceZone.SiteId}", zones);
+                        await BlobCache.LocalMachine.InsertObject($"Zones{ApplianceZone.SiteId}", zones);
+                    }
 
                     if (IsAccessbilityEnabled)
                     {
