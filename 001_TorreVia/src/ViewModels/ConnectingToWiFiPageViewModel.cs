@@ -198,9 +198,9 @@ namespace TorreVia.ViewModels
         {
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
-                // The read runs on a worker task so the timer callback returns at once. Any UI
-                // updates from the read are marshalled back to the main thread.
-                Task.Factory.StartNew(async () =>
+                // The read is queued on the main thread so the timer callback returns at once, and
+                // any UI updates and navigation from the read stay on the main thread.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     Console.WriteLine("READING CHARACTERISTIC TO TEST CONNECTION.");
                     if (await ReadConnectionCharacteristicFromAppliance())
