@@ -70,16 +70,15 @@ namespace TorreVia.ViewModels
                 // The pop-up closes before the action runs, so the action runs with the underlying
                 // page back on top.
                 await NavigationService.GoBackAsync(param);
-                if (selected.ItemAction != null)
+                if (selected?.ItemAction != null)
                 {
                     await selected.ItemAction.Invoke();
                 }
             }
             catch (Exception ex)
             {
-                // If selected is null, the GoBackAsync call above has already run, and reading
-                // selected.Text here throws again inside the catch.
-                Logger.LogException(ex, "ExecuteActionSelected", nameof(ContextDialogViewModel), $"Option Selected: {selected.Text} ");
+                // selected may be null here, for example when the list selection is cleared.
+                Logger.LogException(ex, "ExecuteActionSelected", nameof(ContextDialogViewModel), $"Option Selected: {selected?.Text} ");
             }
         }
 
