@@ -205,8 +205,8 @@ namespace TorreVia.ViewModels
                         {
                             var selectedSchedule = parameters.GetValue<Guid>("selectedSchedule");
                             // Schedule ids are stored as Guid.ToString() (lowercase "d" format),
-                            // so the match depends on both sides using that same formatting.
-                            var selectedListItem = _listItems.FirstOrDefault(x => x.Id == selectedSchedule.ToString());
+                            // while the fixed default ids are uppercase, so the match ignores case.
+                            var selectedListItem = _listItems.FirstOrDefault(x => string.Equals(x.Id, selectedSchedule.ToString(), StringComparison.OrdinalIgnoreCase));
                             if (selectedListItem != null)
                             {
                                 SelectedListItem = selectedListItem;
