@@ -54,8 +54,7 @@ namespace TorreVia.ViewModels
                 if (TimeSpan.Equals(_selectedTime, value)) return;
                 SetProperty(ref _selectedTime, value);
                 // The string is rebuilt from the TimeSpan's ticks so the text shown always follows
-                // the value. The select-time command parses this string back into the picker's
-                // preselected time.
+                // the value. The select-time command preselects the picker from the TimeSpan itself.
                 SelectedTimeString = new DateTime(value.Ticks).TimeOfDay.ToDeviceFormatString();
                 RaisePropertyChanged(nameof(SelectedTimeString));
             }
@@ -166,9 +165,9 @@ namespace TorreVia.ViewModels
                 CanNavigate = false;
                 try
                 {
-                    // TimeSpan.Parse reads the device-formatted string. A format it cannot parse
-                    // throws here, and the exception is logged without opening the picker.
-                    DependencyService.Get<IMaterialPickers>().ShowMaterialTimePicker(TimeSpan.Parse(SelectedTimeString), async time =>
+                    // The picker is preselected from the TimeSpan value, not the device-formatted
+                    // string, so the display format does not matter here.
+                    DependencyService.Get<IMaterialPickers>().ShowMaterialTimePicker(SelectedTime, async time =>
                     {
                         // Both callbacks wait briefly before changing state, giving the native
                         // picker time to close. They then restore PageIsActive, which the Android
