@@ -143,9 +143,8 @@ namespace TorreVia.ViewModels
             try
             {
                 // Names are compared after trimming, so leading or trailing spaces alone do not
-                // count as unsaved changes. This throws if either FriendlyName is null, and the
-                // exception is logged below.
-                if (DirectAppliance.FriendlyName.Trim() != _originalDirectAppliance.FriendlyName.Trim())
+                // count as unsaved changes. A null FriendlyName is treated as an empty name.
+                if ((DirectAppliance.FriendlyName ?? string.Empty).Trim() != (_originalDirectAppliance.FriendlyName ?? string.Empty).Trim())
                 {
                     var config = new CommonDialogConfig(LanguageResources.UnsavedChanges,
                         LanguageResources.UnsavedChangesDetail, "", "ExecuteCloseCommand");
