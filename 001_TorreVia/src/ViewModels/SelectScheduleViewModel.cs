@@ -1015,6 +1015,7 @@ namespace TorreVia.ViewModels
             if (CanNavigate)
             {
                 CanNavigate = false;
+                var addScheduleStarted = false;
 
                 try
                 {
@@ -1026,7 +1027,9 @@ namespace TorreVia.ViewModels
 
                         if (_selectScheduleMode == SelectScheduleMode.AddSchedule)
                         {
+                            CanNavigate = true;
                             AddSchedule();
+                            addScheduleStarted = true;
                         }
                         else
                         {
@@ -1069,7 +1072,10 @@ namespace TorreVia.ViewModels
                 }
                 finally
                 {
-                    CanNavigate = true;
+                    if (!addScheduleStarted)
+                    {
+                        CanNavigate = true;
+                    }
                 }
             }
         }
