@@ -1008,7 +1008,9 @@ namespace TorreVia.ViewModels
                             _retryCount++;
                             HandleError(ex, nameof(ExecuteZoneSelectedCommand), nameof(SelectZoneViewModel));
 
-                            var config = new CommonDialogConfig(LanguageResources.CouldNotDeleteZone, LanguageResources.AppliancesRemovedButZoneNotDeleted, string.Empty, nameof(ExecuteZoneSelectedCommand));
+                            var errorMessage = _selectZoneMode == SelectZoneMode.AddAppliance ? _dialogMessages.AddAppliance_ErrorOccurredAddingAppliance : _dialogMessages.ChangeZoneForAppliancesError;
+
+                            var config = new CommonDialogConfig(errorMessage.Title, errorMessage.Detail, string.Empty, nameof(ExecuteZoneSelectedCommand));
 
                             var buttons = new List<DialogButton>()
                             {
