@@ -87,31 +87,35 @@ namespace TorreVia.ViewModels
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread, because that is how System.Timers.Timer raises Elapsed.
+        /// Raised on a thread-pool thread, because that is how System.Timers.Timer raises Elapsed,
+        /// so the check is posted to the main thread.
         /// Text that does not parse, such as "__", or a number outside 7–30 is reset to "__" and a
         /// range toast is shown. A valid number is left as typed.
         /// </summary>
         private void InputTemperatureTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (short.TryParse(TempTemperature, out var temp))
+            Device.BeginInvokeOnMainThread(() =>
             {
-                // The bounds are written as literals here, so they must stay in step with the list
-                // built in the constructor.
-                if (temp < 7 || temp > 30)
+                if (short.TryParse(TempTemperature, out var temp))
+                {
+                    // The bounds are written as literals here, so they must stay in step with the list
+                    // built in the constructor.
+                    if (temp < 7 || temp > 30)
+                    {
+                        TempTemperature = "__";
+                        DependencyService.Get<IToast>().ShowToast(
+                            string.Format(LanguageResources.TemperatureRangeMessage, 7, 30),
+                            ToastDuration.Long, "#4A5AED", ToastLocation.Bottom);
+                    }
+                }
+                else
                 {
                     TempTemperature = "__";
                     DependencyService.Get<IToast>().ShowToast(
                         string.Format(LanguageResources.TemperatureRangeMessage, 7, 30),
                         ToastDuration.Long, "#4A5AED", ToastLocation.Bottom);
                 }
-            }
-            else
-            {
-                TempTemperature = "__";
-                DependencyService.Get<IToast>().ShowToast(
-                    string.Format(LanguageResources.TemperatureRangeMessage, 7, 30),
-                    ToastDuration.Long, "#4A5AED", ToastLocation.Bottom);
-            }
+            });
         }
 
         /// <summary>
