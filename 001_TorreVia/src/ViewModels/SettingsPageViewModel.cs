@@ -802,8 +802,8 @@ namespace TorreVia.ViewModels
         
         /// <summary>
         /// Resets the phone number with the identity provider, pushes the new number to the API and
-        /// then copies the API's value into the cached user. Every failure, including cancellation,
-        /// is swallowed here, so the caller's catch never sees it.
+        /// then copies the API's value into the cached user. Every failure except user cancellation
+        /// is logged here and none is rethrown, so the caller's catch never sees it.
         /// </summary>
         private async Task OnPhoneNumberReset()
         {
@@ -828,9 +828,11 @@ namespace TorreVia.ViewModels
                     await Authentication.UpdateUserInCache(currUser);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                //do nothing
+                // A user cancelling or denying access in the browser is an expected outcome.
+                if ((ex as Microsoft.Identity.Client.MsalException)?.ErrorCode != "authentication_canceled" && (ex as Microsoft.Identity.Client.MsalException)?.ErrorCode != "access_denied")
+                    Logger.LogException(ex);
             }
             finally
             {
