@@ -107,13 +107,13 @@ namespace TorreVia.ViewModels
                 if (parameters.ContainsKey("site"))
                 {
                     SelectedSite = parameters.GetValue<DirectSite>("site");
-                    // Only sites with no display time zone are filled in. TimeZoneId.Value throws
-                    // if the id is also null, and the catch below logs that.
+                    // Only sites with no display time zone are filled in. A null id is treated as
+                    // zero, so the device's zone is used.
                     if (string.IsNullOrEmpty(SelectedSite.Timezone))
                     {
                         // This is not awaited. SiteName is set before the time zone arrives, and
                         // the site's time zone fields change later on the observable's thread.
-                        GetTimezones(SelectedSite.TimeZoneId.Value);
+                        GetTimezones(SelectedSite.TimeZoneId.GetValueOrDefault());
                     }
                 }
 
@@ -147,7 +147,7 @@ namespace TorreVia.ViewModels
                         SelectedSite = parameters.GetValue<DirectSite>("site");
                         if (string.IsNullOrEmpty(SelectedSite.Timezone))
                         {
-                            GetTimezones(SelectedSite.TimeZoneId.Value);
+                            GetTimezones(SelectedSite.TimeZoneId.GetValueOrDefault());
                         }
                     }
 
