@@ -81,7 +81,13 @@ namespace TorreVia.Droid.DependancyObjects
                 // The state before CreateBond is kept so the loop can tell "fell back from Bonding
                 // to None" (pairing refused or failed) from "not started yet".
                 AndroidBond bondState = dev.BondState;
-                dev.CreateBond();
+                // CreateBond also refuses a device that is bonded or bonding already; the loop below
+                // settles those.
+                if (!dev.CreateBond() && dev.BondState == AndroidBond.None)
+                {
+                    MobileControls.Common.Utils.Logger.LogEvent($"Bond could not be started: {device?.Name}.", nameof(CreateBond), nameof(BluetoothExtension));
+                    return false;
+                }
                 // No timeout: if the state stays None without ever passing through Bonding, or
                 // stays Bonding, this loop keeps polling.
                 while (true)
