@@ -59,7 +59,8 @@ namespace TorreVia.Droid.DependancyObjects
                 // Hour and minute are read before the delay so the value reported is the one on
                 // screen at the click.
                 TimeSpan selectedTime = new TimeSpan(timePicker.Hour, timePicker.Minute, 0);
-                await Task.Delay(100).ConfigureAwait(false);
+                cancelCallback = null;
+                await Task.Delay(100);
                 timeSelectedCallback?.Invoke(selectedTime);
                 timePicker.Dispose();
             }
@@ -222,6 +223,7 @@ namespace TorreVia.Droid.DependancyObjects
             try
             {
                 long val = (long)p0;
+                cancelCallback = null;
 
                 // DateTime is taken from the UTC offset value, so its Kind is Unspecified and it
                 // holds the UTC calendar date.
