@@ -102,8 +102,6 @@ namespace TorreVia.Droid.Effects
             {
 
                 imm.ShowSoftInput(pview, global::Android.Views.InputMethods.ShowFlags.Implicit);
-                imm.ToggleSoftInput(global::Android.Views.InputMethods.ShowFlags.Implicit,
-                        global::Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
             }
         }
     }
