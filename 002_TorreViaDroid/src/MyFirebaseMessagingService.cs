@@ -96,7 +96,7 @@ namespace TorreVia.Droid
             intent.PutExtra("subtype", subtype);
             // Every notification uses the same request code and intent, and OneShot lets the
             // pending intent fire only once.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             
             NotificationCompat.Builder notificationBuilder = new NotificationCompat.Builder(this, MainActivity.CHANNEL_ID)
                 .SetSmallIcon(Resource.Drawable.ic_logo)
