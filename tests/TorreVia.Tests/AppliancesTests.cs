@@ -251,7 +251,17 @@ namespace TorreVia.Tests
                 Answer(Messages.AddAppliance_InvalidApplianceIDScan.Button1Text);
                 Ui.Until(() => Ui.Top is ScanQRCodePage && !scan.CheckingScanResult, "the scanner again");
             }
-            Scan(scan, " " + HeaterId.ToLowerInvariant() + " , " + HeaterCode + " ");
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+            try
+            {
+                Scan(scan, HeaterId + "," + HeaterCode);
+                Assert.Equal(Text("NoInternetTitle"), MobileControls.Android.MobileControls.Toasts.Last().Message);
+            }
+            finally
+            {
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+            }
+            Scan(scan, " " + HeaterId.ToLowerInvariant() + " , " + HeaterCode + " "); // the scanner reads again once online
             Assert.Equal((HeaterId, HeaterCode), Ui.OnMain(() => (scan.VerifyRequest.Id, scan.VerifyRequest.SecurityCode)));
             TakeOwnershipIfAsked();
         }
