@@ -457,6 +457,7 @@ namespace TorreVia.Tests
             Assert.True(Ui.OnMain(() => (bool)profile.UserDetails.Errors["LastName"]));
             Ui.Tap(profile.NavigateBackToSettingsCommand);
             Assert.Equal(Messages.UnsavedChanges.Title, CloseMessage()); // discard
+            Ui.Until(() => Ui.Top is MainPage, "the settings page again");
 
             var pin = OpenPin();
             Ui.OnMain(() => { pin.VoicePin.Part1 = "1"; pin.VoicePin.Part2 = "2"; pin.VoicePin.Part3 = "3"; pin.VoicePin.Part4 = " "; return 0; });
