@@ -11,7 +11,7 @@ namespace TorreVia.Views
     {
         bool _swiping = false;
 
-        // The elements the page built in NotificationsPage.2 names.
+        // The elements the page built in NotificationsPage.InitializeComponent names.
         NotificationsPage page;
         Frame optionsButton;
         Frame sortingButton;

@@ -12,7 +12,7 @@ namespace TorreVia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SchedulesList : ContentPage, IInitialize
     {
-        // The elements the page built in SchedulesList.2 names.
+        // The elements the page built in SchedulesList.InitializeComponent names.
         SchedulesList Page;
         Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh pullToRefresh;
         ListView lstSchedules;

@@ -337,7 +337,7 @@ namespace TorreVia.Views
         void Dummy_Tapped(object sender, System.EventArgs e)
         { }
 
-        /// <summary>The group header row (from SelectSchedule.2).</summary>
+        /// <summary>The group header row (from SelectSchedule.GroupHeaderTemplate).</summary>
         sealed class GroupHeaderTemplateLoader
         {
             internal object[] parentValues;
@@ -346,16 +346,16 @@ namespace TorreVia.Views
             internal object LoadDataTemplate() => root.CreateGroupHeaderTemplate().CreateContent();
         }
 
-        /// <summary>The schedule row (bf, in SelectSchedule.3).</summary>
+        /// <summary>The schedule row (ScheduleRow, in SelectSchedule.ScheduleRow).</summary>
         sealed class ScheduleTemplateLoader
         {
             internal object[] parentValues;
             internal SelectSchedule root;
 
-            internal object LoadDataTemplate() => new bf { root = root }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new ScheduleRow { root = root }.LoadDataTemplate();
         }
 
-        private sealed partial class bf
+        private sealed partial class ScheduleRow
         {
             internal SelectSchedule root;
         }

@@ -31,10 +31,10 @@ namespace TorreVia.Views
         void Dummy_Tapped(object sender, EventArgs e)
         { }
 
-        /// <summary>The site row (bi, in SelectSite.2).</summary>
-        object LoadSiteTemplate() => new bi { root = this }.LoadDataTemplate();
+        /// <summary>The site row (SiteRow, in SelectSite.SiteRow).</summary>
+        object LoadSiteTemplate() => new SiteRow { root = this }.LoadDataTemplate();
 
-        private sealed partial class bi
+        private sealed partial class SiteRow
         {
             internal SelectSite root;
         }

@@ -10,7 +10,7 @@ namespace TorreVia.Views
         {
             // Builds the XAML tree; named elements are null before this runs.
             InitializeComponent();
-            // The result row is built by LoadDataTemplate (TestVoiceReadiness.2).
+            // The result row is built by LoadDataTemplate (TestVoiceReadiness.ResultTemplate).
             lstVoiceTestResults.ItemTemplate = LoadDataTemplate();
         }
 

@@ -12,8 +12,8 @@ namespace TorreVia.Views
         public UsersPage()
         {
             InitializeComponent();
-            // The user row is built by bt (UsersPage.3).
-            lstUsers.ItemTemplate = new DataTemplate(new bt { parentValues = new object[] { lstUsers, this } }.LoadDataTemplate);
+            // The user row is built by UserRow (UsersPage.UserRow).
+            lstUsers.ItemTemplate = new DataTemplate(new UserRow { parentValues = new object[] { lstUsers, this } }.LoadDataTemplate);
             // Each site's users under a header with the site's name (LoadDataTemplate, UsersPage.xaml.g.cs).
             lstUsers.GroupHeaderTemplate = new DataTemplate(LoadDataTemplate);
 
@@ -80,7 +80,7 @@ namespace TorreVia.Views
             catch { }
         }
 
-        private sealed partial class bt
+        private sealed partial class UserRow
         {
             internal object[] parentValues;
         }

@@ -25,7 +25,7 @@ namespace TorreVia.Views
             return true;
         }
 
-        /// <summary>The network row (CreateWifiCell, in WifiList.3).</summary>
+        /// <summary>The network row (CreateWifiCell, in WifiList.WifiCell).</summary>
         sealed class ItemTemplateLoader
         {
             internal WifiList root;

@@ -8,7 +8,7 @@ namespace TorreVia.Views {
     
     public partial class SelectSchedule : global::Xamarin.Forms.ContentPage {
         
-        private sealed partial class bf {
+        private sealed partial class ScheduleRow {
             
             /// <summary>
             /// Builds a new cell on every call, so no controls are shared between rows. The order

@@ -8,7 +8,7 @@ namespace TorreVia.Views
 {
     public partial class SelectSite : ContentPage
     {
-        private sealed partial class bi
+        private sealed partial class SiteRow
         {
             internal object LoadDataTemplate()
             {

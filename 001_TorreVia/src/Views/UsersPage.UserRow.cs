@@ -9,7 +9,7 @@ using PancakeView = Xamarin.Forms.PancakeView.PancakeView;
 namespace TorreVia.Views {
     public partial class UsersPage : ContentPage {
 
-        private sealed partial class bt {
+        private sealed partial class UserRow {
 
             internal object LoadDataTemplate() {
                 // Finds the page by the name "page" in the name scopes of the parent chain. If no
