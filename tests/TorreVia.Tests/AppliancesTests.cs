@@ -1,4 +1,4 @@
-// Appliances (issue 10): one test per job, run through the app's own view models as the phone drives them, against
+// Appliances: one test per job, run through the app's own view models as the phone drives them, against
 // the cloud stand-in and the simulated heater (Plugin.BLE stand-in); then the rules the jobs rest on (QR decoding,
 // the cloud's verification codes, the heater's WiFi status). Each test signs a new user in and makes its site and
 // zones in the cloud through the app's own API client. The heater used is the cloud's second one, which another

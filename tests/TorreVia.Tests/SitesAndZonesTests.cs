@@ -1,4 +1,4 @@
-// Sites and zones (issue 11): one test per job, run through the app's own view models as the phone drives them,
+// Sites and zones: one test per job, run through the app's own view models as the phone drives them,
 // against the cloud stand-in; then the rules the jobs rest on (the 7 to 30 range, the override durations, the
 // sort of zones, the names a site may take). Each test signs a new user in and makes what it starts from in the
 // cloud through the app's own API client.
@@ -79,7 +79,7 @@ namespace TorreVia.Tests
             return overview;
         }
 
-        /// <summary>A heater the cloud knows, put in the zone through the API (the add-appliance job is issue 10).</summary>
+        /// <summary>A heater the cloud knows, put in the zone through the API (the add-appliance job has its own tests).</summary>
         static DirectAppliance AddHeater(DirectZone zone, string id = "0A1B2C3D4E5F", string code = "1234")
         {
             var result = Cloud(a => a.AddAppliance(new AddApplianceRequest
