@@ -260,7 +260,6 @@ namespace TorreVia.ViewModels
 
                             var param = new NavigationParameters();
                             param.Add("addApplianceRequest", _addApplianceRequest);
-                            var x = NavigationService.GetNavigationUriPath();
                             // Pops three levels and opens the naming page, passing the same
                             // request on so the new appliance can be named.
                             await NavigationService.NavigateAsync($"../../../AddApplianceName", param);
