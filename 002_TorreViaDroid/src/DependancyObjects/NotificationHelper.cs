@@ -13,7 +13,8 @@ namespace TorreVia.Droid.DependancyObjects
     {
         /// <summary>
         /// Both register and unregister attach the same listener, and its success handler deletes
-        /// the instance ID, so either call drops the push registration.
+        /// the instance ID: Firebase then issues a new token, which OnNewToken hands to the app, and
+        /// the app registers it with the cloud unless it is signing out.
         /// </summary>
         public void RegisterForPushNotifications()
         {
