@@ -156,7 +156,7 @@ namespace Android.Icu.Util
 
 namespace Android.Icu.Text
 {
-    /// <summary>Namespace marker (002 imports Android.Icu.Text).</summary>
+    /// <summary>Namespace marker (TorreVia.Droid imports Android.Icu.Text).</summary>
     public abstract class UFormat : Java.Lang.Object { }
 }
 

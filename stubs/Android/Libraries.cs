@@ -1,4 +1,4 @@
-// Stands in for the Android-only parts of libraries that 002 calls and that need no other stand-in:
+// Stands in for the Android-only parts of libraries that TorreVia.Droid calls and that need no other stand-in:
 // Xamarin.Essentials' Platform (Init, the current activity, permission results), Plugin.CurrentActivity,
 // ContextMenu's Android renderer hook, FFImageLoading's Android renderer init, ZXing.Net.Mobile's Android
 // init, MSAL's Android AuthenticationContinuationHelper, and the SkiaSharp.Views.Forms namespace.
@@ -102,6 +102,6 @@ namespace Microsoft.Identity.Client
 
 namespace SkiaSharp.Views.Forms
 {
-    /// <summary>Namespace marker (002 imports SkiaSharp.Views.Forms and uses nothing from it).</summary>
+    /// <summary>Namespace marker (TorreVia.Droid imports SkiaSharp.Views.Forms and uses nothing from it).</summary>
     public static class NamespaceMarker { }
 }

@@ -1,5 +1,5 @@
 // The app as the phone starts it, shared by every test: the cloud stand-in on 127.0.0.1 (the ports the app's
-// config.json names), a fresh data folder (a newly installed app), then 002's MainApplication and MainActivity
+// config.json names), a fresh data folder (a newly installed app), then TorreVia.Droid's MainApplication and MainActivity
 // through Android's lifecycle on the main loop. Helpers drive the app through its own view models' commands.
 using System;
 using System.IO;
