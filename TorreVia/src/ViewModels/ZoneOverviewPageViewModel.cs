@@ -119,27 +119,30 @@ namespace TorreVia.ViewModels
         }
 
         /// <summary>
-        /// Runs on a timer thread once typing pauses. An out-of-range or non-numeric entry is reset
-        /// to the "__" placeholder and the user gets a toast. A valid entry is left for
-        /// TemperatureInputCommand to apply.
+        /// Raised on a thread-pool thread once typing pauses, so the check is posted to the main
+        /// thread. An out-of-range or non-numeric entry is reset to the "__" placeholder and the
+        /// user gets a toast. A valid entry is left for TemperatureInputCommand to apply.
         /// </summary>
         private void InputTemperatureTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (short.TryParse(TempTemperature, out short test))
+            Device.BeginInvokeOnMainThread(() =>
             {
-                if (test < 7 || test > 30)
+                if (short.TryParse(TempTemperature, out short test))
+                {
+                    if (test < 7 || test > 30)
+                    {
+                        TempTemperature = "__";
+                        DependencyService.Get<MobileControls.Common.DependancyService.IToast>().ShowToast(String.Format(Resx.LanguageResources.TemperatureRangeMessage, 7, 30), 
+                            MobileControls.Common.ToastDuration.Short, "#4A5AED", MobileControls.Common.ToastLocation.Bottom);
+                    }
+                }
+                else
                 {
                     TempTemperature = "__";
-                    DependencyService.Get<MobileControls.Common.DependancyService.IToast>().ShowToast(String.Format(Resx.LanguageResources.TemperatureRangeMessage, 7, 30), 
+                    DependencyService.Get<MobileControls.Common.DependancyService.IToast>().ShowToast(String.Format(Resx.LanguageResources.TemperatureRangeMessage, 7, 30),
                         MobileControls.Common.ToastDuration.Short, "#4A5AED", MobileControls.Common.ToastLocation.Bottom);
                 }
-            }
-            else
-            {
-                TempTemperature = "__";
-                DependencyService.Get<MobileControls.Common.DependancyService.IToast>().ShowToast(String.Format(Resx.LanguageResources.TemperatureRangeMessage, 7, 30),
-                    MobileControls.Common.ToastDuration.Short, "#4A5AED", MobileControls.Common.ToastLocation.Bottom);
-            }
+            });
         }
 
         public ICommand TemperatureChangedCommand { get; set; }
