@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Akavache;
 using MobileControls.Views;
 using Prism.Ioc;
@@ -275,7 +276,17 @@ namespace TorreVia.Tests
             Ui.Tap(list.HelpCommand);
             Ui.Tap(Ui.ViewModel<DialogScheduleFaqViewModel>().CloseHelpCommand);
             Ui.Until(() => OnList(list), "the help closed");
+
+            // A screen reader names the header's help icon as help, apart from the add icon beside it.
+            string Spoken(ICommand command) => Ui.OnMain(() => AutomationProperties.GetName(Views(Main.Children[1]).OfType<Frame>()
+                .Single(f => f.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command))));
+            string Named(string key) => (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateScreenReaderExtension { Text = key }).ProvideValue(null);
+            Assert.Equal(Named("HelpButton"), Spoken(list.HelpCommand));
+            Assert.Equal(Named("AddScheduleButton"), Spoken(list.AddScheduleCommand));
         }
+
+        static IEnumerable<Element> Views(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Views));
 
         // ---- the rules the periods rest on ----
 

@@ -217,7 +217,7 @@ namespace TorreVia.ViewModels
                         // Each specific culture is turned into its region and Distinct removes
                         // repeats, since many cultures share one region (several languages of one
                         // country). If the list throws partway, the catch below rebuilds it from
-                        // scratch and keeps no duplicates check there.
+                        // scratch, with the same Distinct.
                         foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)
                             .Select(ci => new RegionInfo(ci.Name)).Distinct())
                         {
@@ -260,7 +260,7 @@ namespace TorreVia.ViewModels
                         //  there was a problem (probably something to do with an invalid culture on iOS)
                         //  try again, but fallback to .NET DisplayNames (English) for country names.
                         foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)
-                            .Select(ci => new RegionInfo(ci.Name)))
+                            .Select(ci => new RegionInfo(ci.Name)).Distinct())
                         {
                             // Regions with an empty DisplayName are left out here, so they never
                             // show as blank rows in the list.

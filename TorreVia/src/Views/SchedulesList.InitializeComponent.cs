@@ -65,7 +65,7 @@ namespace TorreVia.Views
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Content = CreateIcon("contact_support_24px")
             };
-            SetScreenReaderText(helpFrame, "AddScheduleButton");
+            SetScreenReaderText(helpFrame, "HelpButton");
             Grid.SetColumn(helpFrame, 2);
             helpFrame.GestureRecognizers.Add(CreateTap("HelpCommand"));
             header.Children.Add(helpFrame);
