@@ -2,6 +2,7 @@
 // config.json names), a fresh data folder (a newly installed app), then TorreVia.Droid's MainApplication and MainActivity
 // through Android's lifecycle on the main loop. Helpers drive the app through its own view models' commands.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -111,6 +112,10 @@ namespace TorreVia.Tests
             Page page = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? main?.Navigation.ModalStack.LastOrDefault() ?? main;
             return page is NavigationPage nav ? nav.CurrentPage : page;
         });
+
+        /// <summary>An element and every element it holds, depth first.</summary>
+        public static IEnumerable<Xamarin.Forms.Element> Inside(Xamarin.Forms.Element e) =>
+            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Inside));
 
         public static Page[] Stack => MainLoop.Run(() => (Xamarin.Forms.Application.Current?.MainPage as NavigationPage)?.Navigation.NavigationStack.ToArray() ?? Array.Empty<Page>());
 

@@ -278,15 +278,12 @@ namespace TorreVia.Tests
             Ui.Until(() => OnList(list), "the help closed");
 
             // A screen reader names the header's help icon as help, apart from the add icon beside it.
-            string Spoken(ICommand command) => Ui.OnMain(() => AutomationProperties.GetName(Views(Main.Children[1]).OfType<Frame>()
+            string Spoken(ICommand command) => Ui.OnMain(() => AutomationProperties.GetName(Ui.Inside(Main.Children[1]).OfType<Frame>()
                 .Single(f => f.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command))));
             string Named(string key) => (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateScreenReaderExtension { Text = key }).ProvideValue(null);
             Assert.Equal(Named("HelpButton"), Spoken(list.HelpCommand));
             Assert.Equal(Named("AddScheduleButton"), Spoken(list.AddScheduleCommand));
         }
-
-        static IEnumerable<Element> Views(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Views));
 
         // ---- the rules the periods rest on ----
 

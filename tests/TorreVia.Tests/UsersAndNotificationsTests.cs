@@ -467,15 +467,12 @@ namespace TorreVia.Tests
         /// <summary>A swipe across the notification's row on the page on top, then a tap on what it reveals.</summary>
         static void SwipeAndTapRevealed(Notification notification) => Ui.OnMain(() =>
         {
-            var row = Inside(Ui.Top).OfType<ContextMenu.SwipeActionContextMenuView>().Single(r => r.BindingContext == notification);
+            var row = Ui.Inside(Ui.Top).OfType<ContextMenu.SwipeActionContextMenuView>().Single(r => r.BindingContext == notification);
             row.Swipe();
-            var revealed = Inside(row).OfType<Xamarin.Forms.View>().Single(v => v != row.View && v.GestureRecognizers.Count > 0);
+            var revealed = Ui.Inside(row).OfType<Xamarin.Forms.View>().Single(v => v != row.View && v.GestureRecognizers.Count > 0);
             foreach (var tap in revealed.GestureRecognizers.OfType<Xamarin.Forms.TapGestureRecognizer>()) tap.SendTapped(revealed);
             return revealed;
         });
-
-        static IEnumerable<Xamarin.Forms.Element> Inside(Xamarin.Forms.Element e) =>
-            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Inside));
 
         /// <summary>The app's message on top (CommonDialog): its title, once its button is tapped.</summary>
         static string CloseMessage()
